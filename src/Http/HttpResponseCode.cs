@@ -5,6 +5,9 @@ namespace Shared.Http
 {
     public class HttpResponseCode
     {
+        public const int NotAuthorized = 401;
+        public const int ServerInternalError = 500;
+
         public HttpResponseCode(int number)
         {
             Code = number;

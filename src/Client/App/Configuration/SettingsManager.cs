@@ -1,0 +1,194 @@
+using System;
+using System.Runtime.Serialization;
+using Shared.Base.Types;
+using Shared.Client.Logic.Components.Ui.Interfaces;
+using Shared.Client.Logic.IdentityProviders;
+using Shared.Client.Logic.IdentityProviders.Interfaces;
+using Shared.Debug;
+
+namespace Shared.Client.App.Configuration
+{
+    /// <summary>
+    /// The client settings as one plain JSON file (settings.json) in the settings folder. The
+    /// credentials of a selected provider with remember-me on go to the secure storage instead.
+    /// </summary>
+    public class SettingsManager : ISettingsManager
+    {
+        private readonly object _lock = new object();
+        private readonly JsonSettingsFile<SettingsData> _file;
+        private readonly SecureStorage _secureStorage;
+        private SettingsData _data;
+
+        public SettingsManager(string settingsFolder, SecureStorage secureStorage, bool isService)
+        {
+            _file = new JsonSettingsFile<SettingsData>(settingsFolder, "settings.json");
+            _secureStorage = secureStorage;
+            IsService = isService;
+            _data = _file.Read();
+        }
+
+        public TimeoutSettings TimeoutSettings { get; } = new TimeoutSettings();
+
+        public bool IsService { get; }
+
+        public bool AutoStart
+        {
+            get => Read(data => data.AutoStart);
+            set => Change(data => data.AutoStart = value);
+        }
+
+        public string DisplayName
+        {
+            get => Read(data => data.DisplayName);
+            set => Change(data => data.DisplayName = value);
+        }
+
+        public Uri ControllerUrl
+        {
+            get => Read(data => data.ControllerUrl == null ? null : new Uri(data.ControllerUrl));
+            set => Change(data => data.ControllerUrl = value?.ToString());
+        }
+
+        public string PreferredProvider => Read(data => data.PreferredProvider);
+
+        public bool DefaultRememberMe => Read(data => data.DefaultRememberMe);
+
+        public bool HasPendingVersionUpdate
+        {
+            get => Read(data => data.HasPendingVersionUpdate);
+            set => Change(data => data.HasPendingVersionUpdate = value);
+        }
+
+        public IdentityProvider SelectedProvider
+        {
+            set => SetSelectedProvider(value);
+        }
+
+        public IdentityProvider GetSelectedProvider()
+        {
+            var stored = Read(data => data.SelectedProvider);
+            if (stored == null)
+            {
+                return null;
+            }
+
+            var provider = IdentityProvider.CreateDefaultProviderFromType(stored.Name, stored.DisplayName, stored.IsDefault, stored.Type, stored.RedirectUrl, stored.Id);
+            (provider as IRememberMe)?.SetRememberMe(stored.RememberMe);
+            if (provider is CredentialProvider credentialProvider && stored.RememberMe)
+            {
+                credentialProvider.Credentials = _secureStorage.FetchCredentials() ?? credentialProvider.Credentials;
+            }
+
+            return provider;
+        }
+
+        /// <summary>
+        /// Remember-me on keeps the provider's credentials when they hold a password; remember-me
+        /// off forgets any kept credentials.
+        /// </summary>
+        public void SetSelectedProvider(IdentityProvider provider)
+        {
+            Change(data => data.SelectedProvider = provider == null ? null : new StoredProvider
+            {
+                Name = provider.Name,
+                DisplayName = provider.DisplayName,
+                IsDefault = provider.IsDefault,
+                Type = provider.Type,
+                RedirectUrl = provider.RedirectUrl,
+                Id = provider.Id,
+                RememberMe = (provider as IRememberMe)?.RememberMe ?? false
+            });
+
+            if (!(provider is IRememberMe rememberMe))
+            {
+                return;
+            }
+
+            if (!rememberMe.RememberMe)
+            {
+                _secureStorage.RemoveCredentials();
+            }
+            else if (provider is CredentialProvider credentialProvider && !string.IsNullOrEmpty(credentialProvider.Credentials.Password))
+            {
+                _secureStorage.StoreCredentials(credentialProvider.Credentials);
+            }
+        }
+
+        public void Wipe()
+        {
+            lock (_lock)
+            {
+                _data = new SettingsData();
+                _file.Delete();
+            }
+            Log.Info("Settings wiped.");
+        }
+
+        private T Read<T>(Func<SettingsData, T> read)
+        {
+            lock (_lock)
+            {
+                return read(_data);
+            }
+        }
+
+        private void Change(Action<SettingsData> change)
+        {
+            lock (_lock)
+            {
+                change(_data);
+                _file.Write(_data);
+            }
+        }
+
+        [DataContract]
+        private class SettingsData
+        {
+            [DataMember(Name = "autoStart")]
+            public bool AutoStart { get; set; }
+
+            [DataMember(Name = "displayName")]
+            public string DisplayName { get; set; }
+
+            [DataMember(Name = "controllerUrl")]
+            public string ControllerUrl { get; set; }
+
+            [DataMember(Name = "selectedProvider")]
+            public StoredProvider SelectedProvider { get; set; }
+
+            [DataMember(Name = "preferredProvider")]
+            public string PreferredProvider { get; set; }
+
+            [DataMember(Name = "defaultRememberMe")]
+            public bool DefaultRememberMe { get; set; }
+
+            [DataMember(Name = "hasPendingVersionUpdate")]
+            public bool HasPendingVersionUpdate { get; set; }
+        }
+
+        [DataContract]
+        private class StoredProvider
+        {
+            [DataMember(Name = "name")]
+            public string Name { get; set; }
+
+            [DataMember(Name = "displayName")]
+            public string DisplayName { get; set; }
+
+            [DataMember(Name = "default")]
+            public bool IsDefault { get; set; }
+
+            [DataMember(Name = "type")]
+            public string Type { get; set; }
+
+            [DataMember(Name = "redirectUrl")]
+            public string RedirectUrl { get; set; }
+
+            [DataMember(Name = "id")]
+            public Guid? Id { get; set; }
+
+            [DataMember(Name = "rememberMe")]
+            public bool RememberMe { get; set; }
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using Shared.Client.App.Interfaces;
+using Shared.Client.Logic.Components.Ui.ProviderActions.Types;
+using Shared.Service.Exceptions;
+
+namespace Shared.Client.Logic.Components.Login.ProviderActions
+{
+    /// <summary>
+    /// Asks for the one-time password of the second factor at on-boarding. It lives in this
+    /// namespace because the login-step factory names it ProviderActions.OnBoardingOtpAction. The
+    /// legacy interface has no form for it, and the service cannot answer it.
+    /// </summary>
+    public class OnBoardingOtpAction : LoginAction
+    {
+        public string Otp { get; set; }
+
+        public override void ServiceResponse(IConfiguratorManager configuratorManager)
+        {
+            throw new OnboardingProviderNotSupportedException("On-boarding with a one-time password needs a user.");
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Shared.Http.Exceptions
+{
+    /// <summary>
+    /// Status 401 Unauthorized.
+    /// </summary>
+    public class HttpUnauthorizedException : HttpException
+    {
+        public HttpUnauthorizedException(string message, string body) : base(message, body, 401)
+        {
+        }
+    }
+}
