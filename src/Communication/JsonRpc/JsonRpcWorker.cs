@@ -426,8 +426,8 @@ namespace Shared.Communication.JsonRpc
         }
 
         /// <summary>
-        /// Runs once: closes the channel, fails the waiting requests with IOException, wakes
-        /// WaitForDisconnect and raises OnDisconnected.
+        /// Runs once: closes the channel, fails the waiting requests with IOException, raises
+        /// OnDisconnected and then wakes WaitForDisconnect.
         /// </summary>
         private void Disconnect()
         {
@@ -451,7 +451,6 @@ namespace Shared.Communication.JsonRpc
                 request.TrySetException(new IOException("Connection lost."));
             }
 
-            _disconnectedEvent.Set();
             try
             {
                 OnDisconnected?.Invoke();
@@ -460,6 +459,8 @@ namespace Shared.Communication.JsonRpc
             {
                 Log.Error($"[{_name}] Disconnect handler failed: {e.Message}");
             }
+
+            _disconnectedEvent.Set();
         }
     }
 }

@@ -31,7 +31,7 @@ namespace Shared.Service.Configurator
             {
                 // Try to parse a provider from the the controller url.
                 var urlConfig = UrlFormatter.ParseUrlConfig(cleanedUrl);
-                configControllerProvider = urlConfig.IdentityProviderName;
+                configControllerProvider = urlConfig?.IdentityProviderName;
             }
 
             // Take the current provider, or overwrite if set in configuration or provided in controller url.

@@ -14,7 +14,7 @@ namespace Shared.Tests.Http
         {
             var reader = new HttpResponseReader();
 
-            Assert.Null(reader.FeedData(Bytes("HTTP/1.1 200 OK\r\nContent-Length: 14\r\n")));
+            Assert.Null(reader.FeedData(Bytes("HTTP/1.1 200 OK\r\nContent-Length: 13\r\n")));
             Assert.Null(reader.FeedData(Bytes("\r\n{\"name\":\"")));
             var response = reader.FeedData(Bytes("ü\"}"));
 

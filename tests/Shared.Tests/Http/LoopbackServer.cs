@@ -79,12 +79,11 @@ namespace Shared.Tests.Http
         private int _connections;
 
         public LoopbackServer(X509Certificate2 certificate, Func<HttpRequest, object, HttpResponse> handler,
-            bool closeAfterResponse = false, bool requireClientCertificate = false)
+            bool closeAfterResponse = false)
         {
             _certificate = certificate;
             _handler = handler;
             _closeAfterResponse = closeAfterResponse;
-            RequireClientCertificate = requireClientCertificate;
             _executor = new JsonRestServerExecutor(this);
             _listener.Start();
             Task.Run(AcceptLoop);
@@ -92,13 +91,9 @@ namespace Shared.Tests.Http
 
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 
-        public bool RequireClientCertificate { get; }
-
         public int Connections => _connections;
 
         public HttpRequest LastRequest { get; private set; }
-
-        public X509Certificate2 LastClientCertificate { get; private set; }
 
         public static HttpResponse Respond(int code, string reason, string body)
         {
@@ -148,8 +143,7 @@ namespace Shared.Tests.Http
                 if (_certificate != null)
                 {
                     var ssl = new SslStream(stream, false, (s, c, ch, e) => true);
-                    ssl.AuthenticateAsServer(_certificate, RequireClientCertificate, false);
-                    LastClientCertificate = ssl.RemoteCertificate as X509Certificate2;
+                    ssl.AuthenticateAsServer(_certificate, false, false);
                     stream = ssl;
                 }
 

@@ -3,6 +3,7 @@ using Shared.Client.App;
 using Shared.Client.Logic.Components.Ui;
 using Shared.Client.Logic.Components.Ui.ProviderActions;
 using Shared.Client.Logic.Components.Ui.Types;
+using Shared.Client.Logic.Components.UserApproval;
 using Xunit;
 
 namespace Shared.Tests.Ui
@@ -112,6 +113,25 @@ namespace Shared.Tests.Ui
 
             Assert.Equal(new[] { "logout True", "settings True", "mime u", "locale de", "ready True" }, seen);
             Assert.True(center.AppSettings.AutoStart);
+        }
+
+        [Fact]
+        public void ApprovalIsAskedOnEachConnectUntilGiven()
+        {
+            var center = new ActionCenter(ClientType.Headless);
+            new UserApprovalLogic(center, false).ShowUserApprovalIfNeeded();
+            Assert.Empty(center.GetPendingConsumerActions());
+
+            var logic = new UserApprovalLogic(center, true);
+            logic.ShowUserApprovalIfNeeded();
+            var action = Assert.IsType<UserApprovalAction>(Assert.Single(center.GetPendingConsumerActions()));
+            action.Cancel();
+            Assert.Empty(center.GetPendingConsumerActions());
+
+            logic.ShowUserApprovalIfNeeded();
+            action.Approve();
+            logic.ShowUserApprovalIfNeeded();
+            Assert.Empty(center.GetPendingConsumerActions());
         }
     }
 }

@@ -46,7 +46,7 @@ namespace Shared.Client.App.Configuration
         public Uri ControllerUrl
         {
             get => Read(data => data.ControllerUrl == null ? null : new Uri(data.ControllerUrl));
-            set => Change(data => data.ControllerUrl = value?.ToString());
+            set => Change(data => data.ControllerUrl = value?.OriginalString);
         }
 
         public string PreferredProvider => Read(data => data.PreferredProvider);

@@ -18,6 +18,7 @@ namespace Shared.Client.Logic.Components.Ui
         private readonly object _lock = new object();
         private readonly List<IAction> _pendingActions = new List<IAction>();
 
+        private List<Site> _sites = new List<Site>();
         private string _displayName;
         private string _statusMessage;
         private ConnectionStatus _connectionStatus;
@@ -38,6 +39,7 @@ namespace Shared.Client.Logic.Components.Ui
         public event Action<ConnectionStatus> OnConnectionStatus;
         public event Action<string> OnStatusMessageUpdated;
         public event Action<string> OnDisplayNameUpdated;
+        public event Action<List<Site>> OnSitesUpdated;
         public event Action OnPendingUpdateChanged;
 
         public ActionCenter(ClientType clientType)
@@ -61,6 +63,16 @@ namespace Shared.Client.Logic.Components.Ui
         public bool DeviceRingfence { get; set; }
 
         public List<RingfenceRuleContract> RingfenceRules { get; set; }
+
+        public List<Site> Sites
+        {
+            get => _sites;
+            set
+            {
+                _sites = value;
+                Notify(OnSitesUpdated, value);
+            }
+        }
 
         public string DisplayName
         {
@@ -110,6 +122,7 @@ namespace Shared.Client.Logic.Components.Ui
                 _pendingActions.Clear();
             }
 
+            _sites = new List<Site>();
             _statusMessage = null;
         }
 
@@ -117,6 +130,7 @@ namespace Shared.Client.Logic.Components.Ui
         {
             OnConnectionStatus?.Invoke(_connectionStatus);
             OnDisplayNameUpdated?.Invoke(_displayName);
+            OnSitesUpdated?.Invoke(_sites);
             OnStatusMessageUpdated?.Invoke(_statusMessage);
             OnPendingUpdateChanged?.Invoke();
             OnPendingConsumerActionsUpdated?.Invoke();

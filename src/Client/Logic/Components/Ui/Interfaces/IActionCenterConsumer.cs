@@ -16,7 +16,10 @@ namespace Shared.Client.Logic.Components.Ui.Interfaces
         event Action<ConnectionStatus> OnConnectionStatus;
         event Action<string> OnStatusMessageUpdated;
         event Action<string> OnDisplayNameUpdated;
+        event Action<List<Site>> OnSitesUpdated;
         event Action OnPendingUpdateChanged;
+
+        List<Site> Sites { get; }
 
         AppSettings AppSettings { get; }
 

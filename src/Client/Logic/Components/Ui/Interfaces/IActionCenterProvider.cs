@@ -45,6 +45,8 @@ namespace Shared.Client.Logic.Components.Ui.Interfaces
 
         List<RingfenceRuleContract> RingfenceRules { set; }
 
+        List<Site> Sites { set; }
+
         ConnectionStatus ConnectionStatus { set; }
 
         bool HasPendingVersionUpdate { set; }

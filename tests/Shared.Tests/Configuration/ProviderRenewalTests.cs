@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using Shared.Client.App;
+using Shared.Client.Factories;
+using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.IdentityProviders;
+using Shared.Client.Logic.IdentityProviders.Handler;
+using Shared.Client.Tokens;
+using Shared.Service;
+using Xunit;
+
+namespace Shared.Tests.Configuration
+{
+    public class ProviderRenewalTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "h6-renewal-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(_folder))
+            {
+                Directory.Delete(_folder, true);
+            }
+        }
+
+        [Fact]
+        public void ServiceAnswersTheRenewalPromptFromTheConfiguredCredentials()
+        {
+            var configuratorManager = new SettingsFolderFactory(_folder).CreateConfiguratorManager(null);
+            configuratorManager.StoreCredentials(new Credentials("ann", "new-secret"));
+            var actionCenter = new ActionCenter(ClientType.Service);
+            using (new ServiceUiHandler(actionCenter, configuratorManager))
+            {
+                var provider = (CredentialProvider)IdentityProvider.CreateDefaultProviderFromType("local", "Local", true, "credentials", null);
+                provider.Credentials = new Credentials("ann", "old-secret");
+                var handler = new ProviderHandlerFactory().CreateProviderHandler(actionCenter, provider);
+                var completed = false;
+
+                handler.RenewToken(60, () => completed = true, true);
+
+                Assert.True(completed);
+                Assert.Equal("new-secret", ((CredentialProvider)handler.Provider).Credentials.Password);
+                Assert.Equal("old-secret", provider.Credentials.Password);
+                Assert.Empty(actionCenter.GetPendingConsumerActions());
+
+                provider.CopySettings(handler.Provider);
+                Assert.Equal("new-secret", provider.Credentials.Password);
+            }
+        }
+    }
+}
