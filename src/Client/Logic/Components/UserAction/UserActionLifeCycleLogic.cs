@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Shared.Base.Types;
 using Shared.Client.Logic.Components.ClientApps.Interfaces;
 using Shared.Client.Logic.Components.Controller.Types;
 using Shared.Client.Logic.Components.Ui.Interfaces;
