@@ -7,6 +7,17 @@ using Shared.Debug;
 namespace Shared.Proxy
 {
     /// <summary>
+    /// Reads and writes the operating system's proxy settings. Get must return a config whose
+    /// AutoConfigUrl is not null.
+    /// </summary>
+    public interface IProxyAutoConfig
+    {
+        OsProxyConfig GetOsProxyConfig();
+
+        void SetOsProxyConfig(OsProxyConfig config);
+    }
+
+    /// <summary>
     /// Proxy settings read from the system, and the PAC script derived from them.
     /// </summary>
     public class OsProxyConfig

@@ -15,6 +15,7 @@ namespace Shared.Client.Resources
         public static string InternalError => I18NHelper.Localize(nameof(InternalError));
         public static string InvalidCertificateError => I18NHelper.Localize(nameof(InvalidCertificateError));
         public static string InvalidControllerUrl => I18NHelper.Localize(nameof(InvalidControllerUrl));
+        public static string InvalidDisplayName => I18NHelper.Localize(nameof(InvalidDisplayName));
         public static string InvalidIdentityProvider => I18NHelper.Localize(nameof(InvalidIdentityProvider));
         public static string InvalidOtp => I18NHelper.Localize(nameof(InvalidOtp));
         public static string InvalidPassword => I18NHelper.Localize(nameof(InvalidPassword));

@@ -5,6 +5,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using Shared.Client.App.Connection;
 using Shared.Client.Logic.Components.Controller.Contracts;
 using Shared.Utility.Json;
 
@@ -38,13 +39,15 @@ namespace Shared.Client.Tokens
         /// </summary>
         public static AuthorizationData ParseAuthorizationData(AuthorizationResponseContract response)
         {
-            var tokens = (response.Sites ?? new List<SiteInfoContract>()).Select(ParseEntitlementToken).ToList();
+            var sites = response.Sites ?? new List<SiteInfoContract>();
+            var tokens = sites.Select(ParseEntitlementToken).ToList();
             return new AuthorizationData(
                 tokens,
                 response.RingfenceRules ?? new List<RingfenceRuleContract>(),
                 response.TamperProofing,
                 response.ClientUpdateUrl,
-                response.MessageOfTheDay);
+                response.MessageOfTheDay,
+                sites.Select(ParseUiInfo).ToList());
         }
 
         /// <summary>
@@ -80,6 +83,22 @@ namespace Shared.Client.Tokens
                 gateways);
             var entitlementInfo = new EntitlementInfo(payload.AllocatedIp?.V4, payload.AllocatedIp?.V6);
             return new EntitlementToken(site.EntitlementToken, payload.TokenId, siteInfo, entitlementInfo);
+        }
+
+        private static LiveEntitlementsInfo ParseUiInfo(SiteInfoContract site)
+        {
+            var entitlements = ParsePayload<EntitlementTokenContract>(site.EntitlementToken).Entitlements ?? new List<EntitlementContract>();
+            return new LiveEntitlementsInfo
+            {
+                SiteName = site.SiteName,
+                Entitlements = entitlements.Select(entitlement => new LiveEntitlementEntryContract
+                {
+                    DisplayName = entitlement.DisplayName,
+                    Actions = entitlement.Actions,
+                    Conditions = entitlement.Conditions,
+                    AppShortcut = entitlement.AppShortcut
+                }).ToList()
+            };
         }
 
         private static T ParsePayload<T>(string token)

@@ -89,8 +89,12 @@ namespace Shared.Client.App.Connection
             }
             catch (IOException)
             {
-                // The main slot claimed above is not released on this path, so later connections
-                // stay non-main until it is reset.
+                // Released so a later connection can still become main.
+                lock (_connections)
+                {
+                    if (mainConnection) _mainConnectionAvailable = true;
+                }
+
                 return null;
             }
 
@@ -105,8 +109,8 @@ namespace Shared.Client.App.Connection
             try
             {
                 // Blocks the calling thread until the ready handshake completes; a failed task
-                // surfaces as an AggregateException, not an IOException.
-                return communicator.CreateReadyTask().Result;
+                // rethrows its own IOException.
+                return communicator.CreateReadyTask().GetAwaiter().GetResult();
             }
             catch (System.Exception e)
             {
@@ -150,8 +154,13 @@ namespace Shared.Client.App.Connection
         private void TearDownLiveApp(ILiveApp liveApp)
         {
             _connections.Remove(liveApp);
-            // Non-main connections are only dropped from the list here, not disposed or shut down.
-            if (!liveApp.IsMainConnection) return;
+            // A non-main connection is disposed, so it stops hearing state changes, but never
+            // shuts the service down.
+            if (!liveApp.IsMainConnection)
+            {
+                liveApp.Dispose();
+                return;
+            }
 
             Log.Debug("Removing main connection");
             // Freed before shutdown so a reconnecting UI can become main again.

@@ -17,7 +17,7 @@ namespace Shared.Client.DeviceClaims.Implementations
             get
             {
                 var os = PlatformInformation.PrintOs();
-                var version = PlatformInformation.PrintOs();
+                var version = Environment.OSVersion.Version.ToString();
                 var arch = PlatformInformation.PrintArchitectureType();
                 // Reading DeviceInfo here builds a fresh object each time, each with a new random
                 // id.

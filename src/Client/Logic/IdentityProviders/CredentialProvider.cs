@@ -1,4 +1,13 @@
 using System;
+using Shared.Client.App.Interfaces;
+using Shared.Client.DeviceClaims.Interfaces;
+using Shared.Client.Logic.Components.Controller;
+using Shared.Client.Logic.Components.Controller.Contracts;
+using Shared.Client.Logic.Components.Login;
+using Shared.Client.Logic.Components.Login.Handler;
+using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.Components.Ui.Interfaces;
+using Shared.Client.Logic.IdentityProviders.Handler;
 using Shared.Client.Logic.IdentityProviders.Interfaces;
 using Shared.Client.Resources;
 using Shared.Client.Tokens;
@@ -68,6 +77,25 @@ namespace Shared.Client.Logic.IdentityProviders
         public override string CreateDistinguishedOnBoardingCookieKey()
         {
             return string.IsNullOrEmpty(Credentials.Username) ? null : $"{Name}-{Credentials.Username}";
+        }
+
+        public override LoginContract CreateAuthenticationContract(DeviceInfo deviceInfo)
+        {
+            return new LoginContract
+            {
+                ProviderName = Name,
+                Username = Credentials.Username,
+                Password = Credentials.Password,
+                DeviceId = deviceInfo.DeviceId,
+                Hostname = deviceInfo.MachineName,
+                Platform = deviceInfo.Platform
+            };
+        }
+
+        public override ILoginHandler CreateLoginHandler(ActionCenter actionCenter, ControllerLoginApi controllerLoginApi,
+            ProviderHandlerFactory providerHandlerFactory, ISettingsManager settingsManager, ISecureStorage secureStorage, LoginData loginData)
+        {
+            return new CredentialsLoginHandler(actionCenter, controllerLoginApi, settingsManager, loginData, this);
         }
     }
 }

@@ -1,4 +1,13 @@
 using System;
+using Shared.Client.App.Interfaces;
+using Shared.Client.DeviceClaims.Interfaces;
+using Shared.Client.Logic.Components.Controller;
+using Shared.Client.Logic.Components.Controller.Contracts;
+using Shared.Client.Logic.Components.Login;
+using Shared.Client.Logic.Components.Login.Handler;
+using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.Components.Ui.Interfaces;
+using Shared.Client.Logic.IdentityProviders.Handler;
 
 namespace Shared.Client.Logic.IdentityProviders
 {
@@ -66,6 +75,18 @@ namespace Shared.Client.Logic.IdentityProviders
         /// means no cookie is kept.
         /// </summary>
         public abstract string CreateDistinguishedOnBoardingCookieKey();
+
+        /// <summary>
+        /// The sign-in request for this provider from this device; a kind that signs with a
+        /// certificate may throw CryptographicException.
+        /// </summary>
+        public abstract LoginContract CreateAuthenticationContract(DeviceInfo deviceInfo);
+
+        /// <summary>
+        /// The wizard step that signs in with this provider.
+        /// </summary>
+        public abstract ILoginHandler CreateLoginHandler(ActionCenter actionCenter, ControllerLoginApi controllerLoginApi,
+            ProviderHandlerFactory providerHandlerFactory, ISettingsManager settingsManager, ISecureStorage secureStorage, LoginData loginData);
 
         /// <summary>
         /// Null for a type no kind here supports.

@@ -57,13 +57,12 @@ namespace Shared.Client.Logic.Components.AutoUpdate
         {
             if (_downloading)
             {
-                Log.Warn("New url is queued while download in progress.");
+                Log.Warn("New url is ignored while a download is in progress.");
                 return;
             }
-            _downloading = true;
 
             var downloadDestinationPath = _downloadDestinationPath;
-            var destinationDir = Directory.GetParent(downloadDestinationPath);
+            var destinationDir = new DirectoryInfo(downloadDestinationPath);
             if (!destinationDir.Exists)
             {
                 destinationDir.Create();
@@ -74,6 +73,7 @@ namespace Shared.Client.Logic.Components.AutoUpdate
             string fileName = uri.LocalPath;
             downloadDestinationPath = Path.Combine(downloadDestinationPath, Path.GetFileName(fileName));
             Log.Info($"Starting downloading package to '{downloadDestinationPath}' from '{url}'.");
+            _downloading = true;
             DownloadFile(url, downloadDestinationPath);
         }
 

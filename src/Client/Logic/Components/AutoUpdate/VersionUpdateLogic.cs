@@ -102,7 +102,7 @@ namespace Shared.Client.Logic.Components.AutoUpdate
 
         private void HandleOnDownloadErrored(System.Exception exception)
         {
-            Log.Error($"Client update download error: ${_downloadUrl} , ${exception}");
+            Log.Error($"Client update download error: {_downloadUrl} , {exception}");
         }
 
         private void ClearAction()
@@ -136,10 +136,16 @@ namespace Shared.Client.Logic.Components.AutoUpdate
 
         public void ConfirmVersionUpdate()
         {
+            if (_action == null)
+            {
+                Log.Warn("No downloaded update to confirm in this process.");
+                return;
+            }
 
             _action.UpdateState = "confirmed";
             RequestNewInput(_action);
 
+            _countDownInstallTimer?.Stop();
             _countDownInstallTimer = new Timer
             {
                 Interval = 2000,

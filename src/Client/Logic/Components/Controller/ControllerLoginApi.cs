@@ -560,7 +560,7 @@ namespace Shared.Client.Logic.Components.Controller
         /// includeDeviceId is set. It returns null when the provider gives no identifier, which
         /// means no cookie is stored or looked up.
         /// </summary>
-        public static string DistinguishedOnBoardingCookieKey(string caCertificate, IdentityProvider provider, DeviceInfo deviceInfo, bool includeDeviceId)
+        public static string DistinguishedOnBoardingCookieKey(string caCertificate, IdentityProvider provider, DeviceInfo deviceInfo, bool includeDeviceId = true)
         {
             var identifier = provider.CreateDistinguishedOnBoardingCookieKey();
             if (string.IsNullOrEmpty(identifier))

@@ -180,7 +180,16 @@ namespace Shared.Client.Logic.Components.Gateway
 
             try
             {
-                _controlChannelReconnectTimeout.ActivateTimeout(currentTime, Timeout.Behavior.Normal);
+                // A poll for a pending answer keeps the arming of the attempt that sent the request,
+                // so a refused answer waits for that attempt's backoff and the next one grows.
+                if (_loginRequestHandler != null || _updateTokensRequestHandler != null)
+                {
+                    _controlChannelReconnectTimeout.TimeoutBehavior = Timeout.Behavior.Normal;
+                }
+                else
+                {
+                    _controlChannelReconnectTimeout.ActivateTimeout(currentTime, Timeout.Behavior.Normal);
+                }
                 var res = ProcessInternal();
                 if (res != ProcessResult.Failed)
                 {

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Shared.Client.App;
+using Shared.Client.App.Connection;
+using Shared.Client.App.Connection.LiveApps.Legacy.Contracts;
 using Shared.Client.Logic.Components.Controller.Contracts;
 using Shared.Client.Logic.Components.Ui.Interfaces;
 using Shared.Client.Logic.Components.Ui.Types;
@@ -23,6 +25,8 @@ namespace Shared.Client.Logic.Components.Ui
         private string _statusMessage;
         private ConnectionStatus _connectionStatus;
         private bool _hasPendingVersionUpdate;
+        private List<LiveEntitlementsInfo> _entitlementTokens;
+        private LiveTunServiceContract _tunServiceSettings;
 
         public event Action OnShutdown;
         public event LogoutDelegate OnLogout;
@@ -34,6 +38,8 @@ namespace Shared.Client.Logic.Components.Ui
         public event Action OnReinitializeConnections;
         public event Action OnConfirmVersionUpdateInvoked;
         public event Action OnCleanUpState;
+        public event Action<string> OnAppTriggered;
+        public event Action OnAppCanceled;
 
         public event Action OnPendingConsumerActionsUpdated;
         public event Action<ConnectionStatus> OnConnectionStatus;
@@ -41,6 +47,8 @@ namespace Shared.Client.Logic.Components.Ui
         public event Action<string> OnDisplayNameUpdated;
         public event Action<List<Site>> OnSitesUpdated;
         public event Action OnPendingUpdateChanged;
+        public event Action<List<LiveEntitlementsInfo>> OnEntitlementTokenUpdated;
+        public event Action<LiveTunServiceContract> OnTunDriverSettingsChanged;
 
         public ActionCenter(ClientType clientType)
         {
@@ -101,6 +109,26 @@ namespace Shared.Client.Logic.Components.Ui
             {
                 _connectionStatus = value;
                 Notify(OnConnectionStatus, value);
+            }
+        }
+
+        public List<LiveEntitlementsInfo> EntitlementTokens
+        {
+            get => _entitlementTokens;
+            set
+            {
+                _entitlementTokens = value;
+                Notify(OnEntitlementTokenUpdated, value);
+            }
+        }
+
+        public LiveTunServiceContract TunServiceSettings
+        {
+            get => _tunServiceSettings;
+            set
+            {
+                _tunServiceSettings = value;
+                Notify(OnTunDriverSettingsChanged, value);
             }
         }
 
@@ -219,6 +247,16 @@ namespace Shared.Client.Logic.Components.Ui
         public void ReinitializeConnections()
         {
             OnReinitializeConnections?.Invoke();
+        }
+
+        public void TriggerApp(string appId)
+        {
+            OnAppTriggered?.Invoke(appId);
+        }
+
+        public void CancelApp()
+        {
+            OnAppCanceled?.Invoke();
         }
 
         private void Notify(Action handler)

@@ -226,7 +226,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower
 
         public object respondRenewSaml(string id)
         {
-            Log.Debug($"RespondRenewCredentials with id:{id}");
+            Log.Debug($"RespondRenewSaml with id:{id}");
             return _incomingContractLogic.ContractResponse<RespondGenericContract>(new RespondRenewSamlContractLogic(new RespondGenericContract{Id = id}));
         }
 
@@ -265,7 +265,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower
 
         public object respondEnterPasswordSaml(string id)
         {
-            Log.Debug($"respondEnterPassword with id:{id}");
+            Log.Debug($"respondEnterPasswordSaml with id:{id}");
             return _incomingContractLogic.ContractResponse<RespondGenericContract>(new RespondEnterPasswordSamlContractLogic(new RespondGenericContract{Id = id}));
         }
 
@@ -283,7 +283,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower
 
         public object appCanceled(string id)
         {
-            Log.Debug($"respondMotd with id: {id}");
+            Log.Debug($"appCanceled with id: {id}");
             return _incomingContractLogic.ContractResponse<AppCanceledContract>(new AppCanceledContractLogic(new AppCanceledContract()));
         }
 

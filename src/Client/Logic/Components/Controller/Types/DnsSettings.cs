@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Shared.Utility.Json;
 
 namespace Shared.Client.Logic.Components.Controller.Types
@@ -21,6 +22,26 @@ namespace Shared.Client.Logic.Components.Controller.Types
             DnsServers = servers;
             DnsSearchDomains = searchDomains;
             BlockLocalDnsRequests = blockLocalDnsRequests;
+        }
+
+        /// <summary>
+        /// Equal when the lists hold the same entries in the same order, so that a repeated answer
+        /// counts as no change.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            return obj is DnsSettings other && BlockLocalDnsRequests == other.BlockLocalDnsRequests &&
+                   SameEntries(DnsServers, other.DnsServers) && SameEntries(DnsSearchDomains, other.DnsSearchDomains);
+        }
+
+        public override int GetHashCode()
+        {
+            return BlockLocalDnsRequests.GetHashCode();
+        }
+
+        private static bool SameEntries(List<string> first, List<string> second)
+        {
+            return first == null ? second == null : second != null && first.SequenceEqual(second);
         }
     }
 }

@@ -8,6 +8,7 @@ using Shared.Client.Logic.Components.Ui.Types;
 using Shared.Client.Logic.Exceptions;
 using Shared.Client.Logic.IdentityProviders;
 using Shared.Client.Logic.IdentityProviders.Interfaces;
+using Shared.Client.Resources;
 using Shared.Debug;
 using Shared.Openssl.Exceptions;
 using ClientExtensions = Shared.Extensions.ClientExtensions;

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Shared.Client.App;
+using Shared.Client.App.Connection;
+using Shared.Client.App.Connection.LiveApps.Legacy.Contracts;
 using Shared.Client.Logic.Components.Controller.Contracts;
 using Shared.Client.Logic.Components.Ui.Types;
 
@@ -18,6 +20,8 @@ namespace Shared.Client.Logic.Components.Ui.Interfaces
         event Action<string> OnDisplayNameUpdated;
         event Action<List<Site>> OnSitesUpdated;
         event Action OnPendingUpdateChanged;
+        event Action<List<LiveEntitlementsInfo>> OnEntitlementTokenUpdated;
+        event Action<LiveTunServiceContract> OnTunDriverSettingsChanged;
 
         List<Site> Sites { get; }
 
@@ -32,6 +36,10 @@ namespace Shared.Client.Logic.Components.Ui.Interfaces
         string StatusMessage { get; }
 
         List<RingfenceRuleContract> RingfenceRules { get; }
+
+        List<LiveEntitlementsInfo> EntitlementTokens { get; }
+
+        LiveTunServiceContract TunServiceSettings { get; }
 
         bool HasPendingVersionUpdate { get; }
 
@@ -57,5 +65,12 @@ namespace Shared.Client.Logic.Components.Ui.Interfaces
         void WipeData();
 
         void ReinitializeConnections();
+
+        /// <summary>
+        /// The user picked the client app with this id; CancelApp abandons the pick.
+        /// </summary>
+        void TriggerApp(string appId);
+
+        void CancelApp();
     }
 }

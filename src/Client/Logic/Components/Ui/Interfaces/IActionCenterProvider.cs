@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Shared.Client.App;
+using Shared.Client.App.Connection;
+using Shared.Client.App.Connection.LiveApps.Legacy.Contracts;
 using Shared.Client.Logic.Components.Controller.Contracts;
 using Shared.Client.Logic.Components.Ui.Types;
 
@@ -23,6 +25,8 @@ namespace Shared.Client.Logic.Components.Ui.Interfaces
         event Action OnReinitializeConnections;
         event Action OnConfirmVersionUpdateInvoked;
         event Action OnCleanUpState;
+        event Action<string> OnAppTriggered;
+        event Action OnAppCanceled;
 
         AppSettings AppSettings { get; set; }
 
@@ -44,6 +48,10 @@ namespace Shared.Client.Logic.Components.Ui.Interfaces
         bool DeviceRingfence { set; }
 
         List<RingfenceRuleContract> RingfenceRules { set; }
+
+        List<LiveEntitlementsInfo> EntitlementTokens { get; set; }
+
+        LiveTunServiceContract TunServiceSettings { set; }
 
         List<Site> Sites { set; }
 

@@ -1,0 +1,20 @@
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.App.Connection.LiveApps.Empower.Types;
+
+namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
+{
+    /// <summary>
+    /// Answers the push prompt with this id, in the prompt's own contract form.
+    /// </summary>
+    public class RespondMfaPushContractLogic : ContractLogicBase<UserActionContract>
+    {
+        public RespondMfaPushContractLogic(UserActionContract contract) : base(contract)
+        {
+        }
+
+        public override void Execute(EmpowerActionCenter actionCenter)
+        {
+            actionCenter.Answer(Contract.Id, Contract);
+        }
+    }
+}

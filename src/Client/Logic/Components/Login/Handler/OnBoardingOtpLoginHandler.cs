@@ -1,0 +1,56 @@
+using Shared.Client.Logic.Components.Controller.Interfaces;
+using Shared.Client.Logic.Components.Login.ProviderActions;
+using Shared.Client.Logic.Components.Ui.Interfaces;
+using Shared.Client.Logic.IdentityProviders;
+using Shared.Debug;
+
+namespace Shared.Client.Logic.Components.Login.Handler
+{
+    /// <summary>
+    /// Asks for the one-time password that on-boards the device (authenticator app, RADIUS
+    /// challenge or a seed already enrolled). A cancel goes back to the step the on-boarding came
+    /// from.
+    /// </summary>
+    public class OnBoardingOtpLoginHandler : ConnectLoginHandler<OnBoardingOtpAction>
+    {
+        private readonly IdentityProvider _identityProvider;
+        private readonly LoginState _previousState;
+
+        public OnBoardingOtpLoginHandler(IActionCenterProvider actionCenter, IControllerLoginApi controllerLoginApi, LoginData loginData,
+            IdentityProvider identityProvider, LoginState previousState) : base(actionCenter, controllerLoginApi, loginData)
+        {
+            _identityProvider = identityProvider;
+            _previousState = previousState;
+        }
+
+        protected override void DefaultActionData(OnBoardingOtpAction action)
+        {
+            action.Otp = null;
+        }
+
+        protected override string AutoLoginText(OnBoardingOtpAction action)
+        {
+            return "";
+        }
+
+        protected override bool CanAutoLogin(bool allowAutoLogin)
+        {
+            return false;
+        }
+
+        protected override void RemoveErrorMessages(OnBoardingOtpAction action)
+        {
+        }
+
+        protected override void HandleInput(OnBoardingOtpAction action)
+        {
+            Log.Info($"Sending the on-boarding one-time password for '{_identityProvider.Name}'.");
+            Connect(action, () => SendOnBoardingOtp(action.Otp));
+        }
+
+        protected override void HandleCancel(OnBoardingOtpAction action)
+        {
+            Finish(_previousState);
+        }
+    }
+}

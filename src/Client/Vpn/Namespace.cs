@@ -1,0 +1,5 @@
+// The business logic imports this namespace but uses no type of it; the declaration keeps the
+// import valid.
+namespace Shared.Client.Vpn
+{
+}

@@ -1,0 +1,248 @@
+// Stand-in hosts (not the product's servers): the stand-in controller, the REST API that the
+// client calls (shared/gaps/controller.md §5), served over HTTPS on 127.0.0.1.
+using System;
+using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
+using Shared.Client.Logic.Components.Controller.Contracts;
+using Shared.Client.Logic.Components.Controller.Contracts.Error;
+using Shared.Client.Logic.IdentityProviders;
+using Shared.Client.Tokens.Contracts;
+using Shared.Utility.Json;
+using StandIn.Hosts.Contracts;
+
+namespace StandIn.Hosts
+{
+    /// <summary>
+    /// One password provider ("local") for one user, one site ("site") with one gateway. Tokens are
+    /// made from the request and live one hour; a claims token is accepted only if this
+    /// authority signed it and it has not expired. There is no next CA (404), no on-boarding, no
+    /// OTP, no device script and no API version other than the client's.
+    /// </summary>
+    internal class StandInController : IDisposable
+    {
+        public const string ProviderName = "local";
+        public const string SiteName = "site";
+        public const string SiteRoute = "10.200.0.0/16";
+
+        private static readonly TimeSpan TokenLifetime = TimeSpan.FromHours(1);
+
+        private readonly StandInAuthority _authority;
+        private readonly string _username;
+        private readonly string _password;
+        private readonly Func<int> _gatewayPort;
+        private readonly RestServer _server;
+        private readonly string _siteId = Guid.NewGuid().ToString();
+        private int _allocated;
+
+        public StandInController(StandInAuthority authority, string username, string password, int port, Func<int> gatewayPort)
+        {
+            _authority = authority;
+            _username = username;
+            _password = password;
+            _gatewayPort = gatewayPort;
+            _server = new RestServer("Controller", port, authority.ServerCertificate, Handle);
+        }
+
+        public Guid ProviderId { get; } = Guid.NewGuid();
+
+        public int Port => _server.Port;
+
+        public void Start()
+        {
+            _server.Start();
+        }
+
+        public void Dispose()
+        {
+            _server.Dispose();
+        }
+
+        private (int Status, object Body) Handle(RestRequest request)
+        {
+            switch (request.Method + " " + request.Path)
+            {
+                case "GET /certificate-authority/ca/":
+                    return (200, new CertificateContract { Certificate = _authority.CaCertificatePem });
+                case "GET /certificate-authority/ca/next":
+                    return Error(404, "There is no next CA.");
+                case "GET /identity-providers/":
+                    return (200, new ProviderListContract { Data = new List<ProviderNameObject> { Provider() } });
+                case "GET /identity-providers/" + ProviderName:
+                    return (200, Provider());
+                case "POST /authentication/":
+                    return Authenticate(request);
+                case "GET /authentication/refresh-token":
+                    return Refresh(request);
+                case "POST /authentication/enter-password":
+                    return EnterPassword(request);
+                case "GET /authorization/":
+                    return Authorize(request);
+                case "POST /certificate-authority/csr/client/":
+                    return SignCertificate(request);
+            }
+
+            if (request.Method == "GET" && request.Path.StartsWith("/identity-providers/by-id/", StringComparison.Ordinal) &&
+                Guid.TryParse(request.Path.Substring("/identity-providers/by-id/".Length), out var id) && id == ProviderId)
+            {
+                return (200, Provider());
+            }
+
+            return Error(404, $"There is no {request.Method} {request.Path}.");
+        }
+
+        private ProviderNameObject Provider()
+        {
+            return new ProviderNameObject { Name = ProviderName, DisplayName = "Local", Default = true, Type = CredentialProvider.ProviderType };
+        }
+
+        private (int Status, object Body) Authenticate(RestRequest request)
+        {
+            var login = Read<LoginContract>(request);
+            if (login == null || login.ProviderName != ProviderName || login.Username != _username || login.Password != _password)
+            {
+                return Error(401, "Invalid username or password.");
+            }
+
+            var name = new X500DistinguishedNameBuilder();
+            name.AddCommonName(login.Username);
+            return NewClaimsToken(name.Build().Name, login.Username);
+        }
+
+        private (int Status, object Body) Refresh(RestRequest request)
+        {
+            var claims = ClaimsOf(request);
+            return claims == null ? Error(401, "No valid claims token.") : NewClaimsToken(claims.DistinguishedName, Username(claims));
+        }
+
+        private (int Status, object Body) EnterPassword(RestRequest request)
+        {
+            var claims = ClaimsOf(request);
+            if (claims == null)
+            {
+                return Error(401, "No valid claims token.");
+            }
+
+            return Read<EnterPasswordContract>(request)?.Password == _password
+                ? NewClaimsToken(claims.DistinguishedName, Username(claims))
+                : Error(401, "Invalid password.");
+        }
+
+        private (int Status, object Body) Authorize(RestRequest request)
+        {
+            var claims = ClaimsOf(request);
+            if (claims == null)
+            {
+                return Error(401, "No valid claims token.");
+            }
+
+            var now = DateTime.UtcNow;
+            var host = 2 + Interlocked.Increment(ref _allocated) % 65000;
+            var entitlement = new EntitlementTokenContract
+            {
+                TokenId = Guid.NewGuid().ToString(),
+                Issued = StandInAuthority.FormatTime(now),
+                Expires = StandInAuthority.FormatTime(now + TokenLifetime),
+                ClaimsTokenId = claims.TokenId,
+                AllocatedIp = new AllocatedIpContract { V4 = $"10.100.{host / 256}.{host % 256}" },
+                GatewayIds = new List<string> { StandInGateway.Name },
+                Entitlements = new List<EntitlementContract>()
+            };
+            var gatewayUrl = $"https://localhost:{_gatewayPort()}";
+            var site = new SiteInfoContract
+            {
+                TokenVersion = 1,
+                ApiVersion = 1,
+                SiteId = _siteId,
+                SiteName = SiteName,
+                VpnProtocol = "tls",
+                Gateways = new List<GatewayContract>
+                {
+                    new GatewayContract { Name = StandInGateway.Name, VpndUrl = gatewayUrl, ControlChannelUrl = gatewayUrl, Weight = 1 }
+                },
+                Routing = new RoutingContract { Routes = new List<string> { SiteRoute }, ExcludedRoutes = new List<string>() },
+                EntitlementToken = _authority.CreateToken(entitlement)
+            };
+            return (200, new AuthorizationResponseContract { Sites = new List<SiteInfoContract> { site } });
+        }
+
+        private (int Status, object Body) SignCertificate(RestRequest request)
+        {
+            var claims = ClaimsOf(request);
+            if (claims == null)
+            {
+                return Error(401, "No valid claims token.");
+            }
+
+            try
+            {
+                var certificate = _authority.SignClientCertificate(Read<PublicKeyContract>(request)?.PublicKey, claims.DistinguishedName);
+                return (200, new CertificateContract { Certificate = certificate });
+            }
+            catch (Exception e) when (e is ArgumentException || e is CryptographicException)
+            {
+                return Error(400, $"No certificate: {e.Message}");
+            }
+        }
+
+        private (int Status, object Body) NewClaimsToken(string distinguishedName, string username)
+        {
+            var claims = new ClaimsTokenContract
+            {
+                TokenId = Guid.NewGuid().ToString(),
+                DistinguishedName = distinguishedName,
+                Expires = StandInAuthority.FormatTime(DateTime.UtcNow + TokenLifetime),
+                // Only the username is known, so it stands for the first name too.
+                PlainClaims = new Dictionary<string, object> { { "username", username }, { "firstName", username }, { "lastName", string.Empty } }
+            };
+            return (200, new AuthenticationReplyContract { ClaimsToken = _authority.CreateToken(claims) });
+        }
+
+        /// <summary>
+        /// The claims token of "Authorization: Bearer base64(JSON tokens)" when this authority
+        /// signed it and it has not expired; null otherwise.
+        /// </summary>
+        private ClaimsTokenContract ClaimsOf(RestRequest request)
+        {
+            if (!request.Headers.TryGetValue("Authorization", out var value) || !value.StartsWith("Bearer ", StringComparison.Ordinal))
+            {
+                return null;
+            }
+
+            try
+            {
+                var tokens = Serializer.ToObject<AuthTokenContract>(Encoding.UTF8.GetString(Convert.FromBase64String(value.Substring("Bearer ".Length))));
+                var claims = _authority.ReadToken<ClaimsTokenContract>(tokens?.ClaimsToken);
+                return claims == null || StandInAuthority.HasPassed(claims.Expires) ? null : claims;
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
+        }
+
+        private static string Username(ClaimsTokenContract claims)
+        {
+            return claims.PlainClaims != null && claims.PlainClaims.TryGetValue("username", out var username) ? username?.ToString() : null;
+        }
+
+        private static T Read<T>(RestRequest request) where T : class
+        {
+            try
+            {
+                return Serializer.ToObject<T>(request.Body);
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
+        }
+
+        private static (int Status, object Body) Error(int status, string message)
+        {
+            return (status, new RestErrorContract { Message = message });
+        }
+    }
+}

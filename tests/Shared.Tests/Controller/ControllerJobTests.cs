@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+using Shared.Base.Types;
+using Shared.Client.App;
+using Shared.Client.App.Configuration;
+using Shared.Client.Logic.Components.Controller;
+using Shared.Client.Logic.Components.Controller.Types;
+using Shared.Client.Logic.Components.Login;
+using Shared.Client.Logic.Components.Login.Handler;
+using Shared.Client.Logic.Components.Login.Handler.Factory;
+using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.IdentityProviders.Handler;
+using Shared.Client.Tokens;
+using Shared.FIDO2;
+using Shared.Service;
+using Shared.Tests.Http;
+using StandIn.Hosts;
+using Xunit;
+
+namespace Shared.Tests.Controller
+{
+    /// <summary>
+    /// The controller jobs: the first sign-in through the wizard steps as the service answers
+    /// them, token renewal, and on-boarding with a second factor.
+    /// </summary>
+    public class ControllerJobTests
+    {
+        [Fact]
+        public void TheSignedInLogicRefreshesAndRenewsTokens()
+        {
+            using var hosts = new StandInHosts("user", "secret");
+            hosts.Start();
+            using var client = new ControllerClient();
+            var loginData = ControllerClient.LoginData("user", "secret");
+            Bounded.Run(() =>
+            {
+                client.LoginApi.SetNewController(new ControllerUrl(hosts.ControllerUrl), out var newCa);
+                Assert.Equal(hosts.CaCertificate.Trim(), newCa.Trim());
+                client.LoginApi.Login(loginData, new AuthenticationDisplayMessages("denied"));
+                return true;
+            });
+            var dnsChanges = 0;
+            client.Api.OnDnsSettingsChanged += () => dnsChanges++;
+            var logic = new ControllerLogic(true, new ControllerUrl(hosts.ControllerUrl), loginData.IdentityProvider, client.Api,
+                loginData.DeviceInfo, new ActionCenter(ClientType.Service), new ProviderHandlerFactory(), client.Tokens, client.Certificates);
+
+            void Pass() => Bounded.Run(() =>
+            {
+                logic.Process(Time.GetTimeInSecondsSinceStart());
+                return true;
+            });
+
+            var first = client.Tokens.ClaimsToken.Info.TokenId;
+            client.Tokens.ClaimsTokenValidity = TokenValidity.NeedsRefresh;
+            Pass();
+            var refreshed = client.Tokens.ClaimsToken.Info.TokenId;
+            Assert.NotEqual(first, refreshed);
+            Assert.Equal(LogicStatus.Idle, logic.Status);
+
+            // An expired claims token is fetched again with the password, and new entitlements
+            // follow in the same pass; the unchanged DNS answer is no change.
+            var authorization = client.Tokens.AuthorizationData;
+            client.Tokens.ClaimsTokenValidity = TokenValidity.Expired;
+            Pass();
+            Assert.NotEqual(refreshed, client.Tokens.ClaimsToken.Info.TokenId);
+            Assert.NotSame(authorization, client.Tokens.AuthorizationData);
+            Assert.Equal(TokenValidity.Valid, client.Tokens.ClaimsTokenValidity);
+            Assert.Equal(0, dnsChanges);
+        }
+
+        [Fact]
+        public void TheServiceAnswersEachWizardStepUntilSignedIn()
+        {
+            using var hosts = new StandInHosts("user", "secret");
+            hosts.Start();
+            using var client = new ControllerClient();
+            var settings = new SettingsManager(client.Folder, client.Storage, true);
+            var configuration = new ConfiguratorManager(client.Folder, client.Storage, null)
+            {
+                ServiceControllerUrl = hosts.ControllerUrl.ToString(),
+                ServiceProvider = "local"
+            };
+            using var ca = X509Certificate2.CreateFromPem(hosts.CaCertificate);
+            configuration.StoreCredentials(new Credentials("user", "secret"));
+            configuration.StoreCaCert("localhost", Convert.ToBase64String(ca.RawData));
+            configuration.ReloadConfiguration();
+            var center = new ActionCenter(ClientType.Service) { AppSettings = new AppSettings { Profile = ClientProfile.CreateFromDefault(settings) } };
+            using var service = new ServiceUiHandler(center, configuration);
+            var factory = new LoginHandlerFactory(new ProviderHandlerFactory(), settings, client.Storage, center, client.LoginApi,
+                new SoftwareFido2Authenticator());
+            var loginData = new LoginData(ControllerClient.LoginData(null, null).DeviceInfo);
+
+            var steps = Bounded.Run(() => Drive(factory, loginData, LoginState.DisplayName));
+
+            Assert.Equal(new[] { LoginState.DisplayName, LoginState.ControllerUrl, LoginState.IdentityProvider, LoginState.SelectedProvider }, steps);
+            Assert.Equal("HeadlessUser", settings.DisplayName);
+            Assert.Equal(hosts.ControllerUrl, settings.ControllerUrl);
+            Assert.Equal("CN=user", client.Tokens.ClaimsToken.Info.DistinguishedName);
+            Assert.Equal("site", Assert.Single(client.Tokens.AuthorizationData.Tokens).SiteInfo.Name);
+            Assert.NotNull(client.Claims.UntrustedClaimsToken);
+            using var certificate = X509CertificateLoader.LoadPkcs12(Convert.FromBase64String(client.Certificates.VpnCertificate), null);
+            Assert.Equal(ca.Subject, certificate.Issuer);
+            Assert.True(certificate.HasPrivateKey);
+        }
+
+        [Fact]
+        public void ASecondFactorAskedForAtOnBoardingIsAnsweredByTheFido2Authenticator()
+        {
+            var ca = new TestCa("On-boarding CA");
+            string otpBody = null;
+            var claims = ControllerClient.Jwt("{\"tokenId\":\"t1\",\"distinguishedName\":\"CN=user\"}");
+            var site = $"{{\"id\":\"s1\",\"name\":\"site\",\"vpnProtocol\":\"tls\",\"entitlementToken\":\"{ControllerClient.Jwt("{}")}\"}}";
+            using var server = new LoopbackServer(null, (request, contract) =>
+            {
+                switch (request.Uri.ToString())
+                {
+                    case "/certificate-authority/ca/":
+                        return ControllerErrorTests.Ca(ca);
+                    case "/authentication/":
+                        return ControllerErrorTests.Reply(412, "{\"otpRequired\":true,\"otpMessage\":\"Register your key\"}");
+                    case "/authentication/on-boarding/otp/initialize/":
+                        return ControllerErrorTests.Reply(200, "{\"type\":\"Fido2\",\"challenge\":\"abc\",\"registrationFlow\":true}");
+                    case "/authentication/on-boarding/otp/":
+                        otpBody = request.Body;
+                        return ControllerErrorTests.Reply(200, $"{{\"claimsToken\":\"{claims}\",\"onDemandClaims\":[],\"customScriptChecksums\":[],\"onBoardingCookie\":\"cookie\"}}");
+                    default:
+                        return ControllerErrorTests.Reply(200, $"{{\"sites\":[{site}]}}");
+                }
+            });
+            using var client = new ControllerClient();
+            var factory = new LoginHandlerFactory(new ProviderHandlerFactory(), new SettingsManager(client.Folder, client.Storage, true), client.Storage,
+                new ActionCenter(ClientType.Service), client.LoginApi, new SoftwareFido2Authenticator());
+            var loginData = ControllerClient.LoginData("user", "secret");
+            loginData.ControllerUrl = new ControllerUrl(new Uri($"http://127.0.0.1:{server.Port}/"));
+
+            // Remembered credentials sign in without a prompt; the authenticator answers without one.
+            var steps = Bounded.Run(() =>
+            {
+                client.LoginApi.SetNewController(loginData.ControllerUrl, out _);
+                return Drive(factory, loginData, LoginState.SelectedProvider, true);
+            });
+
+            Assert.Equal(new[] { LoginState.SelectedProvider, LoginState.OnBoardingOtp }, steps);
+            Assert.Contains("credentialId", otpBody);
+            Assert.Equal("cookie", client.Storage.FetchOnBoardingCookie(
+                ControllerOnBoarding.DistinguishedOnBoardingCookieKey(ca.Pem, loginData.IdentityProvider, loginData.DeviceInfo)));
+            Assert.Single(client.Tokens.AuthorizationData.Tokens);
+        }
+
+        /// <summary>
+        /// Runs the steps as the sign-in logic does, one Process per pass, until signed in; returns
+        /// the steps taken.
+        /// </summary>
+        private static List<LoginState> Drive(LoginHandlerFactory factory, LoginData loginData, LoginState state, bool autoLogin = false)
+        {
+            var steps = new List<LoginState>();
+            var previous = state;
+            while (state != LoginState.LoggedIn && steps.Count < 10)
+            {
+                steps.Add(state);
+                var handler = state switch
+                {
+                    LoginState.DisplayName => (ILoginHandler)factory.CreateDisplayNameHandler(),
+                    LoginState.ControllerUrl => factory.CreateControllerUrlLoginHandler(null, loginData),
+                    LoginState.IdentityProvider => factory.CreateIdentityProviderLoginHandler(loginData),
+                    LoginState.SelectedProvider => factory.CreateFromProvider(loginData),
+                    _ => factory.CreateOnBoardingOtpLoginHandler(loginData, previous)
+                };
+                handler.Start(autoLogin, null);
+                LoginHandlerResult result;
+                while ((result = handler.Process()) == null)
+                {
+                    Thread.Sleep(10);
+                }
+
+                previous = state;
+                state = result.LoginState;
+                autoLogin = result.ShouldAutoLogin;
+            }
+
+            return steps;
+        }
+    }
+}
