@@ -683,7 +683,7 @@ namespace Shared.Client.Logic
         {
             Log.Info("Site connections will be reinitialized.");
 
-            _tunDriverLogic.ReinitializeConnections();
+            _tunDriverLogic?.ReinitializeConnections();
             (_internalState as LoggedInState)?.ResetTimeout(_settingsManager.TimeoutSettings.ConnectingStatusTimeout);
             NotifyNewState(_internalState);
         }

@@ -1,16 +1,16 @@
 using System;
-using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Shared.Base.Types;
 using Shared.Client.App;
 using Shared.Client.App.Configuration;
+using Shared.Client.DeviceClaims.Implementations;
 using Shared.Client.Logic.Components.Controller;
 using Shared.Client.Logic.Components.Controller.Types;
 using Shared.Client.Logic.Components.Login;
-using Shared.Client.Logic.Components.Login.Handler;
 using Shared.Client.Logic.Components.Login.Handler.Factory;
 using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.IdentityProviders;
 using Shared.Client.Logic.IdentityProviders.Handler;
 using Shared.Client.Tokens;
 using Shared.FIDO2;
@@ -92,9 +92,8 @@ namespace Shared.Tests.Controller
                 new SoftwareFido2Authenticator());
             var loginData = new LoginData(ControllerClient.LoginData(null, null).DeviceInfo);
 
-            var steps = Bounded.Run(() => Drive(factory, loginData, LoginState.DisplayName));
+            SignIn(new LoginLogic(factory, center, loginData, false, null));
 
-            Assert.Equal(new[] { LoginState.DisplayName, LoginState.ControllerUrl, LoginState.IdentityProvider, LoginState.SelectedProvider }, steps);
             Assert.Equal("HeadlessUser", settings.DisplayName);
             Assert.Equal(hosts.ControllerUrl, settings.ControllerUrl);
             Assert.Equal("CN=user", client.Tokens.ClaimsToken.Info.DistinguishedName);
@@ -118,6 +117,8 @@ namespace Shared.Tests.Controller
                 {
                     case "/certificate-authority/ca/":
                         return ControllerErrorTests.Ca(ca);
+                    case "/identity-providers/":
+                        return ControllerErrorTests.Reply(200, "{\"data\":[{\"name\":\"local\",\"displayName\":\"Local\",\"type\":\"credentials\"}]}");
                     case "/authentication/":
                         return ControllerErrorTests.Reply(412, "{\"otpRequired\":true,\"otpMessage\":\"Register your key\"}");
                     case "/authentication/on-boarding/otp/initialize/":
@@ -130,19 +131,20 @@ namespace Shared.Tests.Controller
                 }
             });
             using var client = new ControllerClient();
-            var factory = new LoginHandlerFactory(new ProviderHandlerFactory(), new SettingsManager(client.Folder, client.Storage, true), client.Storage,
-                new ActionCenter(ClientType.Service), client.LoginApi, new SoftwareFido2Authenticator());
-            var loginData = ControllerClient.LoginData("user", "secret");
-            loginData.ControllerUrl = new ControllerUrl(new Uri($"http://127.0.0.1:{server.Port}/"));
+            var settings = new SettingsManager(client.Folder, client.Storage, false) { DisplayName = "me", ControllerUrl = new Uri($"http://127.0.0.1:{server.Port}/") };
+            var remembered = ControllerClient.LoginData("user", "secret").IdentityProvider;
+            ((CredentialProvider)remembered).SetRememberMe(true);
+            settings.SetSelectedProvider(remembered);
+            client.Storage.StoreCaCertificate("127.0.0.1", ca.Pem);
+            var center = new ActionCenter(ClientType.Headless) { AppSettings = new AppSettings { Profile = new ClientProfile() } };
+            var factory = new LoginHandlerFactory(new ProviderHandlerFactory(), settings, client.Storage, center, client.LoginApi, new SoftwareFido2Authenticator());
+            var loginData = new LoginData(new NullSystemInformationProvider().DeviceInfo);
 
-            // Remembered credentials sign in without a prompt; the authenticator answers without one.
-            var steps = Bounded.Run(() =>
-            {
-                client.LoginApi.SetNewController(loginData.ControllerUrl, out _);
-                return Drive(factory, loginData, LoginState.SelectedProvider, true);
-            });
+            // Each step goes on with what was remembered, and the authenticator answers the
+            // controller's challenge: nothing is asked of the user.
+            SignIn(new LoginLogic(factory, center, loginData, true, null));
 
-            Assert.Equal(new[] { LoginState.SelectedProvider, LoginState.OnBoardingOtp }, steps);
+            Assert.Empty(center.GetPendingConsumerActions());
             Assert.Contains("credentialId", otpBody);
             Assert.Equal("cookie", client.Storage.FetchOnBoardingCookie(
                 ControllerOnBoarding.DistinguishedOnBoardingCookieKey(ca.Pem, loginData.IdentityProvider, loginData.DeviceInfo)));
@@ -150,37 +152,19 @@ namespace Shared.Tests.Controller
         }
 
         /// <summary>
-        /// Runs the steps as the sign-in logic does, one Process per pass, until signed in; returns
-        /// the steps taken.
+        /// Runs the sign-in logic's passes until it has signed in.
         /// </summary>
-        private static List<LoginState> Drive(LoginHandlerFactory factory, LoginData loginData, LoginState state, bool autoLogin = false)
+        private static void SignIn(LoginLogic logic)
         {
-            var steps = new List<LoginState>();
-            var previous = state;
-            while (state != LoginState.LoggedIn && steps.Count < 10)
+            Bounded.Run(() =>
             {
-                steps.Add(state);
-                var handler = state switch
-                {
-                    LoginState.DisplayName => (ILoginHandler)factory.CreateDisplayNameHandler(),
-                    LoginState.ControllerUrl => factory.CreateControllerUrlLoginHandler(null, loginData),
-                    LoginState.IdentityProvider => factory.CreateIdentityProviderLoginHandler(loginData),
-                    LoginState.SelectedProvider => factory.CreateFromProvider(loginData),
-                    _ => factory.CreateOnBoardingOtpLoginHandler(loginData, previous)
-                };
-                handler.Start(autoLogin, null);
-                LoginHandlerResult result;
-                while ((result = handler.Process()) == null)
+                while (!logic.Process(null))
                 {
                     Thread.Sleep(10);
                 }
 
-                previous = state;
-                state = result.LoginState;
-                autoLogin = result.ShouldAutoLogin;
-            }
-
-            return steps;
+                return true;
+            });
         }
     }
 }

@@ -61,23 +61,6 @@ namespace Shared.Tests.Logic
             return $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/files/";
         }
 
-        private static T WaitFor<T>(Func<T> read, int seconds = 10) where T : class
-        {
-            var end = DateTime.UtcNow.AddSeconds(seconds);
-            while (DateTime.UtcNow < end)
-            {
-                var value = read();
-                if (value != null)
-                {
-                    return value;
-                }
-
-                Thread.Sleep(50);
-            }
-
-            return null;
-        }
-
         private static NewClientUpdateAction Pending(ActionCenter center, string state) =>
             center.GetPendingConsumerActions().OfType<NewClientUpdateAction>().SingleOrDefault(a => a.UpdateState == state);
 
@@ -95,16 +78,16 @@ namespace Shared.Tests.Logic
             installer.TriggerVersionUpdate(url + "missing");
             var file = Path.Combine(folder, "updates", "client-2.0.pkg");
             // A URL given during a download is dropped, so it is given until its download starts.
-            var informed = WaitFor(() =>
+            Assert.True(SpinWait.SpinUntil(() =>
             {
                 if (!File.Exists(file))
                 {
                     installer.TriggerVersionUpdate(url + "client-2.0.pkg");
                 }
 
-                return Pending(center, "informed");
-            });
-            Assert.NotNull(informed);
+                return Pending(center, "informed") != null;
+            }, 10000));
+            var informed = Pending(center, "informed");
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(file));
             Assert.False(File.Exists(Path.Combine(folder, "updates", "missing")));
             Assert.True(installer.HasPendingVersionUpdate());

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Shared.Base.Types;
 using Shared.Client.Logic.Components.ClientApps.Interfaces;
 using Shared.Client.Logic.Components.Controller.Types;
 using Shared.Client.Logic.Components.Ui.Interfaces;
@@ -45,6 +46,14 @@ namespace Shared.Client.Logic.Components.UserAction
             {
                 Show(consumable, null);
             }
+        }
+
+        /// <summary>
+        /// Called on each signed-in pass. Actions are shown when consumed and ended when answered,
+        /// on whichever thread that happens, so a pass has nothing left to advance.
+        /// </summary>
+        public void Process(Time currentTime)
+        {
         }
 
         public void Consume(IRemedyControlChannelAction remedy)

@@ -1,3 +1,4 @@
+using System.Linq;
 using Shared.Client.Logic.Components.Ui.Interfaces;
 using Shared.Client.Logic.Components.Ui.ProviderActions.Types;
 using Shared.Client.Logic.Components.Ui.Types;
@@ -152,6 +153,15 @@ namespace Shared.Client.Logic.Components.Login.Handler
             if (Action.GotoProvider)
             {
                 Finish(LoginState.IdentityProvider);
+                return;
+            }
+
+            // An answer after an error that asks to go on by itself (the service's retry) starts
+            // the step afresh, so its defaults, and the service's configuration, are taken again.
+            if (Action.TryAutoLogin && Action.GetErrorMessages().Any(ErrorMessage.HasError))
+            {
+                RemoveErrorMessages(Action);
+                Start(false, null);
                 return;
             }
 

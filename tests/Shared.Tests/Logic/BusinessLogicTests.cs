@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Shared.Client.App;
+using Shared.Client.App.Interfaces;
+using Shared.Client.DeviceClaims.Implementations;
+using Shared.Client.Factories;
+using Shared.Client.Logic;
+using Shared.Client.Logic.Components.AutoUpdate;
+using Shared.Client.Logic.Components.ClientApps;
+using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
+using Shared.Client.Logic.Components.Ui.Types;
+using Shared.Cryptography;
+using Shared.FIDO2;
+using Shared.Proxy;
+using Shared.Service;
+using StandIn.Hosts;
+using Xunit;
+
+namespace Shared.Tests.Logic
+{
+    /// <summary>
+    /// The business logic joined as the start program joins it.
+    /// </summary>
+    public class BusinessLogicTests
+    {
+        private class Headless : HeadlessApp
+        {
+            public Headless(LogicFactory logicFactory) : base(logicFactory)
+            {
+            }
+
+            public void Stop()
+            {
+                ShutdownBusinessLogic();
+                WaitForBusinessLogicThread();
+            }
+        }
+
+        private static LogicFactory Factory(SettingsFolderFactory settings, ActionCenter center, bool isService) =>
+            new LogicFactory(settings.CreateAppConfiguration(isService, new NullPlatformTools()), center, new NullSystemInformationProvider(),
+                new LinkOnlyVersionUpdateLogic(center), new ShellAppLauncher(), new SoftwareFido2Authenticator(), new ProxyTunDevice(), false);
+
+        private static string TempFolder() => Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+
+        private static void WaitFor(Func<bool> condition, int seconds = 30) =>
+            Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(seconds)), "The client did not get there.");
+
+        private static JToken Call(StreamReader reader, StreamWriter writer, string method, object parameters = null)
+        {
+            writer.WriteLine(JsonConvert.SerializeObject(new { jsonrpc = "2.0", method, @params = parameters, id = 1 }));
+            return JObject.Parse(reader.ReadLine())["result"];
+        }
+
+        [Fact]
+        public void ServiceSignsInFromItsConfigurationAndAgainAfterALogout()
+        {
+            using var hosts = new StandInHosts("user", "password");
+            hosts.Start();
+            var folder = TempFolder();
+            var settings = new SettingsFolderFactory(folder);
+            var center = new ActionCenter(ClientType.Service);
+            var statuses = new List<ConnectionStatus>();
+            center.OnConnectionStatus += status =>
+            {
+                lock (statuses) statuses.Add(status);
+            };
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var app = new ServiceApp(center, new TcpServiceServerCommunicationFactory(port),
+                settings.CreateConfiguratorManager(new CertificateManager("h10-tests")), Factory(settings, center, true));
+            var caFile = Path.Combine(Directory.CreateDirectory(folder).FullName, "ca.pem");
+            File.WriteAllText(caFile, hosts.CaCertificate);
+            try
+            {
+                app.StartService();
+                using var client = new TcpClient("127.0.0.1", port);
+                using var reader = new StreamReader(client.GetStream());
+                using var writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
+                var config = new { controllerurl = hosts.ControllerUrl.ToString(), trustedCertificatePath = caFile, identityProvider = "local", username = "user", password = "password" };
+                Assert.True((bool)Call(reader, writer, "send_config", new { configurationObject = config })["success"]);
+
+                WaitFor(() => (string)Call(reader, writer, "get_status")["status"] == "Connected");
+                WaitFor(() => hosts.Gateway.Calls.Contains("login"));
+                // The stand-in's claims carry only a first name.
+                Assert.Equal("user ", center.DisplayName);
+                Assert.Equal("localhost", (string)Call(reader, writer, "get_config")["configs"][0]["value"]);
+
+                lock (statuses) statuses.Clear();
+                Call(reader, writer, "request_reload");
+                WaitFor(() =>
+                {
+                    lock (statuses) return statuses.SkipWhile(s => s != ConnectionStatus.Disconnecting).Contains(ConnectionStatus.Connected);
+                });
+                WaitFor(() => hosts.Gateway.Calls.Count(call => call == "login") == 2);
+            }
+            finally
+            {
+                app.Stopping();
+                app.Dispose();
+            }
+        }
+
+        [Fact]
+        public void RequestsBeforeSignInLeaveTheSignInRunning()
+        {
+            var center = new ActionCenter(ClientType.Headless);
+            var app = new Headless(Factory(new SettingsFolderFactory(TempFolder()), center, false));
+            app.Run();
+            WaitFor(() => center.GetPendingConsumerActions().OfType<SetDisplayNameAction>().Any(), 5);
+
+            center.ReinitializeConnections();
+            // Nothing of a session exists yet, so the logout is refused and the loop goes on.
+            center.Logout(new ErrorMessage("bye"), true);
+            Thread.Sleep(1000);
+            Assert.Equal(ConnectionStatus.NotConnected, center.ConnectionStatus);
+            center.Ready(new ReadyParams());
+            Assert.True(center.ShouldNotifyConsumer);
+
+            Assert.True(Task.Run(app.Stop).Wait(5000));
+            app.Dispose();
+        }
+    }
+}
