@@ -1,4 +1,4 @@
-// Stand-in for the native SDP proxy library ("EvsaTix Sdp Proxy") that ProxyTunDevice calls
+// Stand-in for the native SDP proxy library that ProxyTunDevice calls
 // through SdpProxyWrapper, written from its callers in src. It has no data plane: it opens no
 // HTTP proxy and no PAC server (so it never reports a PAC URL) and carries no traffic. It keeps
 // the gateways, routes and DNS settings it is given in memory, reads each registered tunnel

@@ -73,7 +73,7 @@ namespace Shared.Client.Logic
             return new BusinessLogic(
                 new LoginLogicFactory(loginHandlerFactory, _actionCenter),
                 new TunDriverLogicFactory(_tunDevice),
-                new UserActionLogicFactory(_actionCenter),
+                new UserActionLogicFactory(_actionCenter, controllerApi),
                 new ControllerLogicFactory(settingsManager, controllerApi, _actionCenter, providerHandlerFactory, tokenProvider, certificateProvider),
                 new SitesLogicFactory(new TunDriverTextCommunicationFactory(_tunDevice), settingsManager.TimeoutSettings, tokenProvider,
                     untrustedClaimsHandler, certificateProvider),

@@ -38,7 +38,7 @@ namespace Shared.Tests.Logic
                 ClientApps = ClientAppParser.Parse(new AppsContract { Apps = JObject.Parse(Apps).ToObject<Dictionary<string, AppContract>>() })
             };
             var launcher = new RecordingLauncher();
-            var logic = new ClientAppLogic(center, source, new UserActionLifeCycleLogic(center), launcher);
+            var logic = new ClientAppLogic(center, source, new UserActionLifeCycleLogic(center, null, null), launcher);
             logic.Process();
             return (center, launcher, logic);
         }

@@ -1,12 +1,19 @@
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Shared.Client.App;
+using Shared.Base.Types;
 using Shared.Client.App.Connection.LiveApps.Legacy.Contracts;
 using Shared.Client.Logic.Components.ClientApps.Interfaces;
+using Shared.Client.Logic.Components.ControlChannel;
 using Shared.Client.Logic.Components.Controller.Types;
+using Shared.Client.Logic.Components.Login;
 using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.Components.Ui.Interfaces;
 using Shared.Client.Logic.Components.UserAction;
 using Shared.Client.Logic.Components.UserAction.Interfaces;
+using Shared.Client.Resources;
+using Shared.Tests.Controller;
+using StandIn.Hosts;
 using Xunit;
 
 namespace Shared.Tests.Ui
@@ -17,7 +24,7 @@ namespace Shared.Tests.Ui
         public void MessageOfTheDayIsPendingUntilTheInterfaceAnswersIt()
         {
             var center = new ActionCenter(ClientType.Headless);
-            var logic = new UserActionLifeCycleLogic(center);
+            var logic = new UserActionLifeCycleLogic(center, null, null);
 
             logic.Consume(new List<IConsumable> { new MotdConsumable("Welcome") }, null);
 
@@ -39,7 +46,7 @@ namespace Shared.Tests.Ui
         public void AppInteractionEndsOnceAndCanBeWithdrawnSilently()
         {
             var center = new ActionCenter(ClientType.Headless);
-            var logic = new UserActionLifeCycleLogic(center);
+            var logic = new UserActionLifeCycleLogic(center, null, null);
             var listener = new Listener();
 
             logic.Consume(null, null);
@@ -65,6 +72,49 @@ namespace Shared.Tests.Ui
             // Nothing the interfaces can show ends at once.
             logic.CreateUserInteraction(new Unknown(), listener, null);
             Assert.Equal(2, listener.Finished);
+        }
+
+        [Fact]
+        public void GatewaysPasswordRemedyGoesToTheControllerAndIsAskedAgainUntilTaken()
+        {
+            using var hosts = new StandInHosts("user", "password");
+            hosts.Start();
+            using var client = new ControllerClient();
+            var loginData = ControllerClient.LoginData("user", "password");
+            loginData.ControllerUrl = new ControllerUrl(hosts.ControllerUrl);
+            client.LoginApi.SetNewController(loginData.ControllerUrl, out _);
+            client.LoginApi.Login(loginData, new AuthenticationDisplayMessages("denied"));
+            var center = new ActionCenter(ClientType.Headless);
+            var logic = new UserActionLogicFactory(center, client.Api).Create(loginData);
+            var gateway = new ControlChannelClientRpcService();
+            using var receiver = new ControlChannelReceiver("gateway", gateway, logic, client.Tokens);
+
+            gateway.on_password_authentication("Password again", "suffix", hosts.ProviderId.ToString(), "a1", "Local");
+            var action = Assert.Single(center.GetPendingConsumerActions());
+            var contract = Assert.IsType<LiveEnterPasswordCredentialsActionContract>(action.CreateContract("3"));
+            Assert.Equal("Password again", contract.Message);
+            Assert.Equal("enterPasswordCredentials", JObject.FromObject(contract)["type"].ToString());
+
+            // The controller is asked on the next pass, not inside the interface's answer.
+            var token = client.Tokens.ClaimsToken;
+            Answer(action, "wrong");
+            Assert.Same(action, Assert.Single(center.GetPendingConsumerActions()));
+            logic.Process(Time.GetTimeInSecondsSinceStart());
+            Assert.Same(action, Assert.Single(center.GetPendingConsumerActions()));
+            var shown = action.CreateContract("3");
+            Assert.True(shown.HasError);
+            Assert.Equal(DisplayMessages.InvalidPassword, shown.ErrorMessage);
+            Assert.Same(token, client.Tokens.ClaimsToken);
+
+            Answer(action, "password");
+            logic.Process(Time.GetTimeInSecondsSinceStart());
+            Assert.Empty(center.GetPendingConsumerActions());
+            Assert.NotSame(token, client.Tokens.ClaimsToken);
+        }
+
+        private static void Answer(IAction action, string password)
+        {
+            action.SubmitResponse(JObject.FromObject(new { id = "3", password }).ToObject(action.ContractType) as LiveActionContract);
         }
 
         private class Listener : IUserActionEndListener
