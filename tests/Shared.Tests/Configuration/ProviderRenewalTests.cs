@@ -13,7 +13,7 @@ namespace Shared.Tests.Configuration
 {
     public class ProviderRenewalTests : IDisposable
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "h6-renewal-" + Guid.NewGuid().ToString("N"));
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "provider-renewal-" + Guid.NewGuid().ToString("N"));
 
         public void Dispose()
         {

@@ -12,7 +12,7 @@ namespace Shared.Tests.Configuration
 {
     public class SettingsTests : IDisposable
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "h6-settings-" + Guid.NewGuid().ToString("N"));
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N"));
 
         public void Dispose()
         {

@@ -18,7 +18,7 @@ namespace Shared.Tests.Controller
     /// </summary>
     internal sealed class ControllerClient : IDisposable
     {
-        public readonly string Folder = Path.Combine(Path.GetTempPath(), "h7-" + Guid.NewGuid());
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "controller-client-" + Guid.NewGuid());
         public readonly SecureStorage Storage;
         public readonly TokenProvider Tokens = new TokenProvider();
         public readonly CertificateProvider Certificates;

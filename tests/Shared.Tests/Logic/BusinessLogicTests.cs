@@ -78,7 +78,7 @@ namespace Shared.Tests.Logic
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             var app = new ServiceApp(center, new TcpServiceServerCommunicationFactory(port),
-                settings.CreateConfiguratorManager(new CertificateManager("h10-tests")), Factory(settings, center, true));
+                settings.CreateConfiguratorManager(new CertificateManager("logic-tests")), Factory(settings, center, true));
             var caFile = Path.Combine(Directory.CreateDirectory(folder).FullName, "ca.pem");
             File.WriteAllText(caFile, hosts.CaCertificate);
             try
