@@ -18,8 +18,10 @@ namespace StandIn.Hosts
     /// <summary>
     /// One password provider ("local") for one user, one site ("site") with one gateway. Tokens are
     /// made from the request and live one hour; a claims token is accepted only if this
-    /// authority signed it and it has not expired. There is no next CA (404), no on-boarding, no
-    /// OTP, no device script and no API version other than the client's.
+    /// authority signed it and it has not expired. A remedy one-time password gets a fixed Secret
+    /// seed and is taken only if it equals Otp; the GET form of the seed call (after a 405) is not
+    /// served. There is no next CA (404), no on-boarding, no on-boarding OTP, no device script and
+    /// no API version other than the client's.
     /// </summary>
     internal class StandInController : IDisposable
     {
@@ -47,6 +49,11 @@ namespace StandIn.Hosts
         }
 
         public Guid ProviderId { get; } = Guid.NewGuid();
+
+        /// <summary>
+        /// The one code the remedy OTP endpoint takes.
+        /// </summary>
+        public string Otp { get; set; } = "123456";
 
         public int Port => _server.Port;
 
@@ -78,6 +85,12 @@ namespace StandIn.Hosts
                     return Refresh(request);
                 case "POST /authentication/enter-password":
                     return EnterPassword(request);
+                case "POST /authentication/otp/initialize/":
+                    return ClaimsOf(request) == null
+                        ? Error(401, "No valid claims token.")
+                        : (200, new OtpInitializationResponseContract { Type = "Secret", Secret = "JBSWY3DPEHPK3PXP" });
+                case "POST /authentication/otp/":
+                    return ValidateOtp(request);
                 case "GET /authorization/":
                     return Authorize(request);
                 case "POST /certificate-authority/csr/client/":
@@ -128,6 +141,19 @@ namespace StandIn.Hosts
             return Read<EnterPasswordContract>(request)?.Password == _password
                 ? NewClaimsToken(claims.DistinguishedName, Username(claims))
                 : Error(401, "Invalid password.");
+        }
+
+        private (int Status, object Body) ValidateOtp(RestRequest request)
+        {
+            var claims = ClaimsOf(request);
+            if (claims == null)
+            {
+                return Error(401, "No valid claims token.");
+            }
+
+            return Read<OtpContract>(request)?.Otp == Otp
+                ? NewClaimsToken(claims.DistinguishedName, Username(claims))
+                : Error(401, "Invalid one-time password.");
         }
 
         private (int Status, object Body) Authorize(RestRequest request)

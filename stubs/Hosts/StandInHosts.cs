@@ -39,6 +39,15 @@ namespace StandIn.Hosts
         /// </summary>
         public Guid ProviderId => _controller.ProviderId;
 
+        /// <summary>
+        /// The one code the controller takes for a remedy one-time password; "123456" unless set.
+        /// </summary>
+        public string Otp
+        {
+            get => _controller.Otp;
+            set => _controller.Otp = value;
+        }
+
         public void Start()
         {
             Gateway.Start();

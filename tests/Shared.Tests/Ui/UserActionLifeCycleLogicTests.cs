@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Shared.Client.App;
 using Shared.Base.Types;
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic;
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.App.Connection.LiveApps.Empower.Types;
 using Shared.Client.App.Connection.LiveApps.Legacy.Contracts;
 using Shared.Client.Logic.Components.ClientApps.Interfaces;
 using Shared.Client.Logic.Components.ControlChannel;
@@ -11,6 +14,8 @@ using Shared.Client.Logic.Components.Ui;
 using Shared.Client.Logic.Components.Ui.Interfaces;
 using Shared.Client.Logic.Components.UserAction;
 using Shared.Client.Logic.Components.UserAction.Interfaces;
+using Shared.Client.Logic.Components.UserAction.Types;
+using Shared.Client.Logic.Components.UserAction.Types.Otp;
 using Shared.Client.Resources;
 using Shared.Tests.Controller;
 using StandIn.Hosts;
@@ -107,6 +112,45 @@ namespace Shared.Tests.Ui
             Assert.Same(token, client.Tokens.ClaimsToken);
 
             Answer(action, "password");
+            logic.Process(Time.GetTimeInSecondsSinceStart());
+            Assert.Empty(center.GetPendingConsumerActions());
+            Assert.NotSame(token, client.Tokens.ClaimsToken);
+        }
+
+        [Fact]
+        public void GatewaysOtpRemedyGetsASeedAndIsAskedAgainUntilTheControllerTakesTheCode()
+        {
+            using var hosts = new StandInHosts("user", "password") { Otp = "654321" };
+            hosts.Start();
+            using var client = new ControllerClient();
+            var loginData = ControllerClient.LoginData("user", "password");
+            loginData.ControllerUrl = new ControllerUrl(hosts.ControllerUrl);
+            client.LoginApi.SetNewController(loginData.ControllerUrl, out _);
+            client.LoginApi.Login(loginData, new AuthenticationDisplayMessages("denied"));
+            var center = new ActionCenter(ClientType.Headless);
+            var logic = new UserActionLogicFactory(center, client.Api).Create(loginData);
+            var gateway = new ControlChannelClientRpcService();
+            using var receiver = new ControlChannelReceiver("gateway", gateway, logic, client.Tokens);
+
+            // The seed is asked for on the next pass; only then is the action shown.
+            gateway.on_otp_authentication("Code please", "suffix", hosts.ProviderId.ToString(), "a2", "Local");
+            Assert.Empty(center.GetPendingConsumerActions());
+            logic.Process(Time.GetTimeInSecondsSinceStart());
+            var action = Assert.IsType<OtpAction>(Assert.Single(center.GetPendingConsumerActions()));
+            Assert.Equal("Code please", action.Message);
+            Assert.IsType<SecretOtp>(action.Seed);
+
+            // The Empower interface answers with respondMfaCode; the controller is asked on the next pass.
+            var token = client.Tokens.ClaimsToken;
+            var empower = new EmpowerActionCenter(center);
+            new RespondMfaContractLogic(new RespondMfaContract { Id = "1", Pin = "123456" }).Execute(empower);
+            Assert.Same(action, Assert.Single(center.GetPendingConsumerActions()));
+            logic.Process(Time.GetTimeInSecondsSinceStart());
+            Assert.Same(action, Assert.Single(center.GetPendingConsumerActions()));
+            Assert.Equal(DisplayMessages.InvalidOtp, action.ErrorMessage.Message);
+            Assert.Same(token, client.Tokens.ClaimsToken);
+
+            new RespondMfaContractLogic(new RespondMfaContract { Id = "1", Pin = "654321" }).Execute(empower);
             logic.Process(Time.GetTimeInSecondsSinceStart());
             Assert.Empty(center.GetPendingConsumerActions());
             Assert.NotSame(token, client.Tokens.ClaimsToken);

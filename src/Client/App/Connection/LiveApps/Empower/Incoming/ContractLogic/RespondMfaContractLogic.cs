@@ -1,10 +1,12 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
 using Shared.Client.App.Connection.LiveApps.Empower.Types;
+using Shared.Client.Logic.Components.UserAction.Types;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
     /// <summary>
-    /// Gives the one-time code to the prompt with this id, in the prompt's own contract form.
+    /// Gives the one-time code to the pending one-time-password remedy. No legacy contract carries
+    /// a code, so the prompt is found by its type, not by the id.
     /// </summary>
     public class RespondMfaContractLogic : ContractLogicBase<RespondMfaContract>
     {
@@ -14,7 +16,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 
         public override void Execute(EmpowerActionCenter actionCenter)
         {
-            actionCenter.Answer(Contract.Id, Contract);
+            actionCenter.GetPending<OtpAction>().Answer(Contract.Pin);
         }
     }
 }
