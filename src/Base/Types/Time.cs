@@ -1,4 +1,3 @@
-using System;
 using System.Diagnostics;
 
 namespace Shared.Base.Types
@@ -6,7 +5,7 @@ namespace Shared.Base.Types
     /// <summary>
     /// A point on the process's monotonic clock, in seconds since the clock was first read.
     /// </summary>
-    public readonly struct Time : IComparable<Time>
+    public readonly struct Time
     {
         private static readonly Stopwatch Clock = Stopwatch.StartNew();
 
@@ -28,8 +27,6 @@ namespace Shared.Base.Types
         public static bool operator >(Time left, Time right) => left.Seconds > right.Seconds;
         public static bool operator <=(Time left, Time right) => left.Seconds <= right.Seconds;
         public static bool operator >=(Time left, Time right) => left.Seconds >= right.Seconds;
-
-        public int CompareTo(Time other) => Seconds.CompareTo(other.Seconds);
 
         public override string ToString() => $"{Seconds:0.###}s";
     }

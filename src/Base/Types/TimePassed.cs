@@ -1,11 +1,9 @@
-using System;
-
 namespace Shared.Base.Types
 {
     /// <summary>
     /// A duration in seconds; `(TimePassed)5d` is five seconds.
     /// </summary>
-    public readonly struct TimePassed : IComparable<TimePassed>
+    public readonly struct TimePassed
     {
         public TimePassed(double seconds)
         {
@@ -20,8 +18,6 @@ namespace Shared.Base.Types
         public static bool operator >(TimePassed left, TimePassed right) => left.Seconds > right.Seconds;
         public static bool operator <=(TimePassed left, TimePassed right) => left.Seconds <= right.Seconds;
         public static bool operator >=(TimePassed left, TimePassed right) => left.Seconds >= right.Seconds;
-
-        public int CompareTo(TimePassed other) => Seconds.CompareTo(other.Seconds);
 
         public override string ToString() => $"{Seconds:0.###}s";
     }

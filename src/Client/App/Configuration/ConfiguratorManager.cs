@@ -18,46 +18,43 @@ namespace Shared.Client.App.Configuration
     /// </summary>
     public class ConfiguratorManager : IConfiguratorManager
     {
-        private readonly object _lock = new object();
         private readonly JsonSettingsFile<ConfigurationData> _file;
         private readonly ISecureStorage _secureStorage;
         private readonly ICertificateManager _certificateManager;
-        private ConfigurationData _data;
 
         public ConfiguratorManager(string settingsFolder, ISecureStorage secureStorage, ICertificateManager certificateManager)
         {
             _file = new JsonSettingsFile<ConfigurationData>(settingsFolder, "configurator.json");
             _secureStorage = secureStorage;
             _certificateManager = certificateManager;
-            _data = _file.Read();
         }
 
         public string ServiceControllerUrl
         {
-            get => Read(data => data.ControllerUrl);
-            set => Change(data => data.ControllerUrl = value);
+            get => _file.Read(data => data.ControllerUrl);
+            set => _file.Change(data => data.ControllerUrl = value);
         }
 
         public string ServiceProvider
         {
-            get => Read(data => data.Provider);
-            set => Change(data => data.Provider = value);
+            get => _file.Read(data => data.Provider);
+            set => _file.Change(data => data.Provider = value);
         }
 
         public string ServiceAuthenticationCertificateName
         {
-            get => Read(data => data.AuthenticationCertificateName);
-            set => Change(data => data.AuthenticationCertificateName = value);
+            get => _file.Read(data => data.AuthenticationCertificateName);
+            set => _file.Change(data => data.AuthenticationCertificateName = value);
         }
 
         public Credentials GetCredentials()
         {
-            return Read(data => data.Username == null && data.Password == null ? null : new Credentials(data.Username, data.Password));
+            return _file.Read(data => data.Username == null && data.Password == null ? null : new Credentials(data.Username, data.Password));
         }
 
         public void StoreCredentials(Credentials credentials)
         {
-            Change(data =>
+            _file.Change(data =>
             {
                 data.Username = credentials.Username;
                 data.Password = credentials.Password;
@@ -66,12 +63,12 @@ namespace Shared.Client.App.Configuration
 
         public string GetCaCert(string host)
         {
-            return Read(data => host != null && data.CaCertificates.TryGetValue(host, out var certificate) ? certificate : null);
+            return _file.Read(data => host != null && data.CaCertificates.TryGetValue(host, out var certificate) ? certificate : null);
         }
 
         public void StoreCaCert(string host, string certificate)
         {
-            Change(data => data.CaCertificates[host] = certificate);
+            _file.Change(data => data.CaCertificates[host] = certificate);
         }
 
         public void RemoveCaCert(string host)
@@ -81,7 +78,7 @@ namespace Shared.Client.App.Configuration
                 return;
             }
 
-            Change(data => data.CaCertificates.Remove(host));
+            _file.Change(data => data.CaCertificates.Remove(host));
         }
 
         public X509Certificate2 GetAuthenticationCert(string name)
@@ -109,17 +106,17 @@ namespace Shared.Client.App.Configuration
 
         public void RemoveControllerUrl()
         {
-            Change(data => data.ControllerUrl = null);
+            _file.Change(data => data.ControllerUrl = null);
         }
 
         public void RemoveProvider()
         {
-            Change(data => data.Provider = null);
+            _file.Change(data => data.Provider = null);
         }
 
         public void RemoveCredentials()
         {
-            Change(data =>
+            _file.Change(data =>
             {
                 data.Username = null;
                 data.Password = null;
@@ -128,7 +125,7 @@ namespace Shared.Client.App.Configuration
 
         public void RemoveAuthenticationCertificateName()
         {
-            Change(data => data.AuthenticationCertificateName = null);
+            _file.Change(data => data.AuthenticationCertificateName = null);
         }
 
         /// <summary>
@@ -137,12 +134,7 @@ namespace Shared.Client.App.Configuration
         /// </summary>
         public void ReloadConfiguration()
         {
-            Dictionary<string, string> caCertificates;
-            lock (_lock)
-            {
-                _data = _file.Read();
-                caCertificates = new Dictionary<string, string>(_data.CaCertificates);
-            }
+            var caCertificates = _file.Reload(data => new Dictionary<string, string>(data.CaCertificates));
 
             foreach (var (host, certificate) in caCertificates)
             {
@@ -151,22 +143,7 @@ namespace Shared.Client.App.Configuration
             }
         }
 
-        private T Read<T>(Func<ConfigurationData, T> read)
-        {
-            lock (_lock)
-            {
-                return read(_data);
-            }
-        }
 
-        private void Change(Action<ConfigurationData> change)
-        {
-            lock (_lock)
-            {
-                change(_data);
-                _file.Write(_data);
-            }
-        }
 
         [DataContract]
         private class ConfigurationData

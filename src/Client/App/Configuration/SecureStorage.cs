@@ -16,27 +16,21 @@ namespace Shared.Client.App.Configuration
     /// </summary>
     public class SecureStorage : ISecureStorage
     {
-        private readonly object _lock = new object();
         private readonly JsonSettingsFile<StorageData> _file;
-        private StorageData _data;
 
         public SecureStorage(string settingsFolder)
         {
             _file = new JsonSettingsFile<StorageData>(settingsFolder, "securestorage.json");
-            _data = _file.Read();
         }
 
         public string FetchCaCertificate(string host)
         {
-            lock (_lock)
-            {
-                return Find(_data.CaCertificates, host);
-            }
+            return _file.Read(data => Find(data.CaCertificates, host));
         }
 
         public void StoreCaCertificate(string host, string certificate)
         {
-            Change(data => data.CaCertificates[host] = certificate);
+            _file.Change(data => data.CaCertificates[host] = certificate);
         }
 
         public bool VerifyCertificate(string certificate)
@@ -47,28 +41,22 @@ namespace Shared.Client.App.Configuration
                 return false;
             }
 
-            lock (_lock)
-            {
-                return _data.CaCertificates.Values.Any(stored => Thumbprint(stored) == thumbprint);
-            }
+            return _file.Read(data => data.CaCertificates.Values.Any(stored => Thumbprint(stored) == thumbprint));
         }
 
         public string FetchNextCaCertificate(string host)
         {
-            lock (_lock)
-            {
-                return Find(_data.NextCaCertificates, host);
-            }
+            return _file.Read(data => Find(data.NextCaCertificates, host));
         }
 
         public void StoreNextCaCertificate(string host, string certificate)
         {
-            Change(data => data.NextCaCertificates[host] = certificate);
+            _file.Change(data => data.NextCaCertificates[host] = certificate);
         }
 
         public void MigrateNextCaCertificate(string host, string oldOnBoardingPrefix, string newOnBoardingPrefix)
         {
-            Change(data =>
+            _file.Change(data =>
             {
                 if (data.NextCaCertificates.Remove(host, out var next))
                 {
@@ -85,51 +73,42 @@ namespace Shared.Client.App.Configuration
 
         public string FetchOnBoardingCookie(string key)
         {
-            lock (_lock)
-            {
-                return Find(_data.OnBoardingCookies, key);
-            }
+            return _file.Read(data => Find(data.OnBoardingCookies, key));
         }
 
         public void StoreOnBoardingCookie(string key, string value)
         {
-            Change(data => data.OnBoardingCookies[key] = value);
+            _file.Change(data => data.OnBoardingCookies[key] = value);
         }
 
         public string FetchClientCertificate(string storageName)
         {
-            lock (_lock)
-            {
-                return Find(_data.ClientCertificates, storageName);
-            }
+            return _file.Read(data => Find(data.ClientCertificates, storageName));
         }
 
         public void StoreClientCertificate(string storageName, string certificate)
         {
-            Change(data => data.ClientCertificates[storageName] = certificate);
+            _file.Change(data => data.ClientCertificates[storageName] = certificate);
         }
 
         public void RemoveClientCertificate(string storageName)
         {
-            Change(data => data.ClientCertificates.Remove(storageName));
+            _file.Change(data => data.ClientCertificates.Remove(storageName));
         }
 
         public string GetSpaConfig()
         {
-            lock (_lock)
-            {
-                return _data.SpaConfig;
-            }
+            return _file.Read(data => data.SpaConfig);
         }
 
         public void StoreSpaConfig(string spaConfig)
         {
-            Change(data => data.SpaConfig = spaConfig);
+            _file.Change(data => data.SpaConfig = spaConfig);
         }
 
         public void ClearSpaConfig()
         {
-            Change(data => data.SpaConfig = null);
+            _file.Change(data => data.SpaConfig = null);
         }
 
         /// <summary>
@@ -137,40 +116,25 @@ namespace Shared.Client.App.Configuration
         /// </summary>
         public Credentials FetchCredentials()
         {
-            lock (_lock)
-            {
-                return _data.Credentials;
-            }
+            return _file.Read(data => data.Credentials);
         }
 
         public void StoreCredentials(Credentials credentials)
         {
-            Change(data => data.Credentials = credentials);
+            _file.Change(data => data.Credentials = credentials);
         }
 
         public void RemoveCredentials()
         {
-            Change(data => data.Credentials = null);
+            _file.Change(data => data.Credentials = null);
         }
 
         public void Wipe()
         {
-            lock (_lock)
-            {
-                _data = new StorageData();
-                _file.Delete();
-            }
+            _file.Clear();
             Log.Info("Secure storage wiped.");
         }
 
-        private void Change(Action<StorageData> change)
-        {
-            lock (_lock)
-            {
-                change(_data);
-                _file.Write(_data);
-            }
-        }
 
         private static string Find(Dictionary<string, string> values, string key)
         {

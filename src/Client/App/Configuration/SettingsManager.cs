@@ -14,17 +14,14 @@ namespace Shared.Client.App.Configuration
     /// </summary>
     public class SettingsManager : ISettingsManager
     {
-        private readonly object _lock = new object();
         private readonly JsonSettingsFile<SettingsData> _file;
         private readonly SecureStorage _secureStorage;
-        private SettingsData _data;
 
         public SettingsManager(string settingsFolder, SecureStorage secureStorage, bool isService)
         {
             _file = new JsonSettingsFile<SettingsData>(settingsFolder, "settings.json");
             _secureStorage = secureStorage;
             IsService = isService;
-            _data = _file.Read();
         }
 
         public TimeoutSettings TimeoutSettings { get; } = new TimeoutSettings();
@@ -33,30 +30,30 @@ namespace Shared.Client.App.Configuration
 
         public bool AutoStart
         {
-            get => Read(data => data.AutoStart);
-            set => Change(data => data.AutoStart = value);
+            get => _file.Read(data => data.AutoStart);
+            set => _file.Change(data => data.AutoStart = value);
         }
 
         public string DisplayName
         {
-            get => Read(data => data.DisplayName);
-            set => Change(data => data.DisplayName = value);
+            get => _file.Read(data => data.DisplayName);
+            set => _file.Change(data => data.DisplayName = value);
         }
 
         public Uri ControllerUrl
         {
-            get => Read(data => data.ControllerUrl == null ? null : new Uri(data.ControllerUrl));
-            set => Change(data => data.ControllerUrl = value?.OriginalString);
+            get => _file.Read(data => data.ControllerUrl == null ? null : new Uri(data.ControllerUrl));
+            set => _file.Change(data => data.ControllerUrl = value?.OriginalString);
         }
 
-        public string PreferredProvider => Read(data => data.PreferredProvider);
+        public string PreferredProvider => _file.Read(data => data.PreferredProvider);
 
-        public bool DefaultRememberMe => Read(data => data.DefaultRememberMe);
+        public bool DefaultRememberMe => _file.Read(data => data.DefaultRememberMe);
 
         public bool HasPendingVersionUpdate
         {
-            get => Read(data => data.HasPendingVersionUpdate);
-            set => Change(data => data.HasPendingVersionUpdate = value);
+            get => _file.Read(data => data.HasPendingVersionUpdate);
+            set => _file.Change(data => data.HasPendingVersionUpdate = value);
         }
 
         public IdentityProvider SelectedProvider
@@ -66,7 +63,7 @@ namespace Shared.Client.App.Configuration
 
         public IdentityProvider GetSelectedProvider()
         {
-            var stored = Read(data => data.SelectedProvider);
+            var stored = _file.Read(data => data.SelectedProvider);
             if (stored == null)
             {
                 return null;
@@ -88,7 +85,7 @@ namespace Shared.Client.App.Configuration
         /// </summary>
         public void SetSelectedProvider(IdentityProvider provider)
         {
-            Change(data => data.SelectedProvider = provider == null ? null : new StoredProvider
+            _file.Change(data => data.SelectedProvider = provider == null ? null : new StoredProvider
             {
                 Name = provider.Name,
                 DisplayName = provider.DisplayName,
@@ -116,30 +113,11 @@ namespace Shared.Client.App.Configuration
 
         public void Wipe()
         {
-            lock (_lock)
-            {
-                _data = new SettingsData();
-                _file.Delete();
-            }
+            _file.Clear();
             Log.Info("Settings wiped.");
         }
 
-        private T Read<T>(Func<SettingsData, T> read)
-        {
-            lock (_lock)
-            {
-                return read(_data);
-            }
-        }
 
-        private void Change(Action<SettingsData> change)
-        {
-            lock (_lock)
-            {
-                change(_data);
-                _file.Write(_data);
-            }
-        }
 
         [DataContract]
         private class SettingsData

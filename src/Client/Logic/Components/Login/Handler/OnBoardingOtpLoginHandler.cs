@@ -13,15 +13,16 @@ namespace Shared.Client.Logic.Components.Login.Handler
     /// </summary>
     public class OnBoardingOtpLoginHandler : ConnectLoginHandler<OnBoardingOtpAction>
     {
-        private readonly IdentityProvider _identityProvider;
         private readonly LoginState _previousState;
 
         public OnBoardingOtpLoginHandler(IActionCenterProvider actionCenter, IControllerLoginApi controllerLoginApi, LoginData loginData,
             IdentityProvider identityProvider, LoginState previousState) : base(actionCenter, controllerLoginApi, loginData)
         {
-            _identityProvider = identityProvider;
+            IdentityProvider = identityProvider;
             _previousState = previousState;
         }
+
+        protected IdentityProvider IdentityProvider { get; }
 
         protected override void DefaultActionData(OnBoardingOtpAction action)
         {
@@ -44,7 +45,7 @@ namespace Shared.Client.Logic.Components.Login.Handler
 
         protected override void HandleInput(OnBoardingOtpAction action)
         {
-            Log.Info($"Sending the on-boarding one-time password for '{_identityProvider.Name}'.");
+            Log.Info($"Sending the on-boarding one-time password for '{IdentityProvider.Name}'.");
             Connect(action, () => SendOnBoardingOtp(action.Otp));
         }
 

@@ -1,9 +1,8 @@
 using Shared.Client.Logic.Components.Controller.Interfaces;
 using Shared.Client.Logic.Components.Login.ProviderActions;
-using Shared.Client.Resources;
 using Shared.Client.Logic.Components.Ui.Interfaces;
 using Shared.Client.Logic.IdentityProviders;
-using Shared.Debug;
+using Shared.Client.Resources;
 
 namespace Shared.Client.Logic.Components.Login.Handler
 {
@@ -12,21 +11,11 @@ namespace Shared.Client.Logic.Components.Login.Handler
     /// waits for the user's approval there (with the sign-in password in place of a one-time
     /// password when the controller asks for it). A cancel drops the answer and goes back.
     /// </summary>
-    public class OnBoardingOtpPushLoginHandler : ConnectLoginHandler<OnBoardingOtpAction>
+    public class OnBoardingOtpPushLoginHandler : OnBoardingOtpLoginHandler
     {
-        private readonly IdentityProvider _identityProvider;
-        private readonly LoginState _previousState;
-
         public OnBoardingOtpPushLoginHandler(IActionCenterProvider actionCenter, IControllerLoginApi controllerLoginApi, IdentityProvider identityProvider,
-            LoginData loginData, LoginState previousState) : base(actionCenter, controllerLoginApi, loginData)
+            LoginData loginData, LoginState previousState) : base(actionCenter, controllerLoginApi, loginData, identityProvider, previousState)
         {
-            _identityProvider = identityProvider;
-            _previousState = previousState;
-        }
-
-        protected override void DefaultActionData(OnBoardingOtpAction action)
-        {
-            action.Otp = null;
         }
 
         protected override string AutoLoginText(OnBoardingOtpAction action)
@@ -37,21 +26,6 @@ namespace Shared.Client.Logic.Components.Login.Handler
         protected override bool CanAutoLogin(bool allowAutoLogin)
         {
             return true;
-        }
-
-        protected override void RemoveErrorMessages(OnBoardingOtpAction action)
-        {
-        }
-
-        protected override void HandleInput(OnBoardingOtpAction action)
-        {
-            Log.Info($"Waiting for the push approval of '{_identityProvider.Name}'.");
-            Connect(action, () => SendOnBoardingOtp(action.Otp));
-        }
-
-        protected override void HandleCancel(OnBoardingOtpAction action)
-        {
-            Finish(_previousState);
         }
     }
 }
