@@ -1,31 +1,22 @@
 using System;
 using Shared.Client.App.Connection.LiveApps.Legacy.Contracts;
-using Shared.Client.Logic.Components.Ui.ProviderActions.Types;
 
 namespace Shared.Client.Logic.Components.UserAction.Types
 {
     /// <summary>
     /// Shows the message of the day; any answer or a cancel dismisses it.
     /// </summary>
-    public class MotdAction : ProviderAction
+    public class MotdAction : DisplayMessageAction
     {
-        public MotdAction(string message)
+        public MotdAction(string message) : base(message)
         {
-            Message = message;
         }
-
-        public string Message { get; }
 
         public override Type ContractType => typeof(LiveMotdActionContract);
 
         public override LiveActionContract CreateContract(string id)
         {
             return FillContract(new LiveMotdActionContract(Message), id);
-        }
-
-        public override void SubmitResponse(LiveActionContract contract)
-        {
-            RaiseUserInput();
         }
     }
 }
