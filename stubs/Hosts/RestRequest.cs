@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace StandIn.Hosts
 {
     /// <summary>
-    /// Method, path (without the query), query, headers (names in any case) and the UTF-8 body.
+    /// Method, path (without the query), headers (names in any case) and the UTF-8 body.
     /// </summary>
     internal class RestRequest
     {
@@ -14,7 +14,6 @@ namespace StandIn.Hosts
             var query = target.IndexOf('?');
             Method = method;
             Path = Uri.UnescapeDataString(query < 0 ? target : target.Substring(0, query));
-            Query = query < 0 ? string.Empty : target.Substring(query + 1);
             Headers = headers;
             Body = body;
         }
@@ -22,8 +21,6 @@ namespace StandIn.Hosts
         public string Method { get; }
 
         public string Path { get; }
-
-        public string Query { get; }
 
         public Dictionary<string, string> Headers { get; }
 

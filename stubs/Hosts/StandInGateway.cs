@@ -63,9 +63,9 @@ namespace StandIn.Hosts
 
         /// <summary>
         /// Sends a JSON-RPC notification (for example "on_token_renewal_notification" with
-        /// {id, timeLeft}) on every open tunnel; returns how many tunnels took it.
+        /// {id, timeLeft}) on every open tunnel.
         /// </summary>
-        public int Notify(string method, object parameters)
+        public void Notify(string method, object parameters)
         {
             List<GatewaySession> sessions;
             lock (_sessions)
@@ -73,21 +73,17 @@ namespace StandIn.Hosts
                 sessions = _sessions.ToList();
             }
 
-            var sent = 0;
             foreach (var session in sessions)
             {
                 try
                 {
                     session.Notify(method, parameters);
-                    sent++;
                 }
                 catch (Exception e) when (e is IOException || e is ObjectDisposedException)
                 {
                     Log.Debug($"[Gateway] {method} not sent: {e.Message}");
                 }
             }
-
-            return sent;
         }
 
         public void Dispose()

@@ -25,8 +25,6 @@ namespace Shared.Base.Types
         public static Time operator +(Time time, TimePassed duration) => new Time(time.Seconds + duration.Seconds);
         public static bool operator <(Time left, Time right) => left.Seconds < right.Seconds;
         public static bool operator >(Time left, Time right) => left.Seconds > right.Seconds;
-        public static bool operator <=(Time left, Time right) => left.Seconds <= right.Seconds;
-        public static bool operator >=(Time left, Time right) => left.Seconds >= right.Seconds;
 
         public override string ToString() => $"{Seconds:0.###}s";
     }

@@ -16,8 +16,6 @@ namespace Shared.Base.Types
         public static TimePassed operator +(TimePassed left, TimePassed right) => new TimePassed(left.Seconds + right.Seconds);
         public static bool operator <(TimePassed left, TimePassed right) => left.Seconds < right.Seconds;
         public static bool operator >(TimePassed left, TimePassed right) => left.Seconds > right.Seconds;
-        public static bool operator <=(TimePassed left, TimePassed right) => left.Seconds <= right.Seconds;
-        public static bool operator >=(TimePassed left, TimePassed right) => left.Seconds >= right.Seconds;
 
         public override string ToString() => $"{Seconds:0.###}s";
     }

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Net.NetworkInformation;
 using Shared.Base.Types;
@@ -18,7 +19,7 @@ namespace Shared.Client.DeviceClaims
             return new ComparableList(NetworkInterface.GetAllNetworkInterfaces()
                 .Select(networkInterface => networkInterface.GetPhysicalAddress().GetAddressBytes())
                 .Where(bytes => bytes.Length > 0)
-                .Select(bytes => string.Join("-", bytes.Select(b => b.ToString("X2"))))
+                .Select(bytes => BitConverter.ToString(bytes))
                 .Distinct()
                 .ToList());
         }

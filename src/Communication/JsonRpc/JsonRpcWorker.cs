@@ -230,8 +230,7 @@ namespace Shared.Communication.JsonRpc
                 return;
             }
 
-            var rpcResult = new RpcResult {Id = id, Result = ToClrValue(result, request.GetResultType())};
-            request.TrySetResult(rpcResult.Result);
+            request.TrySetResult(ToClrValue(result, request.GetResultType()));
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace Shared.Client.Logic.Components.ClientApps.Remedies
         public static IConsumable CreateConsumable(ClientAppRemedy remedy)
         {
             var parameters = remedy.Params;
-            switch (RemedyType.GetRemedyType(remedy).Method)
+            switch (remedy.Method)
             {
                 case RemedyType.DisplayMessage:
                     return new RemedyDisplayMessage(parameters.Message, parameters.ActionIdentifier);

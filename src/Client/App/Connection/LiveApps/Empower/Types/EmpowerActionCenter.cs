@@ -6,6 +6,7 @@ using Shared.Client.App.Connection.LiveApps.Legacy.Contracts;
 using Shared.Client.Logic.Components.Ui.Interfaces;
 using Shared.Client.Logic.Components.Ui.ProviderActions.Types;
 using Shared.Client.Types;
+using Shared.Utility;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Types
 {
@@ -17,7 +18,6 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Types
     public class EmpowerActionCenter
     {
         private readonly BiDirectionalDictionary<IAction> _actionIds = new BiDirectionalDictionary<IAction>();
-        private int _lastId;
 
         public EmpowerActionCenter(IActionCenterConsumer consumer)
         {
@@ -61,8 +61,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Types
             {
                 if (!_actionIds.GetIdFromObject(action, out var id))
                 {
-                    _lastId++;
-                    id = _lastId.ToString();
+                    id = IdGenerator.GenerateNewId();
                     _actionIds.AddObject(action, id);
                 }
 
