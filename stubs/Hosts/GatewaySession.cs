@@ -1,5 +1,5 @@
 // Stand-in hosts (not the product's servers): one tunnel of the stand-in gateway, speaking the
-// control frames of src/Proxy/VpnProxySite.cs (shared/gaps/proxy-openssl-http-utility.md §5.2).
+// control frames of src/Proxy/VpnProxySite.cs.
 using System;
 using System.IO;
 using System.IO.Compression;

@@ -76,7 +76,7 @@ namespace StandIn.Hosts
         /// <summary>
         /// Null when the connection ends first. Bytes after the request stay in received.
         /// </summary>
-        private static RestRequest ReadRequest(Stream stream, MemoryStream received)
+        internal static RestRequest ReadRequest(Stream stream, MemoryStream received)
         {
             int headLength;
             while ((headLength = received.GetBuffer().AsSpan(0, (int)received.Length).IndexOf(HeadEnd)) < 0)

@@ -38,13 +38,13 @@ namespace StandIn.Hosts
             }
 
             CaCertificatePem = _ca.ExportCertificatePem();
-            ServerCertificate = CreateServerCertificate();
+            ServerCertificate = CreateServerCertificate("localhost");
         }
 
         public string CaCertificatePem { get; }
 
         /// <summary>
-        /// CN=localhost with the names localhost and 127.0.0.1, with its private key.
+        /// CreateServerCertificate("localhost").
         /// </summary>
         public X509Certificate2 ServerCertificate { get; }
 
@@ -144,13 +144,16 @@ namespace StandIn.Hosts
             return Base64Url.EncodeToString(Encoding.UTF8.GetBytes(text));
         }
 
-        private X509Certificate2 CreateServerCertificate()
+        /// <summary>
+        /// CN=name with the names name and 127.0.0.1, with its private key.
+        /// </summary>
+        public X509Certificate2 CreateServerCertificate(string name)
         {
             using (var key = RSA.Create(2048))
             {
-                var request = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                var request = new CertificateRequest($"CN={name}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
                 var names = new SubjectAlternativeNameBuilder();
-                names.AddDnsName("localhost");
+                names.AddDnsName(name);
                 names.AddIpAddress(IPAddress.Loopback);
                 request.CertificateExtensions.Add(names.Build());
                 request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection { new Oid(ServerAuthentication) }, false));

@@ -1,5 +1,5 @@
 // Stand-in hosts (not the product's servers): the stand-in controller, the REST API that the
-// client calls (shared/gaps/controller.md §5), served over HTTPS on 127.0.0.1.
+// client's ControllerFetcher calls, served over HTTPS on 127.0.0.1.
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;

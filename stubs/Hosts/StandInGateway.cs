@@ -1,5 +1,5 @@
 // Stand-in hosts (not the product's servers): the stand-in gateway, a TLS tunnel endpoint on
-// 127.0.0.1 that serves the control channel (shared/gaps/gateway-controlchannel-provider.md §5).
+// 127.0.0.1 that serves the control channel of src/Client/Logic/Components/ControlChannel.
 using System;
 using System.Collections.Generic;
 using System.IO;

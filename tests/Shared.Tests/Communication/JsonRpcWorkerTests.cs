@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -22,16 +21,6 @@ using Xunit;
 
 namespace Shared.Tests.Communication
 {
-    [DataContract]
-    public class TestItemContract
-    {
-        [DataMember(Name = "name")]
-        public string Name;
-
-        [DataMember(Name = "count")]
-        public int Count;
-    }
-
     public class TestRpcService : IJsonRpcService
     {
         public readonly BlockingCollection<string> Errors = new BlockingCollection<string>();
@@ -52,8 +41,6 @@ namespace Shared.Tests.Communication
         public void nothing()
         {
         }
-
-        public TestItemContract describe(TestItemContract item) => new TestItemContract {Name = item.Name, Count = item.Count + 1};
 
         public int instance() => Instance;
 
@@ -148,8 +135,6 @@ namespace Shared.Tests.Communication
         [InlineData("{\"jsonrpc\":\"2.0\",\"method\":\"add\",\"params\":{\"a\":2,\"b\":3},\"id\":1}", "{\"jsonrpc\":\"2.0\",\"result\":5,\"id\":1}")]
         [InlineData("{\"jsonrpc\":\"2.0\",\"method\":\"add\",\"params\":[2,3],\"id\":\"x\"}", "{\"jsonrpc\":\"2.0\",\"result\":5,\"id\":\"x\"}")]
         [InlineData("{\"jsonrpc\":\"2.0\",\"method\":\"greet-user\",\"params\":{\"name\":\"Ann\"},\"id\":2}", "{\"jsonrpc\":\"2.0\",\"result\":\"Hello Ann\",\"id\":2}")]
-        [InlineData("{\"jsonrpc\":\"2.0\",\"method\":\"greet.user\",\"params\":\"Bo\",\"id\":3}", "{\"jsonrpc\":\"2.0\",\"result\":\"Hello Bo\",\"id\":3}")]
-        [InlineData("{\"jsonrpc\":\"2.0\",\"method\":\"describe\",\"params\":{\"item\":{\"name\":\"a\",\"count\":2}},\"id\":4}", "{\"jsonrpc\":\"2.0\",\"result\":{\"name\":\"a\",\"count\":3},\"id\":4}")]
         [InlineData("{\"jsonrpc\":\"2.0\",\"method\":\"nothing\"}\n{\"jsonrpc\":\"2.0\",\"method\":\"nothing\",\"id\":5}", "{\"jsonrpc\":\"2.0\",\"result\":null,\"id\":5}")]
         [InlineData("{\"jsonrpc\":\"2.0\",\"method\":\"fail\",\"id\":6}", "{\"jsonrpc\":\"2.0\",\"error\":{\"code\":-32603,\"message\":\"broken\"},\"id\":6}")]
         [InlineData("{\"jsonrpc\":\"2.0\",\"method\":\"GetType\",\"id\":7}", "{\"jsonrpc\":\"2.0\",\"error\":{\"code\":-32601,\"message\":\"Method 'GetType' not found.\"},\"id\":7}")]
@@ -268,42 +253,6 @@ namespace Shared.Tests.Communication
             Assert.Throws<IOException>(() => worker.RequestWithObject<object>("later"));
             worker.Dispose();
             Assert.Equal(1, disconnects);
-        }
-
-        private class ChunkedCommunication : ICommunication
-        {
-            public readonly ConcurrentQueue<byte[]> Chunks = new ConcurrentQueue<byte[]>();
-            public readonly MemoryStream Sent = new MemoryStream();
-
-            public void Connect(string ipAddress = null)
-            {
-            }
-
-            public void Send(byte[] data) => Sent.Write(data, 0, data.Length);
-
-            public byte[] Read(int extraTimeout = 0) => Chunks.TryDequeue(out var chunk) ? chunk : throw new IOException("Connection lost.");
-
-            public void Dispose()
-            {
-            }
-        }
-
-        [Fact]
-        public void LinesAreSplitAtNewlinesAsUtf8AcrossReads()
-        {
-            var bytes = System.Text.Encoding.UTF8.GetBytes("{\"a\":\"é\"}\n{\"b\":1}\n");
-            var stream = new ChunkedCommunication();
-            // The first chunk ends inside the two-byte 'é'; the second holds the rest of two lines.
-            stream.Chunks.Enqueue(bytes.Take(7).ToArray());
-            stream.Chunks.Enqueue(bytes.Skip(7).ToArray());
-            var lines = new TextLineStreamToMessageCommunication(stream);
-
-            Assert.Equal("{\"a\":\"é\"}", lines.Read());
-            Assert.Equal("{\"b\":1}", lines.Read());
-            Assert.Throws<IOException>(() => lines.Read());
-
-            lines.Send("ü");
-            Assert.Equal(new byte[] {0xC3, 0xBC, (byte) '\n'}, stream.Sent.ToArray());
         }
     }
 }

@@ -6,6 +6,7 @@ using Shared.Client.Logic.Exceptions;
 using Shared.Client.Resources;
 using Shared.Http;
 using Shared.Tests.Http;
+using StandIn.Hosts;
 using Xunit;
 
 namespace Shared.Tests.Controller
@@ -16,11 +17,11 @@ namespace Shared.Tests.Controller
     /// </summary>
     public class ControllerErrorTests
     {
-        private static readonly TestCa ErrorCa = new TestCa("Error CA");
+        private static readonly StandInAuthority ErrorCa = new StandInAuthority();
 
         internal static HttpResponse Reply(int status, string body) => LoopbackServer.Respond(status, "X", body);
 
-        internal static HttpResponse Ca(TestCa ca) => Reply(200, $"{{\"certificate\":{Newtonsoft.Json.JsonConvert.ToString(ca.Pem)}}}");
+        internal static HttpResponse Ca(StandInAuthority ca) => Reply(200, $"{{\"certificate\":{Newtonsoft.Json.JsonConvert.ToString(ca.CaCertificatePem)}}}");
 
         [Theory]
         [InlineData(404, "{}", "NotAController")]

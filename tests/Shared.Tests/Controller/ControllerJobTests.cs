@@ -107,7 +107,7 @@ namespace Shared.Tests.Controller
         [Fact]
         public void ASecondFactorAskedForAtOnBoardingIsAnsweredByTheFido2Authenticator()
         {
-            var ca = new TestCa("On-boarding CA");
+            var ca = new StandInAuthority();
             string otpBody = null;
             var claims = ControllerClient.Jwt("{\"tokenId\":\"t1\",\"distinguishedName\":\"CN=user\"}");
             var site = $"{{\"id\":\"s1\",\"name\":\"site\",\"vpnProtocol\":\"tls\",\"entitlementToken\":\"{ControllerClient.Jwt("{}")}\"}}";
@@ -135,7 +135,7 @@ namespace Shared.Tests.Controller
             var remembered = ControllerClient.LoginData("user", "secret").IdentityProvider;
             ((CredentialProvider)remembered).SetRememberMe(true);
             settings.SetSelectedProvider(remembered);
-            client.Storage.StoreCaCertificate("127.0.0.1", ca.Pem);
+            client.Storage.StoreCaCertificate("127.0.0.1", ca.CaCertificatePem);
             var center = new ActionCenter(ClientType.Headless) { AppSettings = new AppSettings { Profile = new ClientProfile() } };
             var factory = new LoginHandlerFactory(new ProviderHandlerFactory(), settings, client.Storage, center, client.LoginApi, new SoftwareFido2Authenticator());
             var loginData = new LoginData(new NullSystemInformationProvider().DeviceInfo);
@@ -147,7 +147,7 @@ namespace Shared.Tests.Controller
             Assert.Empty(center.GetPendingConsumerActions());
             Assert.Contains("credentialId", otpBody);
             Assert.Equal("cookie", client.Storage.FetchOnBoardingCookie(
-                ControllerOnBoarding.DistinguishedOnBoardingCookieKey(ca.Pem, loginData.IdentityProvider, loginData.DeviceInfo)));
+                ControllerOnBoarding.DistinguishedOnBoardingCookieKey(ca.CaCertificatePem, loginData.IdentityProvider, loginData.DeviceInfo)));
             Assert.Single(client.Tokens.AuthorizationData.Tokens);
         }
 

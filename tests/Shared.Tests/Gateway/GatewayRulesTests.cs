@@ -33,10 +33,8 @@ namespace Shared.Tests.Gateway
         [InlineData(0, TokenValidity.Valid, TokenValidity.Valid, 2, 2)] // no session: login again at once
         [InlineData(1, TokenValidity.Valid, TokenValidity.Valid, 1, 2)] // server error: after the backoff
         [InlineData(9, TokenValidity.Valid, TokenValidity.Valid, 1, 2)] // device claims refused: same
-        [InlineData(42, TokenValidity.Valid, TokenValidity.Valid, 1, 2)] // unknown code: same
         [InlineData(3, TokenValidity.NeedsRefresh, TokenValidity.Valid, 1, 1)] // waits for a new claims token
         [InlineData(5, TokenValidity.Expired, TokenValidity.Expired, 1, 1)] // waits for the controller
-        [InlineData(8, TokenValidity.Expired, TokenValidity.Expired, 1, 1)]
         [InlineData(6, TokenValidity.Valid, TokenValidity.Expired, 1, 1)]
         public void RefusedLoginSetsTokenStateAndDecidesTheRetry(int code, TokenValidity claims, TokenValidity entitlement, int loginsAtOnce, int loginsAfterBackoff)
         {

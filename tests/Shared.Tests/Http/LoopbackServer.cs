@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Runtime.Serialization;
-using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
@@ -15,6 +14,7 @@ using Shared.Communication.Rest.Server.Factory.Interfaces;
 using Shared.Http;
 using Shared.Http.Header;
 using Shared.Http.Server;
+using StandIn.Hosts;
 using Xunit;
 
 namespace Shared.Tests.Http
@@ -27,41 +27,6 @@ namespace Shared.Tests.Http
 
         [DataMember(Name = "count")]
         public int Count { get; set; }
-    }
-
-    /// <summary>
-    /// Test CA and certificates signed by it.
-    /// </summary>
-    public class TestCa
-    {
-        public TestCa(string name)
-        {
-            var key = RSA.Create(2048);
-            var request = new CertificateRequest($"CN={name}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-            request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
-            request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign, true));
-            Certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(30));
-        }
-
-        public X509Certificate2 Certificate { get; }
-
-        public string Pem => Certificate.ExportCertificatePem();
-
-        public X509Certificate2 Issue(string dnsName)
-        {
-            var key = RSA.Create(2048);
-            var request = new CertificateRequest($"CN={dnsName}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-            var names = new SubjectAlternativeNameBuilder();
-            names.AddDnsName(dnsName);
-            request.CertificateExtensions.Add(names.Build());
-            return Sign(request).CopyWithPrivateKey(key);
-        }
-
-        public X509Certificate2 Sign(CertificateRequest request)
-        {
-            var serial = BitConverter.GetBytes(DateTime.UtcNow.Ticks);
-            return request.Create(Certificate, DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(29), serial);
-        }
     }
 
     /// <summary>
@@ -149,8 +114,9 @@ namespace Shared.Tests.Http
 
                 using (stream)
                 {
+                    var received = new MemoryStream();
                     HttpRequest request;
-                    while ((request = ReadRequest(stream)) != null)
+                    while ((request = ReadRequest(stream, received)) != null)
                     {
                         LastRequest = request;
                         var response = _executor.Execute(request);
@@ -177,33 +143,24 @@ namespace Shared.Tests.Http
             }
         }
 
-        private static HttpRequest ReadRequest(Stream stream)
+        /// <summary>
+        /// The stand-in controller's reader; null when the connection ends first.
+        /// </summary>
+        private static HttpRequest ReadRequest(Stream stream, MemoryStream received)
         {
-            var head = new StringBuilder();
-            while (!head.ToString().EndsWith("\r\n\r\n"))
+            var request = RestServer.ReadRequest(stream, received);
+            if (request == null)
             {
-                var b = stream.ReadByte();
-                if (b < 0)
-                {
-                    return null;
-                }
-
-                head.Append((char)b);
+                return null;
             }
 
-            var lines = head.ToString().Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
-            var requestLine = lines[0].Split(' ');
             var headers = new HttpHeaderDictionary();
-            for (var i = 1; i < lines.Length; i++)
+            foreach (var header in request.Headers)
             {
-                var colon = lines[i].IndexOf(':');
-                headers.Add(lines[i].Substring(0, colon), lines[i].Substring(colon + 1).Trim());
+                headers.Add(header.Key, header.Value);
             }
 
-            var body = new byte[int.Parse(headers.Get("Content-Length") ?? "0")];
-            stream.ReadExactly(body);
-            return new HttpRequest(HttpRequestReader.MethodFromString(requestLine[0]), new HttpUri(requestLine[1]),
-                headers, Encoding.UTF8.GetString(body));
+            return new HttpRequest(HttpRequestReader.MethodFromString(request.Method), new HttpUri(request.Path), headers, request.Body);
         }
     }
 

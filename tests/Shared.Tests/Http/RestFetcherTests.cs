@@ -5,13 +5,14 @@ using Shared.Communication.Rpc.Fetcher.Factory;
 using Shared.Http;
 using Shared.Http.Exceptions;
 using Shared.Openssl.Exceptions;
+using StandIn.Hosts;
 using Xunit;
 
 namespace Shared.Tests.Http
 {
     public class RestFetcherTests
     {
-        private static readonly TestCa Ca = new TestCa("Test CA");
+        private static readonly StandInAuthority Ca = new StandInAuthority();
         private static readonly HttpAcceptHeader V4 = new HttpAcceptHeader { Accept = "application/vnd.torlavio.client-v4+json" };
 
         private static HttpResponse Items(HttpRequest request, object contract)
@@ -36,8 +37,8 @@ namespace Shared.Tests.Http
         [Fact]
         public void GetsAndPostsJsonOverHttpsToAServerOfTheGivenCa()
         {
-            using var server = new LoopbackServer(Ca.Issue("localhost"), Items);
-            using var fetcher = Connect($"https://localhost:{server.Port}/", Ca.Pem);
+            using var server = new LoopbackServer(Ca.ServerCertificate, Items);
+            using var fetcher = Connect($"https://localhost:{server.Port}/", Ca.CaCertificatePem);
 
             var listed = Bounded.Run(() => fetcher.Fetch<ItemContract, object>("get:/items/", null));
             Assert.Equal(7, listed.Count);
@@ -55,21 +56,21 @@ namespace Shared.Tests.Http
         }
 
         [Theory]
-        [InlineData("Other CA", "localhost", typeof(CertificateInvalidException))]
-        [InlineData("Test CA", "other.example", typeof(CertificateHostnameNotMatchedException))]
-        public void AServerTheCaDoesNotVouchForIsRefused(string caName, string serverName, Type expected)
+        [InlineData(false, "localhost", typeof(CertificateInvalidException))]
+        [InlineData(true, "other.example", typeof(CertificateHostnameNotMatchedException))]
+        public void AServerTheCaDoesNotVouchForIsRefused(bool sameCa, string serverName, Type expected)
         {
-            var ca = caName == "Test CA" ? Ca : new TestCa(caName);
-            using var server = new LoopbackServer(Ca.Issue(serverName), Items);
+            var ca = sameCa ? Ca : new StandInAuthority();
+            using var server = new LoopbackServer(Ca.CreateServerCertificate(serverName), Items);
 
-            var error = Assert.ThrowsAny<CertificateInvalidException>(() => Connect($"https://localhost:{server.Port}/", ca.Pem));
+            var error = Assert.ThrowsAny<CertificateInvalidException>(() => Connect($"https://localhost:{server.Port}/", ca.CaCertificatePem));
             Assert.IsType(expected, error);
         }
 
         [Fact]
         public void WithoutACaAnyServerIsAccepted()
         {
-            using var server = new LoopbackServer(new TestCa("Unknown CA").Issue("elsewhere.example"), Items);
+            using var server = new LoopbackServer(new StandInAuthority().CreateServerCertificate("elsewhere.example"), Items);
             using var fetcher = Connect($"https://127.0.0.1:{server.Port}/", null);
 
             Assert.Equal(7, Bounded.Run(() => fetcher.Fetch<ItemContract, object>("GET:/items/", null)).Count);
@@ -81,13 +82,13 @@ namespace Shared.Tests.Http
         [InlineData(418, typeof(HttpResponseException))]
         public void AnErrorStatusArrivesAsItsExceptionWithTheBody(int code, Type expected)
         {
-            using var server = new LoopbackServer(Ca.Issue("localhost"), (request, contract) =>
+            using var server = new LoopbackServer(Ca.ServerCertificate, (request, contract) =>
             {
                 var response = LoopbackServer.Respond(code, "Refused", "{\"message\":\"no such item\"}");
                 response.Headers.Add("Location", "https://idp.example/login");
                 return response;
             });
-            using var fetcher = Connect($"https://localhost:{server.Port}/", Ca.Pem);
+            using var fetcher = Connect($"https://localhost:{server.Port}/", Ca.CaCertificatePem);
 
             var error = Assert.ThrowsAny<HttpException>(() => Bounded.Run(() => fetcher.Fetch<ItemContract, object>("GET:/items/x", null)));
             Assert.IsType(expected, error);
@@ -113,8 +114,8 @@ namespace Shared.Tests.Http
         [Fact]
         public void AConnectionTheServerClosedIsOpenedAgain()
         {
-            using var server = new LoopbackServer(Ca.Issue("localhost"), Items, closeAfterResponse: true);
-            using var fetcher = Connect($"https://localhost:{server.Port}/", Ca.Pem);
+            using var server = new LoopbackServer(Ca.ServerCertificate, Items, closeAfterResponse: true);
+            using var fetcher = Connect($"https://localhost:{server.Port}/", Ca.CaCertificatePem);
 
             Bounded.Run(() => fetcher.Fetch<ItemContract, object>("GET:/items/", null));
             var second = Bounded.Run(() => fetcher.Fetch<ItemContract, object>("GET:/items/", null));
@@ -127,12 +128,12 @@ namespace Shared.Tests.Http
         public void AnAddressThatRefusesRaisesAnIOExceptionSoTheNextIsTried()
         {
             int port;
-            using (var server = new LoopbackServer(Ca.Issue("localhost"), Items))
+            using (var server = new LoopbackServer(Ca.ServerCertificate, Items))
             {
                 port = server.Port;
             }
 
-            Assert.ThrowsAny<IOException>(() => Connect($"https://localhost:{port}/", Ca.Pem));
+            Assert.ThrowsAny<IOException>(() => Connect($"https://localhost:{port}/", Ca.CaCertificatePem));
         }
     }
 }

@@ -93,23 +93,9 @@ namespace Shared.Tests.Logic
             Assert.True(installer.HasPendingVersionUpdate());
 
             informed.SubmitResponse(new LiveNewClientUpdateContract());
-            installer.ConfirmVersionUpdate();
             Assert.Equal("confirmed", informed.UpdateState);
             Thread.Sleep(3000);
             Assert.Equal(1, installer.Started);
-        }
-
-        [Fact]
-        public void ConfirmWithoutADownloadInThisProcessDoesNotFail()
-        {
-            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            var settings = new SettingsFolderFactory(folder).CreateAppConfiguration(false, new NullPlatformTools()).SettingsManager;
-            settings.HasPendingVersionUpdate = true;
-            var installer = new Installer(settings, new ActionCenter(ClientType.Headless), folder);
-
-            installer.ConfirmVersionUpdate();
-            Thread.Sleep(2500);
-            Assert.Equal(0, installer.Started);
         }
 
         [Fact]

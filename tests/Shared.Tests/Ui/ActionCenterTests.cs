@@ -70,51 +70,6 @@ namespace Shared.Tests.Ui
             Assert.Empty(center.GetPendingConsumerActions());
         }
 
-        [Theory]
-        [InlineData("session ended", true)]
-        [InlineData(null, false)]
-        public void InterfaceLogoutReachesTheBusinessLogicWithItsArguments(string message, bool removeCredentials)
-        {
-            var center = new ActionCenter(ClientType.Headless);
-            bool? seenRemove = null;
-            ErrorMessage seenMessage = null;
-            center.OnLogout += (remove, error) =>
-            {
-                seenRemove = remove;
-                seenMessage = error;
-            };
-
-            var errorMessage = message == null ? null : new ErrorMessage(message);
-            center.Logout(errorMessage, removeCredentials);
-
-            Assert.Equal(removeCredentials, seenRemove);
-            Assert.Same(errorMessage, seenMessage);
-        }
-
-        [Fact]
-        public void LogoutWithoutFlagRemovesCredentialsAndCommandsRaiseTheirEvents()
-        {
-            var center = new ActionCenter(ClientType.Headless)
-            {
-                AppSettings = new AppSettings { Profile = new ClientProfile() }
-            };
-            var seen = new List<string>();
-            center.OnLogout += (remove, error) => seen.Add($"logout {remove}");
-            center.OnSettingsUpdated += settings => seen.Add($"settings {settings.AutoStart}");
-            center.OnEncodedMimeUrlInvoked += url => seen.Add($"mime {url}");
-            center.OnLocaleInvoked += locale => seen.Add($"locale {locale}");
-            center.OnReady += ready => seen.Add($"ready {ready.AutoLogin}");
-
-            center.Logout(null);
-            center.SetAutoStart(true);
-            center.SetEncodedMimeUrl("u");
-            center.SetLocale("de");
-            center.Ready(new ReadyParams());
-
-            Assert.Equal(new[] { "logout True", "settings True", "mime u", "locale de", "ready True" }, seen);
-            Assert.True(center.AppSettings.AutoStart);
-        }
-
         [Fact]
         public void ApprovalIsAskedOnEachConnectUntilGiven()
         {

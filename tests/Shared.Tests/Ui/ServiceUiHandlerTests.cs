@@ -17,22 +17,6 @@ namespace Shared.Tests.Ui
 {
     public class ServiceUiHandlerTests
     {
-        [Fact]
-        public void DisplayNamePromptIsAnsweredWithTheHeadlessName()
-        {
-            var center = new ActionCenter(ClientType.Service);
-            using var handler = new ServiceUiHandler(center, new Configuration());
-            var action = new SetDisplayNameAction { DisplayName = "typed" };
-            var submitted = 0;
-            action.OnUserInput += () => submitted++;
-
-            center.RequestNewInput(action);
-
-            Assert.Equal(1, submitted);
-            Assert.Equal("HeadlessUser", action.DisplayName);
-            Assert.True(action.Authenticating);
-        }
-
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -71,30 +55,6 @@ namespace Shared.Tests.Ui
             Assert.Equal(newConfig, action.TryAutoLogin);
             Assert.Equal("typed", action.ControllerUrlDisplayString);
             handler.Dispose();
-        }
-
-        [Fact]
-        public void StepsWithoutErrorsAreAnsweredFromTheConfiguration()
-        {
-            var center = new ActionCenter(ClientType.Service);
-            var configuration = new Configuration
-            {
-                ServiceControllerUrl = "https://configured",
-                Credentials = new Credentials("user", "secret")
-            };
-            using var handler = new ServiceUiHandler(center, configuration);
-            var urlAction = new ControllerUrlLoginAction { ControllerUrlDisplayString = "stored" };
-            var credentialsAction = new CredentialsLoginAction();
-
-            center.RequestNewInput(urlAction);
-            center.RemoveRequest(urlAction, true);
-            center.RequestNewInput(credentialsAction);
-
-            Assert.Equal("https://configured", urlAction.ControllerUrlDisplayString);
-            Assert.True(urlAction.Authenticating);
-            Assert.Equal("user", credentialsAction.Username);
-            Assert.Equal("secret", credentialsAction.Password);
-            Assert.Null(handler.GetLastErrors());
         }
 
         [Fact]

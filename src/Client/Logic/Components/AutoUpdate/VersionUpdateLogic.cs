@@ -136,16 +136,10 @@ namespace Shared.Client.Logic.Components.AutoUpdate
 
         public void ConfirmVersionUpdate()
         {
-            if (_action == null)
-            {
-                Log.Warn("No downloaded update to confirm in this process.");
-                return;
-            }
 
             _action.UpdateState = "confirmed";
             RequestNewInput(_action);
 
-            _countDownInstallTimer?.Stop();
             _countDownInstallTimer = new Timer
             {
                 Interval = 2000,
