@@ -156,6 +156,19 @@ namespace Shared.Tests.LiveApps
         }
 
         [Fact]
+        public void LegacyUiGetsOnlyTheTasksItHasAFormFor()
+        {
+            using (var host = new Host())
+            using (var ui = host.Connect())
+            {
+                host.ActionCenter.RequestNewInput(new SetDisplayNameAction());
+                host.ActionCenter.RequestNewInput(new CredentialsLoginAction());
+                var tasks = (JArray) ui.Call<JObject>("getStatus")["tasks"];
+                Assert.Equal("credentials", (string) Assert.Single(tasks)["type"]);
+            }
+        }
+
+        [Fact]
         public void EmpowerUiGetsItsViewAndAnswersTheDisplayNameStep()
         {
             using (var host = new Host())

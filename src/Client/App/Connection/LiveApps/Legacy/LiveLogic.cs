@@ -185,6 +185,12 @@ namespace Shared.Client.App.Connection.LiveApps.Legacy
             // across pushes; new actions get the next counter value.
             foreach (var task in Consumer.GetPendingConsumerActions())
             {
+                // An action the legacy interface has no form for is left out, not sent as null.
+                if (task.ContractType == null)
+                {
+                    continue;
+                }
+
                 if (!_actionToUi.GetIdFromObject(task, out string id))
                 {
                     id = GenerateNewId();
