@@ -1,13 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Shared.Client.App;
+using Shared.Client.App.Connection.LiveApps.Empower;
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming;
+using Shared.Client.App.Connection.LiveApps.Empower.Types;
+using Shared.Client.App.Connection.LiveApps.Empower.View.Data;
+using Shared.Client.App.Connection.LiveApps.Legacy.Contracts;
 using Shared.Client.Logic.Components.ClientApps;
 using Shared.Client.Logic.Components.ClientApps.Interaction.Exceptions;
 using Shared.Client.Logic.Components.ClientApps.Interfaces;
 using Shared.Client.Logic.Components.ControlChannel.Contracts;
 using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.Components.Ui.Types;
 using Shared.Client.Logic.Components.UserAction;
 using Xunit;
 
@@ -30,15 +37,15 @@ namespace Shared.Tests.Logic
             'crm': {'displayName': 'CRM', 'status': 'remedy', 'appData': {'url': 'https://crm.example/'}, 'remedies': [
                 {'method': 'on_display_message', 'params': {'message': 'Not on this device', 'actionIdentifier': 'd1'}, 'active': true}]}}";
 
-        private static (ActionCenter, RecordingLauncher, ClientAppLogic) Session()
+        private static (ActionCenter, RecordingLauncher, ClientAppLogic) Session(string apps = Apps, IAppLauncher appLauncher = null)
         {
             var center = new ActionCenter(ClientType.Headless);
             var source = new ClientAppSource
             {
-                ClientApps = ClientAppParser.Parse(new AppsContract { Apps = JObject.Parse(Apps).ToObject<Dictionary<string, AppContract>>() })
+                ClientApps = ClientAppParser.Parse(new AppsContract { Apps = JObject.Parse(apps).ToObject<Dictionary<string, AppContract>>() })
             };
             var launcher = new RecordingLauncher();
-            var logic = new ClientAppLogic(center, source, new UserActionLifeCycleLogic(center, null, null), launcher);
+            var logic = new ClientAppLogic(center, source, new UserActionLifeCycleLogic(center, null, null), appLauncher ?? launcher);
             logic.Process();
             return (center, launcher, logic);
         }
@@ -69,6 +76,49 @@ namespace Shared.Tests.Logic
 
             Assert.Equal(new[] { new Uri("https://wiki.example/") }, launcher.Launched);
             Assert.Empty(center.GetPendingConsumerActions());
+        }
+
+        [Fact]
+        public void AppWithAReasonRemedyOpensWhenTheEmpowerInterfaceAnswersTheReason()
+        {
+            var (center, launcher, logic) = Session();
+            var empower = new EmpowerIncomingContractLogic(new EmpowerActionCenter(center));
+            center.ConnectionStatus = ConnectionStatus.Connected;
+
+            center.TriggerApp("wiki");
+            logic.Process();
+            Assert.Empty(launcher.Launched);
+            var prompt = (LiveRemedyActionContract) Assert.Single(((ConnectedViewContract) empower.GetView()).Prompts);
+            Assert.Equal(("reason", "Why?"), (prompt.Type, prompt.Message));
+
+            new EmpowerRpcService(empower).respondReason(prompt.Id, "work");
+            logic.Process();
+            Assert.Equal(new[] { new Uri("https://wiki.example/") }, launcher.Launched);
+        }
+
+        [Fact]
+        public void AppOpensWithTheUrlTheGatewayGave()
+        {
+            // The system's URL opener is a script that notes what it is given.
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            var opener = Path.Combine(folder, "xdg-open");
+            var opened = Path.Combine(folder, "opened");
+            File.WriteAllText(opener, $"#!/bin/sh\necho \"$1\" >> '{opened}'\n");
+            File.SetUnixFileMode(opener, UnixFileMode.UserRead | UnixFileMode.UserExecute);
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", folder + Path.PathSeparator + path);
+            try
+            {
+                var (center, _, _) = Session("{'crm': {'status': 'allowed', 'appData': {'url': 'crm://open'}}}", new ShellAppLauncher());
+                center.TriggerApp("crm");
+                Assert.True(SpinWait.SpinUntil(() => File.Exists(opened) && File.ReadAllText(opened).EndsWith("\n"), 5000));
+                Assert.Contains("crm://open", File.ReadAllLines(opened));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                Directory.Delete(folder, true);
+            }
         }
 
         [Theory]

@@ -1,10 +1,12 @@
+using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Shared.Client.App;
 using Shared.Base.Types;
-using Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic;
-using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
+using Shared.Client.App.Connection.LiveApps.Empower;
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming;
 using Shared.Client.App.Connection.LiveApps.Empower.Types;
+using Shared.Client.App.Connection.LiveApps.Empower.View.Data;
 using Shared.Client.App.Connection.LiveApps.Legacy.Contracts;
 using Shared.Client.Logic.Components.ClientApps.Interfaces;
 using Shared.Client.Logic.Components.ControlChannel;
@@ -12,6 +14,7 @@ using Shared.Client.Logic.Components.Controller.Types;
 using Shared.Client.Logic.Components.Login;
 using Shared.Client.Logic.Components.Ui;
 using Shared.Client.Logic.Components.Ui.Interfaces;
+using Shared.Client.Logic.Components.Ui.Types;
 using Shared.Client.Logic.Components.UserAction;
 using Shared.Client.Logic.Components.UserAction.Interfaces;
 using Shared.Client.Logic.Components.UserAction.Types;
@@ -140,17 +143,23 @@ namespace Shared.Tests.Ui
             Assert.Equal("Code please", action.Message);
             Assert.IsType<SecretOtp>(action.Seed);
 
-            // The Empower interface answers with respondMfaCode; the controller is asked on the next pass.
+            // The Empower interface answers with respondMfaCode by the id its view lists the prompt
+            // under, and an unknown id answers nothing; the controller is asked on the next pass.
             var token = client.Tokens.ClaimsToken;
-            var empower = new EmpowerActionCenter(center);
-            new RespondMfaContractLogic(new RespondMfaContract { Id = "1", Pin = "123456" }).Execute(empower);
+            var empower = new EmpowerIncomingContractLogic(new EmpowerActionCenter(center));
+            center.ConnectionStatus = ConnectionStatus.Connected;
+            var prompt = Assert.Single(((ConnectedViewContract)empower.GetView()).Prompts);
+            Assert.Equal("mfaCode", prompt.Type);
+            var rpc = new EmpowerRpcService(empower);
+            Assert.Equal("Could not find task:nope", Assert.Throws<InvalidOperationException>(() => rpc.respondMfaCode("nope", "654321")).Message);
+            rpc.respondMfaCode(prompt.Id, "123456");
             Assert.Same(action, Assert.Single(center.GetPendingConsumerActions()));
             logic.Process(Time.GetTimeInSecondsSinceStart());
             Assert.Same(action, Assert.Single(center.GetPendingConsumerActions()));
             Assert.Equal(DisplayMessages.InvalidOtp, action.ErrorMessage.Message);
             Assert.Same(token, client.Tokens.ClaimsToken);
 
-            new RespondMfaContractLogic(new RespondMfaContract { Id = "1", Pin = "654321" }).Execute(empower);
+            rpc.respondMfaCode(prompt.Id, "654321");
             logic.Process(Time.GetTimeInSecondsSinceStart());
             Assert.Empty(center.GetPendingConsumerActions());
             Assert.NotSame(token, client.Tokens.ClaimsToken);

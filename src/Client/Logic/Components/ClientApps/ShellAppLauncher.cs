@@ -12,7 +12,7 @@ namespace Shared.Client.Logic.Components.ClientApps
     {
         public void Launch(Uri uri)
         {
-            ProcessExecution.OpenUrl(uri.ToString());
+            ProcessExecution.OpenUrl(uri.OriginalString);
         }
     }
 }

@@ -24,7 +24,7 @@ namespace Shared.Client.Logic.Components.UserAction
     /// takes it; a one-time-password action is shown only after the next pass got its seed from
     /// the controller. The legacy interface has forms for the message and, with a credentials
     /// provider, the password remedies only; only OtpAction.Answer takes a one-time password, and
-    /// reason remedies end at once.
+    /// a reason prompt ends when ReasonAction.Answer is called.
     /// </summary>
     public class UserActionLifeCycleLogic : IRemedyConsumer, IUserActionInteractionProvider
     {
@@ -193,6 +193,8 @@ namespace Shared.Client.Logic.Components.UserAction
                     return new OtpAction(otpWithError.Message, otpWithError.RemedyProperties) { ErrorMessage = new ErrorMessage(otpWithError.ErrorMessage) };
                 case RemedyOtp otp:
                     return new OtpAction(otp.Message, otp.RemedyProperties);
+                case RemedyReason reason:
+                    return new ReasonAction(reason.Message);
                 default:
                     return null;
             }

@@ -6,8 +6,8 @@ namespace Shared.Client.Logic.Components.UserAction.Types
     /// <summary>
     /// Asks for the one-time password a remedy wants for the claim in RemedyProperties. An answer
     /// only holds the password; whoever raised the action sends it to the controller with the
-    /// seed. No legacy contract can carry a code, so the legacy interface has no form for it and
-    /// the Empower interface lists no prompt for it; only Answer takes a code.
+    /// seed. No legacy contract can carry a code, so the legacy interface has no form for it; the
+    /// Empower interface answers it through Answer.
     /// </summary>
     public class OtpAction : ProviderAction
     {

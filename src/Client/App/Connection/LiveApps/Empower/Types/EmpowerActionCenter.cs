@@ -92,6 +92,14 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Types
         }
 
         /// <summary>
+        /// The pending action with this id, which must be a T.
+        /// </summary>
+        public T GetAction<T>(string id) where T : class, IAction
+        {
+            return GetAction(id) as T ?? throw new InvalidOperationException($"Task {id} cannot take this answer.");
+        }
+
+        /// <summary>
         /// Answers a prompt the way the legacy interface does: the answer's fields are read into
         /// the prompt's own contract type, which must be expectedContractType when one is given.
         /// </summary>

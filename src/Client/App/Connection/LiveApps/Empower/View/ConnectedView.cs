@@ -2,12 +2,16 @@ using System.Linq;
 using Shared.Client.App.Connection.LiveApps.Empower.Types;
 using Shared.Client.App.Connection.LiveApps.Empower.View.Data;
 using Shared.Client.App.Connection.LiveApps.Legacy.Contracts;
+using Shared.Client.Logic.Components.Ui.Interfaces;
+using Shared.Client.Logic.Components.Ui.ProviderActions.Types;
+using Shared.Client.Logic.Components.Ui.Types;
+using Shared.Client.Logic.Components.UserAction.Types;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.View
 {
     /// <summary>
-    /// Builds the screen of a signed-in session from the model; a prompt without a legacy form is
-    /// left out of it.
+    /// Builds the screen of a signed-in session from the model; a prompt with neither a legacy
+    /// form nor a name here is left out of it.
     /// </summary>
     public class ConnectedView
     {
@@ -32,10 +36,33 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.View
                     Gateway = site.ConnectedGateway
                 }).ToList(),
                 Prompts = model.Prompts
-                    .Select(prompt => prompt.CreateContract(_actionCenter.GetId(prompt)))
+                    .Select(prompt =>
+                    {
+                        var id = _actionCenter.GetId(prompt);
+                        return prompt.CreateContract(id) ?? CreatePromptContract(prompt, id);
+                    })
                     .Where(contract => contract != null)
                     .ToList()
             };
+        }
+
+        /// <summary>
+        /// Names the remedy prompts the legacy interface has no form for after the call that
+        /// answers them: respondMfaCode or respondReason.
+        /// </summary>
+        private static LiveActionContract CreatePromptContract(IAction prompt, string id)
+        {
+            var contract = prompt is OtpAction otp ? new PromptContract("mfaCode", otp.Message)
+                : prompt is ReasonAction reason ? new PromptContract("reason", reason.Message) : null;
+            if (contract != null)
+            {
+                var error = ((ProviderAction)prompt).ErrorMessage;
+                contract.Id = id;
+                contract.ErrorMessage = error?.Message;
+                contract.HasError = ErrorMessage.HasError(error);
+            }
+
+            return contract;
         }
     }
 }

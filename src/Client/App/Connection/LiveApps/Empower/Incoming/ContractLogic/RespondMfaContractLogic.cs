@@ -5,8 +5,8 @@ using Shared.Client.Logic.Components.UserAction.Types;
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
     /// <summary>
-    /// Gives the one-time code to the pending one-time-password remedy. No legacy contract carries
-    /// a code, so the prompt is found by its type, not by the id.
+    /// Gives the one-time code to the one-time-password remedy with this id. No legacy contract
+    /// carries a code, so the code goes to the prompt itself.
     /// </summary>
     public class RespondMfaContractLogic : ContractLogicBase<RespondMfaContract>
     {
@@ -16,7 +16,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 
         public override void Execute(EmpowerActionCenter actionCenter)
         {
-            actionCenter.GetPending<OtpAction>().Answer(Contract.Pin);
+            actionCenter.GetAction<OtpAction>(Contract.Id).Answer(Contract.Pin);
         }
     }
 }

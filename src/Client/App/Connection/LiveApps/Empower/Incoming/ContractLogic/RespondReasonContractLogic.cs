@@ -1,10 +1,11 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
 using Shared.Client.App.Connection.LiveApps.Empower.Types;
+using Shared.Client.Logic.Components.UserAction.Types;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
     /// <summary>
-    /// Gives the reason to the prompt with this id, in the prompt's own contract form.
+    /// Answers the reason prompt with this id, which ends it; nothing takes the reason further.
     /// </summary>
     public class RespondReasonContractLogic : ContractLogicBase<RespondReasonContract>
     {
@@ -14,7 +15,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 
         public override void Execute(EmpowerActionCenter actionCenter)
         {
-            actionCenter.Answer(Contract.Id, Contract);
+            actionCenter.GetAction<ReasonAction>(Contract.Id).Answer();
         }
     }
 }

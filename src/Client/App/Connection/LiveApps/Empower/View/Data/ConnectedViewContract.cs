@@ -5,8 +5,8 @@ using Shared.Client.App.Connection.LiveApps.Legacy.Contracts;
 namespace Shared.Client.App.Connection.LiveApps.Empower.View.Data
 {
     /// <summary>
-    /// The screen of a signed-in session; View is the connection status. Prompts lists only the
-    /// pending prompts the legacy interface has a form for, each under the id to answer it by.
+    /// The screen of a signed-in session; View is the connection status. Prompts lists the pending
+    /// prompts in their legacy form, or as a PromptContract, each under the id to answer it by.
     /// </summary>
     [DataContract]
     public class ConnectedViewContract : ViewContract
