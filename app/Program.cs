@@ -1,5 +1,5 @@
 // The start program: runs the client core as the headless service (ServiceApp) or without a UI
-// (HeadlessApp) until Ctrl-C or SIGTERM.
+// (HeadlessApp) until Ctrl-C, SIGTERM or an interface's shutdown.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -97,6 +97,8 @@ namespace ClientStart
                     {
                         var configuratorManager = settingsFolderFactory.CreateConfiguratorManager(new CertificateManager("sdp-client"));
                         var app = new ServiceApp(actionCenter, new TcpServiceServerCommunicationFactory(servicePort), configuratorManager, logicFactory);
+                        // An interface's shutdown ends the business logic; the service then stops as on a signal.
+                        actionCenter.OnShutdown += stopped.Set;
                         app.StartService();
                         Log.Info($"Headless configuration API on 127.0.0.1:{servicePort}.");
                         stopped.Wait();

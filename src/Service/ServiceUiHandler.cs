@@ -201,9 +201,10 @@ namespace Shared.Service
             {
                 Log.Debug("Timeout was cancelled");
                 // After Dispose nothing is submitted; after a new config, the submit below retries
-                // at once.
+                // at once and the next wait is a whole one again.
                 if (_stopRunning)
                     return;
+                _timeout.Reset();
             }
 
             loginAction.SubmitWithLinks(true, false, false);

@@ -100,7 +100,7 @@ namespace Shared.Openssl.Server
                 Log.Debug($"start before listen {_name}");
                 _tcpListener = new TcpListener(new IPEndPoint(IPAddress.Loopback, _port));
                 // TTL 1 keeps traffic from being routed beyond the local host.
-                _tcpListener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.IpTimeToLive, 1);
+                _tcpListener.Server.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.IpTimeToLive, 1);
                 _tcpListener.Start();
                 Log.Debug($"start after listen {_name}");
             }

@@ -1,11 +1,10 @@
-using Shared.Client.App.Interfaces;
 using Shared.Client.Url;
 using Shared.Service.Configurator.Contracts;
 
 namespace Shared.Service.Configurator
 {
     /// <summary>
-    /// Sign-in settings built from a configuration contract and the manager's current values.
+    /// Sign-in settings built from a configuration contract alone.
     /// </summary>
     public struct ConfiguratorParams
     {
@@ -17,10 +16,10 @@ namespace Shared.Service.Configurator
         public string AuthenticationCertificatePath;
         public string AuthenticationCertificatePassword;
 
-        public static ConfiguratorParams ParseFromContract(IConfiguratorManager configuratorManager, ConfigurationContract contract)
+        public static ConfiguratorParams ParseFromContract(ConfigurationContract contract)
         {
-            // Take the current controller url, or overwrite if set in configuration.
-            var controllerUrl = contract.ControllerUrl ?? configuratorManager.ServiceControllerUrl;
+            // Only a controller url set in the configuration itself; the stored one is not sent again.
+            var controllerUrl = contract.ControllerUrl;
 
             // Parse the controller url to cleaned version.
             UrlFormatter.NormalizedControllerUrl(controllerUrl, out var cleanedUrl);

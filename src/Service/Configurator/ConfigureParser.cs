@@ -38,7 +38,7 @@ namespace Shared.Service.Configurator
         {
             // Each parser returns null when its input is absent, so only the settings actually
             // supplied produce a result entry.
-            ConfiguratorParams configParams = ConfiguratorParams.ParseFromContract(_configuratorManager, configurationContract);
+            ConfiguratorParams configParams = ConfiguratorParams.ParseFromContract(configurationContract);
             // Credentials, controller URL and provider are stored before the CA certificate is
             // parsed, but the certificate step takes the controller URL from the request itself,
             // so a certificate cannot be set in a request that omits the URL.
@@ -233,6 +233,8 @@ namespace Shared.Service.Configurator
                 Log.Debug("Controller URL missing");
                 return null;
             }
+            if (GetHostname(controllerUrl) == null)
+                return new ParseResultContract { Success = false, Response = $"Controller URL '{controllerUrl}' is not valid" };
             _configuratorManager.ServiceControllerUrl = controllerUrl;
             return new ParseResultContract { Success = true, Response = $"Controller URL set to '{controllerUrl}'" };
         }
@@ -256,9 +258,9 @@ namespace Shared.Service.Configurator
                 return null;
             }
 
-            // The CA certificate is keyed by controller host, so a URL in the same request is
-            // required.
-            if (string.IsNullOrEmpty(controllerUrl))
+            // The CA certificate is keyed by controller host, so a valid URL in the same request
+            // is required.
+            if (GetHostname(controllerUrl) == null)
                 return new ParseResultContract
                 {
                     Success = false,

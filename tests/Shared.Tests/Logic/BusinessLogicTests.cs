@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -53,6 +54,15 @@ namespace Shared.Tests.Logic
 
         private static void WaitFor(Func<bool> condition, int seconds = 30) =>
             Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(seconds)), "The client did not get there.");
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
 
         private static JToken Call(StreamReader reader, StreamWriter writer, string method, object parameters = null)
         {
@@ -109,6 +119,75 @@ namespace Shared.Tests.Logic
                 app.Stopping();
                 app.Dispose();
             }
+        }
+
+        [Fact]
+        public void ServiceSignsInWhereANewConfigurationPointsAndNowhereAfterItsRemoval()
+        {
+            using var first = new StandInHosts("user", "password");
+            using var second = new StandInHosts("user", "password");
+            first.Start();
+            second.Start();
+            var folder = Directory.CreateDirectory(TempFolder()).FullName;
+            var settings = new SettingsFolderFactory(folder);
+            var center = new ActionCenter(ClientType.Service);
+            var port = FreePort();
+            var app = new ServiceApp(center, new TcpServiceServerCommunicationFactory(port),
+                settings.CreateConfiguratorManager(new CertificateManager("logic-tests")), Factory(settings, center, true));
+            try
+            {
+                app.StartService();
+                using var client = new TcpClient("127.0.0.1", port);
+                using var reader = new StreamReader(client.GetStream());
+                using var writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
+                foreach (var hosts in new[] { first, second })
+                {
+                    var caFile = Path.Combine(folder, hosts.ControllerPort + ".pem");
+                    File.WriteAllText(caFile, hosts.CaCertificate);
+                    var config = new { controllerurl = hosts.ControllerUrl.ToString(), trustedCertificatePath = caFile, identityProvider = "local", username = "user", password = "password" };
+                    Call(reader, writer, "send_config", new { configurationObject = config });
+                    WaitFor(() => hosts.Gateway.Calls.Contains("login"));
+                }
+
+                // Without a controller URL the sign-in stops at the URL step.
+                Call(reader, writer, "remove_config");
+                WaitFor(() => Call(reader, writer, "get_status")["errors"].ToString().Contains("The controller URL is not valid."), 10);
+            }
+            finally
+            {
+                app.Stopping();
+                app.Dispose();
+            }
+        }
+
+        [Fact]
+        public void AnInterfacesShutdownEndsTheServiceProcess()
+        {
+            var main = Assembly.Load("App").GetType("ClientStart.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+            var (servicePort, uiPort) = (FreePort(), FreePort());
+            var args = new[] { "service", "--service-port", servicePort.ToString(), "--ui-port", uiPort.ToString(), "--settings", TempFolder() };
+            var run = Task.Run(() => main.Invoke(null, new object[] { args }));
+            // The headless API listens after the interfaces' port.
+            WaitFor(() =>
+            {
+                try
+                {
+                    new TcpClient("127.0.0.1", servicePort).Dispose();
+                    return true;
+                }
+                catch (SocketException)
+                {
+                    return false;
+                }
+            }, 10);
+            using (var ui = new LiveApps.Ui(uiPort))
+            {
+                ui.Worker.RequestWithObject<object>("ready", null);
+                ui.Call<object>("shutdown");
+            }
+
+            Assert.True(run.Wait(20000), "The service did not end.");
+            Assert.Equal(0, run.Result);
         }
 
         [Fact]

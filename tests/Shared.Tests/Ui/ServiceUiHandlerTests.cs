@@ -74,6 +74,25 @@ namespace Shared.Tests.Ui
         }
 
         [Fact]
+        public void ANewConfigurationCutsOneWaitShortNotTheNext()
+        {
+            var center = new ActionCenter(ClientType.Service);
+            var handler = new ServiceUiHandler(center, new Configuration());
+            var action = new ControllerUrlLoginAction { ControllerErrorMessage = new ErrorMessage("Invalid URL") };
+            var first = Task.Run(() => center.RequestNewInput(action));
+            Assert.True(SpinWait.SpinUntil(() => handler.GetLastErrors() != null, 5000));
+            handler.SetConfigRenewed();
+            Assert.True(first.Wait(5000));
+
+            // The step fails again: the retry waits its whole period.
+            action.Authenticating = false;
+            var second = Task.Run(() => center.RequestNewInput(action));
+            Assert.False(second.Wait(1000));
+            handler.Dispose();
+            Assert.True(second.Wait(5000));
+        }
+
+        [Fact]
         public void StepsWithoutErrorsAreAnsweredFromTheConfiguration()
         {
             var center = new ActionCenter(ClientType.Service);

@@ -55,7 +55,8 @@ namespace Shared.Client.Logic.Components.Login.Handler
             }
             else
             {
-                // Prefilled from the service/daemon config
+                // Prefilled from the saved settings; the service answers with its configured URL
+                // instead (CanAutoLogin)
                 _storedControllerUrl = _settingsManager.ControllerUrl;
 
                 if (HasConfig(_storedControllerUrl))
@@ -134,8 +135,8 @@ namespace Shared.Client.Logic.Components.Login.Handler
         protected override bool CanAutoLogin(bool allowAutoLogin)
         {
             // The allowAutoLogin argument is ignored; auto login depends only on having a stored
-            // or provided URL.
-            return _settingsManager.ControllerUrl != null || !string.IsNullOrEmpty(_provideControllerUrl);
+            // or provided URL. The service never submits the saved URL: its configuration answers.
+            return !_settingsManager.IsService && (_settingsManager.ControllerUrl != null || !string.IsNullOrEmpty(_provideControllerUrl));
         }
 
         protected override void RemoveErrorMessages(ControllerUrlLoginAction loginAction)

@@ -145,8 +145,9 @@ namespace Shared.Client.Logic.Components.Login.Handler
 
         protected override bool CanAutoLogin(bool allowAutoLogin)
         {
-            // The allowAutoLogin argument is ignored; a saved or preferred provider is enough.
-            return _storedProvider is { } || !string.IsNullOrEmpty(_preferredProvider);
+            // The allowAutoLogin argument is ignored; a saved or preferred provider is enough,
+            // except in the service, where the configured provider answers.
+            return !_settingsManager.IsService && (_storedProvider is { } || !string.IsNullOrEmpty(_preferredProvider));
         }
 
         protected override void RemoveErrorMessages(IdentityProviderLoginAction loginAction)

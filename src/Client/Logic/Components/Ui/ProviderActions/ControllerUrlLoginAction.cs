@@ -61,16 +61,12 @@ namespace Shared.Client.Logic.Components.Ui.ProviderActions
         }
 
         /// <summary>
-        /// The configured URL replaces the prefilled one; without one the prefilled URL is
-        /// submitted.
+        /// The configured URL replaces the prefilled one; without one nothing is submitted that
+        /// the step could take for a URL, so no controller is asked.
         /// </summary>
         public override void ServiceResponse(IConfiguratorManager configuratorManager)
         {
-            if (!string.IsNullOrEmpty(configuratorManager.ServiceControllerUrl))
-            {
-                ControllerUrlDisplayString = configuratorManager.ServiceControllerUrl;
-            }
-
+            ControllerUrlDisplayString = configuratorManager.ServiceControllerUrl;
             Submit();
         }
     }
