@@ -18,7 +18,7 @@ namespace Shared.Service.Configurator
 
         public static ConfiguratorParams ParseFromContract(ConfigurationContract contract)
         {
-            // Only a controller url set in the configuration itself; the stored one is not sent again.
+            // Only the controller url sent in this configuration, not the stored one.
             var controllerUrl = contract.ControllerUrl;
 
             // Parse the controller url to cleaned version.

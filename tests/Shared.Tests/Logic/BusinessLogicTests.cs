@@ -83,10 +83,7 @@ namespace Shared.Tests.Logic
             {
                 lock (statuses) statuses.Add(status);
             };
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = FreePort();
             var app = new ServiceApp(center, new TcpServiceServerCommunicationFactory(port),
                 settings.CreateConfiguratorManager(new CertificateManager("logic-tests")), Factory(settings, center, true));
             var caFile = Path.Combine(Directory.CreateDirectory(folder).FullName, "ca.pem");

@@ -55,8 +55,7 @@ namespace Shared.Client.Logic.Components.Login.Handler
             }
             else
             {
-                // Prefilled from the saved settings; the service answers with its configured URL
-                // instead (CanAutoLogin)
+                // Prefilled from the saved settings; the service's configured URL replaces it
                 _storedControllerUrl = _settingsManager.ControllerUrl;
 
                 if (HasConfig(_storedControllerUrl))
