@@ -4,9 +4,9 @@ using System.Threading;
 namespace Shared.Base.Types
 {
     /// <summary>
-    /// A wait of a fixed period that another thread can end early. Cancel wakes every waiter with
-    /// OperationCanceledException and keeps the timeout cancelled, so a later wait also ends at
-    /// once, until Reset re-arms it.
+    /// A wait of a fixed period that another thread can end early. Cancel ends the wait in progress,
+    /// or the next one when none is, with OperationCanceledException; the wait after that is a whole
+    /// one again. Reset drops a cancel that no wait has taken.
     /// </summary>
     public class BlockingTimeout
     {
@@ -25,6 +25,7 @@ namespace Shared.Base.Types
         {
             if (_cancelled.Wait(_milliseconds))
             {
+                _cancelled.Reset();
                 throw new OperationCanceledException("The timeout was cancelled.");
             }
         }
