@@ -14,7 +14,7 @@ namespace StandIn.Hosts
     /// <summary>
     /// A CA with a server certificate for localhost (and 127.0.0.1), client certificates signed on
     /// request, and JWT-shaped tokens signed with HMAC-SHA256 under a key of its own. There is no
-    /// next CA, no revocation and no DEFLATE-compressed token.
+    /// revocation and no DEFLATE-compressed token.
     /// </summary>
     internal class StandInAuthority
     {
@@ -28,15 +28,7 @@ namespace StandIn.Hosts
 
         public StandInAuthority()
         {
-            using (var key = RSA.Create(2048))
-            {
-                var request = new CertificateRequest("CN=Stand-in CA", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
-                request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign | X509KeyUsageFlags.CrlSign, true));
-                request.CertificateExtensions.Add(new X509SubjectKeyIdentifierExtension(request.PublicKey, false));
-                _ca = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
-            }
-
+            _ca = CreateCa("CN=Stand-in CA");
             CaCertificatePem = _ca.ExportCertificatePem();
             ServerCertificate = CreateServerCertificate();
         }
@@ -137,6 +129,29 @@ namespace StandIn.Hosts
             return !DateTime.TryParseExact(time, TimeFormat, CultureInfo.InvariantCulture,
                        DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out var parsed) ||
                    parsed <= DateTime.UtcNow;
+        }
+
+        /// <summary>
+        /// A self-signed CA of its own for the subject (e.g. CN=Next CA), in PEM.
+        /// </summary>
+        public static string CreateCaPem(string subject)
+        {
+            using (var ca = CreateCa(subject))
+            {
+                return ca.ExportCertificatePem();
+            }
+        }
+
+        private static X509Certificate2 CreateCa(string subject)
+        {
+            using (var key = RSA.Create(2048))
+            {
+                var request = new CertificateRequest(subject, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
+                request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign | X509KeyUsageFlags.CrlSign, true));
+                request.CertificateExtensions.Add(new X509SubjectKeyIdentifierExtension(request.PublicKey, false));
+                return request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
+            }
         }
 
         private static string Encode(string text)

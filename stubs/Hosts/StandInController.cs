@@ -1,15 +1,20 @@
 // Stand-in hosts (not the product's servers): the stand-in controller, the REST API that the
 // client calls (shared/gaps/controller.md §5), served over HTTPS on 127.0.0.1.
 using System;
+using System.Buffers.Text;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Shared.Client.Logic.Components.Controller.Contracts;
 using Shared.Client.Logic.Components.Controller.Contracts.Error;
 using Shared.Client.Logic.IdentityProviders;
 using Shared.Client.Tokens.Contracts;
+using Shared.Debug;
 using Shared.Utility.Json;
 using StandIn.Hosts.Contracts;
 
@@ -17,11 +22,12 @@ namespace StandIn.Hosts
 {
     /// <summary>
     /// One password provider ("local") for one user, one site ("site") with one gateway. Tokens are
-    /// made from the request and live one hour; a claims token is accepted only if this
-    /// authority signed it and it has not expired. A remedy one-time password gets a fixed Secret
-    /// seed and is taken only if it equals Otp; the GET form of the seed call (after a 405) is not
-    /// served. There is no next CA (404), no on-boarding, no on-boarding OTP, no device script and
-    /// no API version other than the client's.
+    /// made from the request and live as long as the options say; a claims token is accepted only
+    /// if this authority signed it and it has not expired. A remedy one-time password gets a new
+    /// Secret seed per request, kept per user, and is taken when it is that seed's time-based code;
+    /// the GET form of the seed call (after a 405) is not served. The next CA and on-boarding are
+    /// there when the options ask. There is no device script and no API version other than the
+    /// client's.
     /// </summary>
     internal class StandInController : IDisposable
     {
@@ -29,18 +35,22 @@ namespace StandIn.Hosts
         public const string SiteName = "site";
         public const string SiteRoute = "10.200.0.0/16";
 
-        private static readonly TimeSpan TokenLifetime = TimeSpan.FromHours(1);
-
         private readonly StandInAuthority _authority;
         private readonly string _username;
         private readonly string _password;
         private readonly Func<int> _gatewayPort;
         private readonly RestServer _server;
         private readonly string _siteId = Guid.NewGuid().ToString();
+        private readonly StandInOptions _options;
+        private readonly StandInOnBoarding _onBoarding;
+        private readonly ConcurrentDictionary<string, string> _otpSecrets = new ConcurrentDictionary<string, string>();
+        private string _nextCa;
         private int _allocated;
 
-        public StandInController(StandInAuthority authority, string username, string password, int port, Func<int> gatewayPort)
+        public StandInController(StandInAuthority authority, string username, string password, int port, Func<int> gatewayPort, StandInOptions options)
         {
+            _options = options;
+            _onBoarding = new StandInOnBoarding(authority, options);
             _authority = authority;
             _username = username;
             _password = password;
@@ -50,15 +60,11 @@ namespace StandIn.Hosts
 
         public Guid ProviderId { get; } = Guid.NewGuid();
 
-        /// <summary>
-        /// The one code the remedy OTP endpoint takes.
-        /// </summary>
-        public string Otp { get; set; } = "123456";
-
         public int Port => _server.Port;
 
         public void Start()
         {
+            _nextCa = _options.NextCa == null ? null : StandInAuthority.CreateCaPem(_options.NextCa);
             _server.Start();
         }
 
@@ -74,7 +80,7 @@ namespace StandIn.Hosts
                 case "GET /certificate-authority/ca/":
                     return (200, new CertificateContract { Certificate = _authority.CaCertificatePem });
                 case "GET /certificate-authority/ca/next":
-                    return Error(404, "There is no next CA.");
+                    return _nextCa == null ? Error(404, "There is no next CA.") : (200, new CertificateContract { Certificate = _nextCa });
                 case "GET /identity-providers/":
                     return (200, new ProviderListContract { Data = new List<ProviderNameObject> { Provider() } });
                 case "GET /identity-providers/" + ProviderName:
@@ -86,9 +92,11 @@ namespace StandIn.Hosts
                 case "POST /authentication/enter-password":
                     return EnterPassword(request);
                 case "POST /authentication/otp/initialize/":
-                    return ClaimsOf(request) == null
-                        ? Error(401, "No valid claims token.")
-                        : (200, new OtpInitializationResponseContract { Type = "Secret", Secret = "JBSWY3DPEHPK3PXP" });
+                    return InitializeOtp(request);
+                case "POST /authentication/on-boarding/otp/initialize/":
+                    return Credentials(request) is LoginContract login ? (200, _onBoarding.NewSeed(login)) : Error(401, "Invalid username or password.");
+                case "POST /authentication/on-boarding/otp/":
+                    return OnBoard(request);
                 case "POST /authentication/otp/":
                     return ValidateOtp(request);
                 case "GET /authorization/":
@@ -111,17 +119,53 @@ namespace StandIn.Hosts
             return new ProviderNameObject { Name = ProviderName, DisplayName = "Local", Default = true, Type = CredentialProvider.ProviderType };
         }
 
-        private (int Status, object Body) Authenticate(RestRequest request)
+        /// <summary>
+        /// The login of the request when it names this provider, user and password; null otherwise.
+        /// </summary>
+        private LoginContract Credentials(RestRequest request)
         {
             var login = Read<LoginContract>(request);
-            if (login == null || login.ProviderName != ProviderName || login.Username != _username || login.Password != _password)
+            return login == null || login.ProviderName != ProviderName || login.Username != _username || login.Password != _password ? null : login;
+        }
+
+        private (int Status, object Body) Authenticate(RestRequest request)
+        {
+            var login = Credentials(request);
+            if (login == null)
             {
                 return Error(401, "Invalid username or password.");
             }
 
+            return _onBoarding.IsRequired(login)
+                ? (412, new OnBoardingRestErrorContract { Message = "On-boarding required.", OtpRequired = true, OtpMessage = $"Confirm this device ({_options.OnBoarding})." })
+                : NewClaimsToken(DistinguishedName(login.Username), login.Username);
+        }
+
+        private (int Status, object Body) OnBoard(RestRequest request)
+        {
+            var login = Credentials(request);
+            var cookie = login == null ? null : _onBoarding.Complete(login);
+            return cookie == null ? Error(401, "On-boarding not confirmed.") : NewClaimsToken(DistinguishedName(login.Username), login.Username, cookie);
+        }
+
+        private static string DistinguishedName(string username)
+        {
             var name = new X500DistinguishedNameBuilder();
-            name.AddCommonName(login.Username);
-            return NewClaimsToken(name.Build().Name, login.Username);
+            name.AddCommonName(username);
+            return name.Build().Name;
+        }
+
+        private (int Status, object Body) InitializeOtp(RestRequest request)
+        {
+            var claims = ClaimsOf(request);
+            if (claims == null)
+            {
+                return Error(401, "No valid claims token.");
+            }
+
+            var secret = _otpSecrets[claims.DistinguishedName] = StandInTotp.NewSecret();
+            Log.Info($"[Controller] OTP seed of {claims.DistinguishedName}: {secret}");
+            return (200, new OtpInitializationResponseContract { Type = "Secret", Secret = secret });
         }
 
         private (int Status, object Body) Refresh(RestRequest request)
@@ -151,7 +195,7 @@ namespace StandIn.Hosts
                 return Error(401, "No valid claims token.");
             }
 
-            return Read<OtpContract>(request)?.Otp == Otp
+            return _otpSecrets.TryGetValue(claims.DistinguishedName, out var secret) && StandInTotp.Matches(secret, Read<OtpContract>(request)?.Otp)
                 ? NewClaimsToken(claims.DistinguishedName, Username(claims))
                 : Error(401, "Invalid one-time password.");
         }
@@ -164,13 +208,14 @@ namespace StandIn.Hosts
                 return Error(401, "No valid claims token.");
             }
 
+            Log.Info($"[Controller] device claims: {UntrustedClaims(request)}");
             var now = DateTime.UtcNow;
             var host = 2 + Interlocked.Increment(ref _allocated) % 65000;
             var entitlement = new EntitlementTokenContract
             {
                 TokenId = Guid.NewGuid().ToString(),
                 Issued = StandInAuthority.FormatTime(now),
-                Expires = StandInAuthority.FormatTime(now + TokenLifetime),
+                Expires = StandInAuthority.FormatTime(now + _options.TokenLifetime),
                 ClaimsTokenId = claims.TokenId,
                 AllocatedIp = new AllocatedIpContract { V4 = $"10.100.{host / 256}.{host % 256}" },
                 GatewayIds = new List<string> { StandInGateway.Name },
@@ -191,7 +236,7 @@ namespace StandIn.Hosts
                 Routing = new RoutingContract { Routes = new List<string> { SiteRoute }, ExcludedRoutes = new List<string>() },
                 EntitlementToken = _authority.CreateToken(entitlement)
             };
-            return (200, new AuthorizationResponseContract { Sites = new List<SiteInfoContract> { site } });
+            return (200, WithMembers(new AuthorizationResponseContract { Sites = new List<SiteInfoContract> { site } }, _options.AuthorizationReply));
         }
 
         private (int Status, object Body) SignCertificate(RestRequest request)
@@ -213,17 +258,44 @@ namespace StandIn.Hosts
             }
         }
 
-        private (int Status, object Body) NewClaimsToken(string distinguishedName, string username)
+        private (int Status, object Body) NewClaimsToken(string distinguishedName, string username, string onBoardingCookie = null)
         {
             var claims = new ClaimsTokenContract
             {
                 TokenId = Guid.NewGuid().ToString(),
                 DistinguishedName = distinguishedName,
-                Expires = StandInAuthority.FormatTime(DateTime.UtcNow + TokenLifetime),
+                Expires = StandInAuthority.FormatTime(DateTime.UtcNow + _options.TokenLifetime),
                 // Only the username is known, so it stands for the first name too.
                 PlainClaims = new Dictionary<string, object> { { "username", username }, { "firstName", username }, { "lastName", string.Empty } }
             };
-            return (200, new AuthenticationReplyContract { ClaimsToken = _authority.CreateToken(claims) });
+            var reply = new AuthenticationReplyContract { ClaimsToken = _authority.CreateToken(claims), OnBoardingCookie = onBoardingCookie };
+            return (200, WithMembers(reply, _options.AuthenticationReply));
+        }
+
+        /// <summary>
+        /// The reply with the members added as they are (lists replaced).
+        /// </summary>
+        private static object WithMembers(object reply, JObject members)
+        {
+            if (members == null)
+            {
+                return reply;
+            }
+
+            var json = JObject.FromObject(reply);
+            json.Merge(members, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+            return json;
+        }
+
+        /// <summary>
+        /// The payload of the untrusted claims token in the bearer tokens of a request that
+        /// ClaimsOf took.
+        /// </summary>
+        private static string UntrustedClaims(RestRequest request)
+        {
+            var bearer = Encoding.UTF8.GetString(Convert.FromBase64String(request.Headers["Authorization"].Substring("Bearer ".Length)));
+            var parts = Serializer.ToObject<AuthTokenContract>(bearer)?.UntrustedClaimsToken?.Split('.');
+            return parts?.Length == 3 ? Encoding.UTF8.GetString(Base64Url.DecodeFromChars(parts[1])) : "none";
         }
 
         /// <summary>

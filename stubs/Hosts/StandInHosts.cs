@@ -14,10 +14,11 @@ namespace StandIn.Hosts
         private readonly StandInAuthority _authority = new StandInAuthority();
         private readonly StandInController _controller;
 
-        public StandInHosts(string username, string password, int controllerPort = 0, int gatewayPort = 0)
+        public StandInHosts(string username, string password, int controllerPort = 0, int gatewayPort = 0, StandInOptions options = null)
         {
+            Options = options ?? new StandInOptions();
             Gateway = new StandInGateway(_authority, gatewayPort);
-            _controller = new StandInController(_authority, username, password, controllerPort, () => Gateway.Port);
+            _controller = new StandInController(_authority, username, password, controllerPort, () => Gateway.Port, Options);
         }
 
         public StandInGateway Gateway { get; }
@@ -40,13 +41,9 @@ namespace StandIn.Hosts
         public Guid ProviderId => _controller.ProviderId;
 
         /// <summary>
-        /// The one code the controller takes for a remedy one-time password; "123456" unless set.
+        /// Reply members, next CA, on-boarding and token lifetime; set before Start.
         /// </summary>
-        public string Otp
-        {
-            get => _controller.Otp;
-            set => _controller.Otp = value;
-        }
+        public StandInOptions Options { get; }
 
         public void Start()
         {

@@ -6,8 +6,9 @@ using Shared.Client.Logic.Components.Controller.Contracts;
 namespace StandIn.Hosts.Contracts
 {
     /// <summary>
-    /// A claims token with empty lists where the client reads lists; the members left out (cookie,
-    /// FIPS, inactivity limit, password warning) read as their defaults.
+    /// A claims token with empty lists where the client reads lists, and the on-boarding cookie
+    /// when one is handed out; the members left out (FIPS, inactivity limit, password warning) read
+    /// as their defaults.
     /// </summary>
     [DataContract]
     internal class AuthenticationReplyContract
@@ -26,5 +27,8 @@ namespace StandIn.Hosts.Contracts
 
         [DataMember(Name = "dnsSearchDomains")]
         public List<string> DnsSearchDomains { get; set; } = new List<string>();
+
+        [DataMember(Name = "onBoardingCookie", EmitDefaultValue = false)]
+        public string OnBoardingCookie { get; set; }
     }
 }

@@ -1,6 +1,9 @@
 using System;
+using System.Buffers.Binary;
 using System.Buffers.Text;
 using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using Shared.Client.App.Configuration;
 using Shared.Client.DeviceClaims;
@@ -53,6 +56,19 @@ namespace Shared.Tests.Controller
         {
             string Part(string json) => Base64Url.EncodeToString(Encoding.UTF8.GetBytes(json));
             return $"{Part("{\"alg\":\"none\"}")}.{Part(payload)}.sig";
+        }
+
+        /// <summary>
+        /// The time-based one-time password of a base32 seed now (RFC 6238: HMAC-SHA1, 30 s, 6 digits).
+        /// </summary>
+        public static string Totp(string secret)
+        {
+            var bits = string.Concat(secret.Select(c => Convert.ToString("ABCDEFGHIJKLMNOPQRSTUVWXYZ234567".IndexOf(c), 2).PadLeft(5, '0')));
+            var key = Enumerable.Range(0, bits.Length / 8).Select(i => Convert.ToByte(bits.Substring(i * 8, 8), 2)).ToArray();
+            var step = new byte[8];
+            BinaryPrimitives.WriteInt64BigEndian(step, DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 30);
+            var hash = HMACSHA1.HashData(key, step);
+            return ((BinaryPrimitives.ReadInt32BigEndian(hash.AsSpan(hash[19] & 15)) & 0x7FFFFFFF) % 1000000).ToString("D6");
         }
 
         public void Dispose()

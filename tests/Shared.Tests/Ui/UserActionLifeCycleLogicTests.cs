@@ -120,7 +120,7 @@ namespace Shared.Tests.Ui
         [Fact]
         public void GatewaysOtpRemedyGetsASeedAndIsAskedAgainUntilTheControllerTakesTheCode()
         {
-            using var hosts = new StandInHosts("user", "password") { Otp = "654321" };
+            using var hosts = new StandInHosts("user", "password");
             hosts.Start();
             using var client = new ControllerClient();
             var loginData = ControllerClient.LoginData("user", "password");
@@ -138,7 +138,7 @@ namespace Shared.Tests.Ui
             logic.Process(Time.GetTimeInSecondsSinceStart());
             var action = Assert.IsType<OtpAction>(Assert.Single(center.GetPendingConsumerActions()));
             Assert.Equal("Code please", action.Message);
-            Assert.IsType<SecretOtp>(action.Seed);
+            var seed = Assert.IsType<SecretOtp>(action.Seed);
 
             // The Empower interface answers with respondMfaCode; the controller is asked on the next pass.
             var token = client.Tokens.ClaimsToken;
@@ -150,7 +150,7 @@ namespace Shared.Tests.Ui
             Assert.Equal(DisplayMessages.InvalidOtp, action.ErrorMessage.Message);
             Assert.Same(token, client.Tokens.ClaimsToken);
 
-            new RespondMfaContractLogic(new RespondMfaContract { Id = "1", Pin = "654321" }).Execute(empower);
+            new RespondMfaContractLogic(new RespondMfaContract { Id = "1", Pin = ControllerClient.Totp(seed.Secret) }).Execute(empower);
             logic.Process(Time.GetTimeInSecondsSinceStart());
             Assert.Empty(center.GetPendingConsumerActions());
             Assert.NotSame(token, client.Tokens.ClaimsToken);
