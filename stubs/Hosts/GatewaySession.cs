@@ -1,9 +1,11 @@
 // Stand-in hosts (not the product's servers): one tunnel of the stand-in gateway, speaking the
 // control frames of src/Proxy/VpnProxySite.cs (shared/gaps/proxy-openssl-http-utility.md §5.2).
 using System;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Shared.Client.Logic.Components.Controller.Contracts;
 using Shared.Client.Tokens.Contracts;
@@ -15,7 +17,9 @@ namespace StandIn.Hosts
 {
     /// <summary>
     /// Sends READY once the tunnel is open, answers PING with PONG and the JSON-RPC calls "login"
-    /// and "update-tokens" with true or an error code, and sends notifications. Data frames and
+    /// and "update-tokens" with true or an error code, and sends notifications; the session's
+    /// claims token is announced with on_token_renewal_notification ten seconds before it ends,
+    /// as a gateway tells of expiring tokens. Data frames and
     /// fragmented control frames are read and dropped (no data plane); its own frames are never
     /// compressed or fragmented.
     /// </summary>
@@ -40,7 +44,10 @@ namespace StandIn.Hosts
         private readonly StandInAuthority _authority;
         private readonly Action<string> _onCall;
         private readonly object _writeLock = new object();
+        private static readonly TimeSpan RenewalLead = TimeSpan.FromSeconds(10);
+
         private AuthTokenContract _session;
+        private Timer _renewal;
 
         public GatewaySession(Stream stream, StandInAuthority authority, Action<string> onCall)
         {
@@ -54,6 +61,7 @@ namespace StandIn.Hosts
         /// </summary>
         public void Run()
         {
+            using var renewal = _renewal = new Timer(_ => AnnounceRenewal());
             Write(Ready, new byte[0]);
             var header = new byte[4];
             while (_stream.ReadAtLeast(header, header.Length, false) == header.Length)
@@ -153,6 +161,12 @@ namespace StandIn.Hosts
                     break;
             }
 
+            var claims = error == null ? _authority.ReadToken<ClaimsTokenContract>(_session.ClaimsToken) : null;
+            if (claims != null)
+            {
+                _renewal.Change(TimeSpan.FromTicks(Math.Max(0, (Left(claims) - RenewalLead).Ticks)), Timeout.InfiniteTimeSpan);
+            }
+
             _onCall(error == null ? call.Method : $"{call.Method} error {error}");
             Send(error == null
                 ? new RpcMessageContract { Result = true, Id = call.Id }
@@ -194,6 +208,28 @@ namespace StandIn.Hosts
             }
 
             return null;
+        }
+
+        private void AnnounceRenewal()
+        {
+            var claims = _authority.ReadToken<ClaimsTokenContract>(_session?.ClaimsToken);
+            var left = (long)Math.Max(0, Left(claims).TotalSeconds);
+            try
+            {
+                Notify("on_token_renewal_notification", new JObject { { "id", claims?.TokenId }, { "timeLeft", left } });
+                Log.Info($"[Gateway] claims token {claims?.TokenId} ends in {left} s: renewal asked");
+            }
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+            {
+                Log.Debug($"[Gateway] renewal not asked: {e.Message}");
+            }
+        }
+
+        private static TimeSpan Left(ClaimsTokenContract claims)
+        {
+            return DateTime.TryParse(claims?.Expires, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out var expires)
+                ? expires - DateTime.UtcNow
+                : TimeSpan.Zero;
         }
 
         private void Send(RpcMessageContract message)

@@ -1,17 +1,21 @@
 using System;
+using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
+using Newtonsoft.Json.Linq;
 using Shared.Base.Types;
 using Shared.Client.App;
 using Shared.Client.App.Configuration;
 using Shared.Client.DeviceClaims.Implementations;
 using Shared.Client.Logic.Components.Controller;
+using Shared.Client.Logic.Components.Controller.Exceptions;
 using Shared.Client.Logic.Components.Controller.Types;
 using Shared.Client.Logic.Components.Login;
 using Shared.Client.Logic.Components.Login.Handler.Factory;
 using Shared.Client.Logic.Components.Ui;
 using Shared.Client.Logic.IdentityProviders;
 using Shared.Client.Logic.IdentityProviders.Handler;
+using Shared.Client.Logic.Components.UserAction.Types.Otp;
 using Shared.Client.Tokens;
 using Shared.FIDO2;
 using Shared.Service;
@@ -23,7 +27,8 @@ namespace Shared.Tests.Controller
 {
     /// <summary>
     /// The controller jobs: the first sign-in through the wizard steps as the service answers
-    /// them, token renewal, and on-boarding with a second factor.
+    /// them, token renewal, on-boarding with a second factor, and what the controller's replies
+    /// carry besides the tokens.
     /// </summary>
     public class ControllerJobTests
     {
@@ -149,6 +154,66 @@ namespace Shared.Tests.Controller
             Assert.Equal("cookie", client.Storage.FetchOnBoardingCookie(
                 ControllerOnBoarding.DistinguishedOnBoardingCookieKey(ca.Pem, loginData.IdentityProvider, loginData.DeviceInfo)));
             Assert.Single(client.Tokens.AuthorizationData.Tokens);
+        }
+
+        [Fact]
+        public void TheControllersReplyMembersAndNextCaReachTheSignedInClient()
+        {
+            using var hosts = new StandInHosts("user", "secret", options: new StandInOptions
+            {
+                NextCa = "CN=Next CA",
+                AuthenticationReply = JObject.FromObject(new
+                {
+                    passwordWarning = new { message = "Change it" },
+                    dnsServers = new[] { "10.200.0.53" },
+                    inactivityTimeoutMinutes = 5,
+                    onDemandClaims = new[] { new { command = "FileExists", claimName = "tests", parameters = new { path = typeof(ControllerJobTests).Assembly.Location } } }
+                }),
+                AuthorizationReply = JObject.FromObject(new { messageOfTheDay = "Hello", clientUpdateUrl = "https://localhost/update" })
+            });
+            hosts.Start();
+            using var client = new ControllerClient();
+            var loginData = ControllerClient.LoginData("user", "secret");
+            loginData.ControllerUrl = new ControllerUrl(hosts.ControllerUrl);
+            Bounded.Run(() =>
+            {
+                client.LoginApi.SetNewController(loginData.ControllerUrl, out _);
+                client.LoginApi.Login(loginData, new AuthenticationDisplayMessages("denied"));
+                new ControllerLogic(true, loginData.ControllerUrl, loginData.IdentityProvider, client.Api, loginData.DeviceInfo, new ActionCenter(ClientType.Service),
+                    new ProviderHandlerFactory(), client.Tokens, client.Certificates).Process(Time.GetTimeInSecondsSinceStart());
+                return true;
+            });
+
+            Assert.Equal("Change it", Assert.Single(loginData.Consumables.OfType<PasswordWarningConsumable>()).Message);
+            Assert.Equal("Hello", Assert.Single(loginData.Consumables.OfType<MotdConsumable>()).Message);
+            Assert.Equal("https://localhost/update", client.Tokens.AuthorizationData.ClientUpdateUrl);
+            Assert.Equal("10.200.0.53", Assert.Single(client.Api.DnsSettings.DnsServers));
+            Assert.Equal(5, client.Api.InactivityTimeoutMinutes);
+            Assert.Equal(true, client.Claims.UntrustedClaimsToken.Claims["tests"]);
+            Assert.Contains("BEGIN CERTIFICATE", client.Storage.FetchNextCaCertificate("localhost"));
+            Assert.NotEqual(hosts.CaCertificate.Trim(), client.Storage.FetchNextCaCertificate("localhost").Trim());
+        }
+
+        [Fact]
+        public void OnBoardingWithACodeStoresTheCookieThatTheNextSignInBrings()
+        {
+            using var hosts = new StandInHosts("user", "secret", options: new StandInOptions { OnBoarding = "otp" });
+            hosts.Start();
+            using var client = new ControllerClient();
+            var controllerUrl = new ControllerUrl(hosts.ControllerUrl);
+            Bounded.Run(() =>
+            {
+                client.LoginApi.SetNewController(controllerUrl, out _);
+                Assert.Throws<OnBoardingOtpException>(() => client.LoginApi.Login(ControllerClient.LoginData("user", "secret"), new AuthenticationDisplayMessages("denied")));
+                var seed = Assert.IsType<SecretOtp>(client.LoginApi.InitializeOnBoardingOtpSeed());
+                var canceled = false;
+                client.LoginApi.ValidateOnBoardingOtp(seed, ControllerClient.Totp(seed.Secret), ref canceled);
+
+                // A later sign-in of the same device brings the cookie and is not asked again.
+                client.LoginApi.Login(ControllerClient.LoginData("user", "secret"), new AuthenticationDisplayMessages("denied"));
+                return true;
+            });
+            Assert.Equal("CN=user", client.Tokens.ClaimsToken.Info.DistinguishedName);
         }
 
         /// <summary>

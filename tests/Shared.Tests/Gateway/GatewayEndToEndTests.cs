@@ -50,6 +50,14 @@ namespace Shared.Tests.Gateway
         }
 
         [Fact]
+        public void AShortTokenLifetimeLeadsToRenewal()
+        {
+            using var session = new Session(new StandInOptions { TokenLifetime = TimeSpan.FromSeconds(12) });
+            session.PollUntil(() => session.Client.Tokens.ClaimsTokenValidity == TokenValidity.Expiring);
+            Assert.Contains("login", session.Hosts.Gateway.Calls);
+        }
+
+        [Fact]
         public void TheTunnelsSiteStatusesReachTheSiteStatusProvider()
         {
             using var session = new Session();
@@ -71,14 +79,15 @@ namespace Shared.Tests.Gateway
         /// </summary>
         private sealed class Session : IDisposable
         {
-            public readonly StandInHosts Hosts = new StandInHosts("user", "password");
+            public readonly StandInHosts Hosts;
             public readonly ControllerClient Client = new ControllerClient();
             public readonly SiteStatusProvider Statuses;
             public readonly SitesLogic Sites;
             private readonly TunDriverLogic _tun;
 
-            public Session()
+            public Session(StandInOptions options = null)
             {
+                Hosts = new StandInHosts("user", "password", options: options);
                 Hosts.Start();
                 var loginData = ControllerClient.LoginData("user", "password");
                 loginData.ControllerUrl = new ControllerUrl(Hosts.ControllerUrl);

@@ -12,6 +12,8 @@ namespace Shared.Client.DeviceClaims.Implementations
     /// </summary>
     public class NullSystemInformationProvider : ISystemInformationProvider
     {
+        private static readonly string ProcessDeviceId = Guid.NewGuid().ToString();
+
         public Os OsInformation
         {
             get
@@ -19,8 +21,7 @@ namespace Shared.Client.DeviceClaims.Implementations
                 var os = PlatformInformation.PrintOs();
                 var version = Environment.OSVersion.Version.ToString();
                 var arch = PlatformInformation.PrintArchitectureType();
-                // Reading DeviceInfo here builds a fresh object each time, each with a new random
-                // id.
+                // Reading DeviceInfo here builds a fresh object each time.
                 return new Os(os, version, "x", "desktop", arch, DeviceInfo.MachineName, null);
             }
         }
@@ -29,10 +30,10 @@ namespace Shared.Client.DeviceClaims.Implementations
         {
             get
             {
-                // A new random id on every read, so the id is never stable across calls.
+                // One random id for the process, so an on-boarding cookie stored under it is found again.
                 return new DeviceInfo
                 {
-                    DeviceId = Guid.NewGuid().ToString(),
+                    DeviceId = ProcessDeviceId,
                     Platform = "all"
                 };
             }
