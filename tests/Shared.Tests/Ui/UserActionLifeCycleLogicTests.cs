@@ -123,7 +123,7 @@ namespace Shared.Tests.Ui
         [Fact]
         public void GatewaysOtpRemedyGetsASeedAndIsAskedAgainUntilTheControllerTakesTheCode()
         {
-            using var hosts = new StandInHosts("user", "password") { Otp = "654321" };
+            using var hosts = new StandInHosts("user", "password");
             hosts.Start();
             using var client = new ControllerClient();
             var loginData = ControllerClient.LoginData("user", "password");
@@ -141,7 +141,7 @@ namespace Shared.Tests.Ui
             logic.Process(Time.GetTimeInSecondsSinceStart());
             var action = Assert.IsType<OtpAction>(Assert.Single(center.GetPendingConsumerActions()));
             Assert.Equal("Code please", action.Message);
-            Assert.IsType<SecretOtp>(action.Seed);
+            var seed = Assert.IsType<SecretOtp>(action.Seed);
 
             // The Empower interface answers with respondMfaCode by the id its view lists the prompt
             // under, and an unknown id answers nothing; the controller is asked on the next pass.
@@ -159,7 +159,7 @@ namespace Shared.Tests.Ui
             Assert.Equal(DisplayMessages.InvalidOtp, action.ErrorMessage.Message);
             Assert.Same(token, client.Tokens.ClaimsToken);
 
-            rpc.respondMfaCode(prompt.Id, "654321");
+            rpc.respondMfaCode(prompt.Id, ControllerClient.Totp(seed.Secret));
             logic.Process(Time.GetTimeInSecondsSinceStart());
             Assert.Empty(center.GetPendingConsumerActions());
             Assert.NotSame(token, client.Tokens.ClaimsToken);
