@@ -14,7 +14,7 @@ namespace Shared.Cryptography
 {
 	/// <summary>
 	/// Keeps certificates in the current user's store named by the constructor argument, matched by
-	/// friendly name (the alias) among certificates not yet expired.
+	/// alias (see AliasOf) among certificates not yet expired.
 	/// </summary>
 	public class CertificateManager : ICertificateManager
 	{
@@ -174,8 +174,12 @@ namespace Shared.Cryptography
 					store.Remove(existingCertificate);
 				}
 
-				// The alias is written as the friendly name because lookups match on it.
-				certificate.FriendlyName = alias;
+				// The alias is written as the friendly name because lookups match on it; off Windows
+				// the name cannot be set, and AliasOf reads the simple name instead.
+				if (PlatformInformation.DetectOs() == Debug.OperatingSystem.Windows)
+				{
+					certificate.FriendlyName = alias;
+				}
 
 				store.Add(certificate);
 			}
@@ -231,7 +235,16 @@ namespace Shared.Cryptography
 			return
 				certificateCollection.Cast<X509Certificate2>()
 				.Where(certificate => certificate.NotAfter > validTime)
-				.FirstOrDefault(certificate => certificate.FriendlyName == alias);
+				.FirstOrDefault(certificate => AliasOf(certificate) == alias);
+		}
+
+		/// <summary>
+		/// The friendly name on Windows; elsewhere, where no friendly name can be stored, the
+		/// certificate's simple name, the name StoreAuthenticationP12 returns.
+		/// </summary>
+		private static string AliasOf(X509Certificate2 certificate)
+		{
+			return PlatformInformation.DetectOs() == Debug.OperatingSystem.Windows ? certificate.FriendlyName : certificate.GetNameInfo(X509NameType.SimpleName, false);
 		}
 
 		private void DeleteCert(string alias)
@@ -307,9 +320,18 @@ namespace Shared.Cryptography
 						return containerRsa.SignData(data, SHA512OID);
 					}
 				}
-			// Non-CSP keys (for example CNG) are not signed here and return null.
+			// Non-CSP keys (for example CNG) are not signed here on Windows and return null; on
+			// other platforms, where no key is a CSP key, the RSA key signs the same way.
 			requiresPin = false;
-			return null;
+			if (PlatformInformation.DetectOs() == Debug.OperatingSystem.Windows)
+			{
+				return null;
+			}
+
+			using (var key = certificate.GetRSAPrivateKey())
+			{
+				return key?.SignData(data, HashAlgorithmName.SHA512, RSASignaturePadding.Pkcs1);
+			}
 		}
 
 		public static X509Certificate2 ReadCert(string path, string password)

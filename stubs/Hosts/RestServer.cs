@@ -8,13 +8,14 @@ using System.Text;
 using Shared.Client.Logic.Components.Controller.Contracts.Error;
 using Shared.Debug;
 using Shared.Utility.Json;
+using StandIn.Hosts.Contracts;
 
 namespace StandIn.Hosts
 {
     /// <summary>
     /// HTTP/1.1 over TLS with keep-alive: requests framed by Content-Length only (no chunked
-    /// bodies), answered one after the other with a JSON body and Content-Length. A handler that
-    /// throws gives 500.
+    /// bodies), answered one after the other with a JSON body and Content-Length (and Location for
+    /// a SeeOtherContract body). A handler that throws gives 500.
     /// </summary>
     internal class RestServer : IDisposable
     {
@@ -64,6 +65,7 @@ namespace StandIn.Hosts
                     $"HTTP/1.1 {reply.Status} {(reply.Status < 300 ? "OK" : "Error")}\r\n" +
                     "Content-Type: application/json; charset=utf-8\r\n" +
                     $"Content-Length: {body.Length}\r\n" +
+                    (reply.Body is SeeOtherContract seeOther ? $"Location: {seeOther.Location}\r\n" : string.Empty) +
                     "Connection: keep-alive\r\n\r\n");
                 var response = new byte[head.Length + body.Length];
                 head.CopyTo(response, 0);

@@ -67,6 +67,25 @@ namespace StandIn.Hosts
         }
 
         /// <summary>
+        /// A client certificate with its private key for the user, named by CN and by UPN.
+        /// </summary>
+        public X509Certificate2 IssueUserCertificate(string user)
+        {
+            using (var key = RSA.Create(2048))
+            {
+                var request = new CertificateRequest($"CN={user}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                var names = new SubjectAlternativeNameBuilder();
+                names.AddUserPrincipalName(user);
+                request.CertificateExtensions.Add(names.Build());
+                request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection { new Oid(ClientAuthentication) }, false));
+                using (var certificate = Issue(request))
+                {
+                    return certificate.CopyWithPrivateKey(key);
+                }
+            }
+        }
+
+        /// <summary>
         /// Whether the certificate chains to this CA.
         /// </summary>
         public bool HasIssued(X509Certificate certificate)

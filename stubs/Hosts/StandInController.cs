@@ -2,6 +2,7 @@
 // client calls (shared/gaps/controller.md §5), served over HTTPS on 127.0.0.1.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -46,7 +47,13 @@ namespace StandIn.Hosts
             _password = password;
             _gatewayPort = gatewayPort;
             _server = new RestServer("Controller", port, authority.ServerCertificate, Handle);
+            SignInProviders = new StandInSignInProviders(authority, username, password, () => Port, NewClaimsToken);
         }
+
+        /// <summary>
+        /// The certificate and SAML providers, offered beside "local".
+        /// </summary>
+        public StandInSignInProviders SignInProviders { get; }
 
         public Guid ProviderId { get; } = Guid.NewGuid();
 
@@ -76,7 +83,7 @@ namespace StandIn.Hosts
                 case "GET /certificate-authority/ca/next":
                     return Error(404, "There is no next CA.");
                 case "GET /identity-providers/":
-                    return (200, new ProviderListContract { Data = new List<ProviderNameObject> { Provider() } });
+                    return (200, new ProviderListContract { Data = new List<ProviderNameObject> { Provider() }.Concat(SignInProviders.Providers).ToList() });
                 case "GET /identity-providers/" + ProviderName:
                     return (200, Provider());
                 case "POST /authentication/":
@@ -103,7 +110,7 @@ namespace StandIn.Hosts
                 return (200, Provider());
             }
 
-            return Error(404, $"There is no {request.Method} {request.Path}.");
+            return SignInProviders.Handle(request) ?? Error(404, $"There is no {request.Method} {request.Path}.");
         }
 
         private ProviderNameObject Provider()
@@ -114,6 +121,11 @@ namespace StandIn.Hosts
         private (int Status, object Body) Authenticate(RestRequest request)
         {
             var login = Read<LoginContract>(request);
+            if (login != null && SignInProviders.Serves(login.ProviderName))
+            {
+                return SignInProviders.Authenticate(login);
+            }
+
             if (login == null || login.ProviderName != ProviderName || login.Username != _username || login.Password != _password)
             {
                 return Error(401, "Invalid username or password.");

@@ -48,6 +48,12 @@ namespace StandIn.Hosts
             set => _controller.Otp = value;
         }
 
+        /// <summary>
+        /// A PKCS#12 file (password: the one given here) of a certificate for the user given here,
+        /// which the controller's "certificate" provider takes.
+        /// </summary>
+        public byte[] CreateUserCertificate() => _controller.SignInProviders.CreateUserCertificate();
+
         public void Start()
         {
             Gateway.Start();

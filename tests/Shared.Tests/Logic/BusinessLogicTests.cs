@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
@@ -17,6 +18,7 @@ using Shared.Client.Logic.Components.AutoUpdate;
 using Shared.Client.Logic.Components.ClientApps;
 using Shared.Client.Logic.Components.Ui;
 using Shared.Client.Logic.Components.Ui.ProviderActions;
+using Shared.Client.Logic.Components.Ui.ProviderActions.Types;
 using Shared.Client.Logic.Components.Ui.Types;
 using Shared.Cryptography;
 using Shared.FIDO2;
@@ -60,53 +62,135 @@ namespace Shared.Tests.Logic
             return JObject.Parse(reader.ReadLine())["result"];
         }
 
-        [Fact]
-        public void ServiceSignsInFromItsConfigurationAndAgainAfterALogout()
+        /// <summary>
+        /// Runs the service on a new settings folder that holds the hosts' CA as ca.pem, and gives
+        /// the test that folder, the action center and a call on the configuration API.
+        /// </summary>
+        private static void WithService(StandInHosts hosts, Action<string, ActionCenter, Func<string, object, JToken>> test)
         {
-            using var hosts = new StandInHosts("user", "password");
-            hosts.Start();
-            var folder = TempFolder();
+            var folder = Directory.CreateDirectory(TempFolder()).FullName;
+            File.WriteAllText(Path.Combine(folder, "ca.pem"), hosts.CaCertificate);
             var settings = new SettingsFolderFactory(folder);
             var center = new ActionCenter(ClientType.Service);
-            var statuses = new List<ConnectionStatus>();
-            center.OnConnectionStatus += status =>
-            {
-                lock (statuses) statuses.Add(status);
-            };
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             var app = new ServiceApp(center, new TcpServiceServerCommunicationFactory(port),
                 settings.CreateConfiguratorManager(new CertificateManager("logic-tests")), Factory(settings, center, true));
-            var caFile = Path.Combine(Directory.CreateDirectory(folder).FullName, "ca.pem");
-            File.WriteAllText(caFile, hosts.CaCertificate);
             try
             {
                 app.StartService();
                 using var client = new TcpClient("127.0.0.1", port);
                 using var reader = new StreamReader(client.GetStream());
                 using var writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
-                var config = new { controllerurl = hosts.ControllerUrl.ToString(), trustedCertificatePath = caFile, identityProvider = "local", username = "user", password = "password" };
-                Assert.True((bool)Call(reader, writer, "send_config", new { configurationObject = config })["success"]);
-
-                WaitFor(() => (string)Call(reader, writer, "get_status")["status"] == "Connected");
-                WaitFor(() => hosts.Gateway.Calls.Contains("login"));
-                // The stand-in's claims carry only a first name.
-                Assert.Equal("user ", center.DisplayName);
-                Assert.Equal("localhost", (string)Call(reader, writer, "get_config")["configs"][0]["value"]);
-
-                lock (statuses) statuses.Clear();
-                Call(reader, writer, "request_reload");
-                WaitFor(() =>
-                {
-                    lock (statuses) return statuses.SkipWhile(s => s != ConnectionStatus.Disconnecting).Contains(ConnectionStatus.Connected);
-                });
-                WaitFor(() => hosts.Gateway.Calls.Count(call => call == "login") == 2);
+                test(folder, center, (method, parameters) => Call(reader, writer, method, parameters));
             }
             finally
             {
                 app.Stopping();
+                app.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ServiceSignsInFromItsConfigurationAndAgainAfterALogout()
+        {
+            using var hosts = new StandInHosts("user", "password");
+            hosts.Start();
+            WithService(hosts, (folder, center, call) =>
+            {
+                var statuses = new List<ConnectionStatus>();
+                center.OnConnectionStatus += status =>
+                {
+                    lock (statuses) statuses.Add(status);
+                };
+                var config = new { controllerurl = hosts.ControllerUrl.ToString(), trustedCertificatePath = Path.Combine(folder, "ca.pem"), identityProvider = "local", username = "user", password = "password" };
+                Assert.True((bool)call("send_config", new { configurationObject = config })["success"]);
+
+                WaitFor(() => (string)call("get_status", null)["status"] == "Connected");
+                WaitFor(() => hosts.Gateway.Calls.Contains("login"));
+                // The stand-in's claims carry only a first name.
+                Assert.Equal("user ", center.DisplayName);
+                Assert.Equal("localhost", (string)call("get_config", null)["configs"][0]["value"]);
+
+                lock (statuses) statuses.Clear();
+                call("request_reload", null);
+                WaitFor(() =>
+                {
+                    lock (statuses) return statuses.SkipWhile(s => s != ConnectionStatus.Disconnecting).Contains(ConnectionStatus.Connected);
+                });
+                WaitFor(() => hosts.Gateway.Calls.Count(c => c == "login") == 2);
+            });
+        }
+
+        [Fact]
+        public void ServiceSignsInWithItsConfiguredAuthenticationCertificate()
+        {
+            using var hosts = new StandInHosts("user", "password");
+            hosts.Start();
+            WithService(hosts, (folder, center, call) =>
+            {
+                var p12 = Path.Combine(folder, "user.p12");
+                File.WriteAllBytes(p12, hosts.CreateUserCertificate());
+                var config = new
+                {
+                    controllerurl = hosts.ControllerUrl.ToString(), trustedCertificatePath = Path.Combine(folder, "ca.pem"), identityProvider = "certificate",
+                    authenticationCertificateName = p12, authenticationCertificatePassword = "password"
+                };
+                Assert.True((bool)call("send_config", new { configurationObject = config })["success"]);
+
+                WaitFor(() => (string)call("get_status", null)["status"] == "Connected");
+                Assert.Equal("user ", center.DisplayName);
+            });
+        }
+
+        private static T Answer<T>(ActionCenter center, Action<T> fill) where T : LoginAction
+        {
+            T step = null;
+            WaitFor(() => (step = center.GetPendingConsumerActions().OfType<T>().FirstOrDefault(action => !action.Authenticating)) != null);
+            fill(step);
+            step.Submit();
+            return step;
+        }
+
+        [Fact]
+        public void SamlSignInOpensTheRedirectAndSignsInOnceThePageWasFetched()
+        {
+            using var hosts = new StandInHosts("user", "password");
+            hosts.Start();
+            var folder = Directory.CreateDirectory(TempFolder()).FullName;
+            var opened = Path.Combine(folder, "opened");
+            // A URL opener on PATH that records what it was given.
+            File.WriteAllText(Path.Combine(folder, "xdg-open"), $"#!/bin/sh\necho \"$1\" >> {opened}\n");
+            File.SetUnixFileMode(Path.Combine(folder, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", folder + ":" + path);
+            var center = new ActionCenter(ClientType.Headless);
+            var app = new Headless(Factory(new SettingsFolderFactory(folder), center, false));
+            try
+            {
+                app.Run();
+                Answer<SetDisplayNameAction>(center, step => step.DisplayName = "Ann");
+                Answer<ControllerUrlLoginAction>(center, step => step.ControllerUrlDisplayString = hosts.ControllerUrl.ToString());
+                Answer<TrustCertificateAction>(center, step => step.Accepted = true);
+                Answer<IdentityProviderLoginAction>(center, step => step.SelectListProvider = step.Providers.Single(provider => provider.Name == "saml"));
+                WaitFor(() => File.Exists(opened));
+
+                // Continue before the page was fetched: redirected again, the step waits.
+                var saml = Answer<SamlLoginAction>(center, step => { });
+                WaitFor(() => File.ReadAllLines(opened).Length == 2 && !saml.Authenticating);
+                Assert.Equal(ConnectionStatus.NotConnected, center.ConnectionStatus);
+
+                using var http = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, _, _, _) => true });
+                http.GetAsync(File.ReadAllLines(opened)[1]).Result.EnsureSuccessStatusCode();
+                Answer<SamlLoginAction>(center, step => { });
+                WaitFor(() => center.ConnectionStatus == ConnectionStatus.Connected);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                Assert.True(Task.Run(app.Stop).Wait(5000));
                 app.Dispose();
             }
         }

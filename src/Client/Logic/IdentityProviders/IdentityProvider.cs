@@ -13,8 +13,9 @@ namespace Shared.Client.Logic.IdentityProviders
 {
     /// <summary>
     /// An identity provider the controller offers, as listed by it (name, display name, default
-    /// flag, type, redirect URL, optional id). Each kind knows what it sends to sign in. Only the
-    /// credentials kind exists; any other type the controller lists cannot be built here.
+    /// flag, type, redirect URL, optional id). Each kind knows what it sends to sign in. The kinds
+    /// are credentials, certificate and SAML; any other type the controller lists cannot be built
+    /// here.
     /// </summary>
     public abstract class IdentityProvider
     {
@@ -96,6 +97,16 @@ namespace Shared.Client.Logic.IdentityProviders
             if (string.Equals(type, CredentialProvider.ProviderType, StringComparison.OrdinalIgnoreCase))
             {
                 return new CredentialProvider(name, displayName, isDefault, type, redirectUrl, id);
+            }
+
+            if (string.Equals(type, CertificateIdentityProvider.ProviderType, StringComparison.OrdinalIgnoreCase))
+            {
+                return new CertificateIdentityProvider(name, displayName, isDefault, type, redirectUrl, id);
+            }
+
+            if (string.Equals(type, SamlProvider.ProviderType, StringComparison.OrdinalIgnoreCase))
+            {
+                return new SamlProvider(name, displayName, isDefault, type, redirectUrl, id);
             }
 
             return null;

@@ -70,10 +70,14 @@ namespace Shared.Client.Logic.Components.Login.Handler
                 RequestNewInput(action);
                 return false;
             }
+            catch (HttpSeeOtherException e)
+            {
+                ContinueElsewhere(action, e);
+                return false;
+            }
             catch (HttpException e)
             {
-                // A redirect to an external page (which this kind of sign-in has none of) or an
-                // on-boarding refusal.
+                // An on-boarding refusal, or another refusal the sign-in passed on.
                 Log.Warn($"Sign-in was refused with HTTP {e.StatusCode}.");
                 var message = e is HttpPreconditionFailedException ? DisplayMessages.OnBoardingFailedError : DisplayMessages.LoginFailed;
                 ShowError(action, new UiError(new ErrorMessage(message), null));
@@ -109,6 +113,17 @@ namespace Shared.Client.Logic.Components.Login.Handler
             {
                 ControllerLoginApi.RetrieveEntitlementToken(LoginData);
             }
+        }
+
+        /// <summary>
+        /// The controller redirected the sign-in to an external page; a kind without one shows it
+        /// as a failed sign-in and asks again.
+        /// </summary>
+        protected virtual void ContinueElsewhere(TAction action, HttpSeeOtherException e)
+        {
+            Log.Warn($"Sign-in was redirected to '{e.Location}'.");
+            ShowError(action, new UiError(new ErrorMessage(DisplayMessages.LoginFailed), null));
+            RequestNewInput(action);
         }
 
         /// <summary>

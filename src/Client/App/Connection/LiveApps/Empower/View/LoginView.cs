@@ -46,6 +46,8 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.View
                     return "trustCertificate";
                 case OnBoardingOtpAction _:
                     return "mfaCode";
+                case SamlLoginAction _:
+                    return "saml";
                 default:
                     return null;
             }

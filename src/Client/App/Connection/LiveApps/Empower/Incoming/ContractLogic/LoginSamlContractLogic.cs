@@ -1,12 +1,11 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
 using Shared.Client.App.Connection.LiveApps.Empower.Types;
-using Shared.Client.Logic.Components.Ui.ProviderActions.Types;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
     /// <summary>
-    /// Submits the pending sign-in step as it is; the step itself must be the SAML one, which this
-    /// cannot check.
+    /// Submits the pending SAML step (Continue after signing in on the external page).
     /// </summary>
     public class LoginSamlContractLogic : ContractLogicBase<LoginSamlContract>
     {
@@ -16,7 +15,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 
         public override void Execute(EmpowerActionCenter actionCenter)
         {
-            actionCenter.GetCurrentStep<LoginAction>().Submit();
+            actionCenter.GetCurrentStep<SamlLoginAction>().Submit();
         }
     }
 }
