@@ -1,12 +1,15 @@
 using System;
 using System.IO;
+using System.Security.Cryptography.X509Certificates;
 using Shared.Client.App;
 using Shared.Client.Factories;
 using Shared.Client.Logic.Components.Ui;
 using Shared.Client.Logic.IdentityProviders;
 using Shared.Client.Logic.IdentityProviders.Handler;
 using Shared.Client.Tokens;
+using Shared.Cryptography;
 using Shared.Service;
+using StandIn.Hosts;
 using Xunit;
 
 namespace Shared.Tests.Configuration
@@ -45,6 +48,31 @@ namespace Shared.Tests.Configuration
 
                 provider.CopySettings(handler.Provider);
                 Assert.Equal("new-secret", provider.Credentials.Password);
+            }
+        }
+
+        [Fact]
+        public void ServiceAnswersTheCertificateRenewalPromptFromTheConfiguredCertificate()
+        {
+            var p12 = Path.Combine(Directory.CreateDirectory(_folder).FullName, "user.p12");
+            using (var hosts = new StandInHosts("ann", "secret"))
+            {
+                File.WriteAllBytes(p12, hosts.CreateUserCertificate());
+            }
+
+            var configuratorManager = new SettingsFolderFactory(_folder).CreateConfiguratorManager(new CertificateManager("renewal-tests"));
+            configuratorManager.ServiceAuthenticationCertificateName = configuratorManager.StoreAuthenticationCert(p12, "secret");
+            var actionCenter = new ActionCenter(ClientType.Service);
+            using (new ServiceUiHandler(actionCenter, configuratorManager))
+            {
+                var provider = IdentityProvider.CreateDefaultProviderFromType("certificate", "Certificate", false, "certificate", null);
+                var handler = new ProviderHandlerFactory().CreateProviderHandler(actionCenter, provider);
+                var completed = false;
+
+                handler.RenewToken(60, () => completed = true, true);
+
+                Assert.True(completed);
+                Assert.Equal("ann", ((CertificateIdentityProvider)handler.Provider).Certificate.GetNameInfo(X509NameType.UpnName, false));
             }
         }
     }

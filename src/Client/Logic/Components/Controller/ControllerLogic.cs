@@ -323,6 +323,11 @@ namespace Shared.Client.Logic.Components.Controller
 
                     _tokenUpdateStatus = TokenUpdateStatus.StartTokenRenewal;
 
+                    if (exception is HttpSeeOtherException seeOther)
+                    {
+                        _renewTokenProviderHandler?.SeeOther(seeOther.Location);
+                    }
+
                     _renewTokenProviderHandler?.DisplayErrorMessage(new ErrorMessage(exception.Message));
                 }
                 catch (Exception exception)

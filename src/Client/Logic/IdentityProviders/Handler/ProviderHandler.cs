@@ -1,21 +1,27 @@
 using System;
+using System.Security.Cryptography.X509Certificates;
 using Shared.Client.Logic.Components.Ui;
 using Shared.Client.Logic.Components.Ui.ProviderActions;
+using Shared.Client.Logic.Components.Ui.ProviderActions.Types;
 using Shared.Client.Logic.Components.Ui.Types;
+using Shared.Client.Logic.Exceptions;
 using Shared.Client.Tokens;
+using Shared.Cryptography;
 using Shared.Debug;
+using Shared.Utility;
 
 namespace Shared.Client.Logic.IdentityProviders.Handler
 {
     /// <summary>
     /// Asks for new credentials while signed in, when the controller no longer accepts the old
     /// ones. The answers go into Provider, a copy of the provider given, so the caller decides
-    /// when to take them over. Only credential providers can be renewed here.
+    /// when to take them over. A SAML provider's prompt only signs in again; SeeOther opens the
+    /// page the controller redirected the renewal to.
     /// </summary>
     public class ProviderHandler
     {
         private readonly ActionCenter _actionCenter;
-        private CredentialsLoginAction _action;
+        private LoginAction _action;
         private Action _onCompleted;
 
         public ProviderHandler(ActionCenter actionCenter, IdentityProvider provider)
@@ -34,19 +40,9 @@ namespace Shared.Client.Logic.IdentityProviders.Handler
         /// </summary>
         public void RenewToken(int timeLeft, Action onCompleted, bool keepUsername)
         {
-            if (!(Provider is CredentialProvider credentialProvider))
-            {
-                throw new InvalidOperationException($"Provider '{Provider.Name}' of type '{Provider.Type}' cannot be renewed.");
-            }
-
             Log.Info($"Asking for new credentials for '{Provider.Name}'; {timeLeft} s left before the session ends.");
             _onCompleted = onCompleted;
-            _action = new CredentialsLoginAction
-            {
-                Username = keepUsername ? credentialProvider.Credentials.Username : null,
-                RememberMe = credentialProvider.RememberMe,
-                CredentialStorageAvailable = true
-            };
+            _action = CreateAction(keepUsername);
             _action.OnUserInput += HandleUserInput;
             _action.OnCancel += CleanUp;
             _actionCenter.RequestNewInput(_action);
@@ -62,9 +58,36 @@ namespace Shared.Client.Logic.IdentityProviders.Handler
                 return;
             }
 
-            _action.CredentialsErrorMessage = errorMessage;
+            if (_action is CredentialsLoginAction credentialsAction)
+            {
+                credentialsAction.CredentialsErrorMessage = errorMessage;
+            }
+            else
+            {
+                _action.ErrorMessage = errorMessage;
+            }
+
             _action.Authenticating = false;
             _actionCenter.RequestNewInput(_action);
+        }
+
+        /// <summary>
+        /// The controller redirected the renewal to an external page; a SAML prompt opens it.
+        /// </summary>
+        public void SeeOther(string location)
+        {
+            Provider.SeeOther(location);
+            if (Provider is SamlProvider && _action != null)
+            {
+                try
+                {
+                    ProcessExecution.OpenUrl(location);
+                }
+                catch (ErrorMessageException e)
+                {
+                    _action.ErrorMessage = e.UiError.GlobalError;
+                }
+            }
         }
 
         /// <summary>
@@ -83,11 +106,50 @@ namespace Shared.Client.Logic.IdentityProviders.Handler
             _action = null;
         }
 
+        /// <summary>
+        /// The prompt of the provider's kind. A certificate prompt offers the certificate in use
+        /// first, so that an answer without a choice keeps it.
+        /// </summary>
+        private LoginAction CreateAction(bool keepUsername)
+        {
+            switch (Provider)
+            {
+                case CredentialProvider credentialProvider:
+                    return new CredentialsLoginAction
+                    {
+                        Username = keepUsername ? credentialProvider.Credentials.Username : null,
+                        RememberMe = credentialProvider.RememberMe,
+                        CredentialStorageAvailable = true
+                    };
+                case CertificateIdentityProvider certificateProvider:
+                    var certificates = new CertificateManager(nameof(StoreName.My)).FindAuthenticationCertificates();
+                    if (certificateProvider.Certificate != null)
+                    {
+                        certificates.RemoveAll(certificate => certificate.Thumbprint == certificateProvider.Certificate.Thumbprint);
+                        certificates.Insert(0, certificateProvider.Certificate);
+                    }
+
+                    return new CertificateLoginAction { Certificates = certificates };
+                case SamlProvider _:
+                    return new SamlLoginAction();
+                default:
+                    throw new InvalidOperationException($"Provider '{Provider.Name}' of type '{Provider.Type}' cannot be renewed.");
+            }
+        }
+
         private void HandleUserInput()
         {
-            var credentialProvider = (CredentialProvider)Provider;
-            credentialProvider.Credentials = new Credentials(_action.Username, _action.Password);
-            credentialProvider.SetRememberMe(_action.RememberMe);
+            if (_action is CredentialsLoginAction credentialsAction)
+            {
+                var credentialProvider = (CredentialProvider)Provider;
+                credentialProvider.Credentials = new Credentials(credentialsAction.Username, credentialsAction.Password);
+                credentialProvider.SetRememberMe(credentialsAction.RememberMe);
+            }
+            else if (_action is CertificateLoginAction certificateAction)
+            {
+                ((CertificateIdentityProvider)Provider).Certificate = certificateAction.SelectedCertificate;
+            }
+
             _actionCenter.RemoveRequest(_action, false);
             _onCompleted?.Invoke();
         }
