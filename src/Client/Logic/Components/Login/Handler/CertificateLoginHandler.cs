@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
 using Shared.Client.Logic.Components.Controller.Interfaces;
 using Shared.Client.Logic.Components.Ui.Interfaces;
@@ -27,11 +28,14 @@ namespace Shared.Client.Logic.Components.Login.Handler
         }
 
         /// <summary>
-        /// Preselects the certificate chosen before, when it is still offered.
+        /// Preselects the certificate chosen before, when it is still offered. The service offers
+        /// none of the user's: it signs in only with the configured one that ServiceResponse sets.
         /// </summary>
         protected override void DefaultActionData(CertificateLoginAction action)
         {
-            action.Certificates = new CertificateManager(nameof(StoreName.My)).FindAuthenticationCertificates();
+            action.Certificates = _settingsManager.IsService
+                ? new List<X509Certificate2>()
+                : new CertificateManager(nameof(StoreName.My)).FindAuthenticationCertificates();
             var chosen = action.Certificates.FindIndex(certificate => certificate.Thumbprint == _provider.Certificate?.Thumbprint);
             action.SelectedCertificateIndex = Math.Max(chosen, 0);
         }
