@@ -35,8 +35,8 @@ namespace Shared.Client.Logic.IdentityProviders.Handler
         public IdentityProvider Provider { get; }
 
         /// <summary>
-        /// Shows the credentials prompt; onCompleted runs once the user has answered it. With
-        /// keepUsername the prompt starts with the current username.
+        /// Shows the prompt of the provider's kind; onCompleted runs once the user has answered it.
+        /// With keepUsername a credentials prompt starts with the current username.
         /// </summary>
         public void RenewToken(int timeLeft, Action onCompleted, bool keepUsername)
         {
