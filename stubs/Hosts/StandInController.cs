@@ -4,6 +4,7 @@ using System;
 using System.Buffers.Text;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -56,7 +57,13 @@ namespace StandIn.Hosts
             _password = password;
             _gatewayPort = gatewayPort;
             _server = new RestServer("Controller", port, authority.ServerCertificate, Handle);
+            SignInProviders = new StandInSignInProviders(authority, username, password, () => Port, (distinguishedName, username) => NewClaimsToken(distinguishedName, username));
         }
+
+        /// <summary>
+        /// The certificate and SAML providers, offered beside "local".
+        /// </summary>
+        public StandInSignInProviders SignInProviders { get; }
 
         public Guid ProviderId { get; } = Guid.NewGuid();
 
@@ -82,7 +89,7 @@ namespace StandIn.Hosts
                 case "GET /certificate-authority/ca/next":
                     return _nextCa == null ? Error(404, "There is no next CA.") : (200, new CertificateContract { Certificate = _nextCa });
                 case "GET /identity-providers/":
-                    return (200, new ProviderListContract { Data = new List<ProviderNameObject> { Provider() } });
+                    return (200, new ProviderListContract { Data = new List<ProviderNameObject> { Provider() }.Concat(SignInProviders.Providers).ToList() });
                 case "GET /identity-providers/" + ProviderName:
                     return (200, Provider());
                 case "POST /authentication/":
@@ -111,7 +118,7 @@ namespace StandIn.Hosts
                 return (200, Provider());
             }
 
-            return Error(404, $"There is no {request.Method} {request.Path}.");
+            return SignInProviders.Handle(request) ?? Error(404, $"There is no {request.Method} {request.Path}.");
         }
 
         private ProviderNameObject Provider()
@@ -130,6 +137,12 @@ namespace StandIn.Hosts
 
         private (int Status, object Body) Authenticate(RestRequest request)
         {
+            var signIn = Read<LoginContract>(request);
+            if (signIn != null && SignInProviders.Serves(signIn.ProviderName))
+            {
+                return SignInProviders.Authenticate(signIn);
+            }
+
             var login = Credentials(request);
             if (login == null)
             {
