@@ -64,9 +64,9 @@ namespace Shared.Utility
             var dirs = dirInfo.GetDirectories();
             foreach (var directory in dirs)
             {
-                // Once result is false, the short circuit skips RemoveFolder for the remaining
+                // Once result is false, the short circuit skips emptying the remaining
                 // directories, though the plain Delete below still runs.
-                result = result && RemoveFolder(directory.FullName);
+                result = result && RemoveFilesInFolder(directory);
                 try
                 {
                     directory.Delete();

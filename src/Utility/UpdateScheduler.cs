@@ -53,6 +53,7 @@ namespace Shared.Utility
                 _timer.Elapsed += NotifyTriggered;
                 // Interval is in milliseconds, as System.Timers.Timer expects.
                 _timer.Interval = _interval;
+                _timer.AutoReset = false;
                 _timer.Enabled = true;
             }
         }

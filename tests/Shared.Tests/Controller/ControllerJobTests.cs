@@ -1,6 +1,7 @@
 using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
+using System.Threading.Tasks;
 using Shared.Base.Types;
 using Shared.Client.App;
 using Shared.Client.App.Configuration;
@@ -12,6 +13,8 @@ using Shared.Client.Logic.Components.Login.Handler.Factory;
 using Shared.Client.Logic.Components.Ui;
 using Shared.Client.Logic.IdentityProviders;
 using Shared.Client.Logic.IdentityProviders.Handler;
+using Shared.Client.Logic.Provider;
+using Shared.Client.Resources;
 using Shared.Client.Tokens;
 using Shared.FIDO2;
 using Shared.Service;
@@ -76,32 +79,62 @@ namespace Shared.Tests.Controller
             using var hosts = new StandInHosts("user", "secret");
             hosts.Start();
             using var client = new ControllerClient();
-            var settings = new SettingsManager(client.Folder, client.Storage, true);
-            var configuration = new ConfiguratorManager(client.Folder, client.Storage, null)
-            {
-                ServiceControllerUrl = hosts.ControllerUrl.ToString(),
-                ServiceProvider = "local"
-            };
-            using var ca = X509Certificate2.CreateFromPem(hosts.CaCertificate);
-            configuration.StoreCredentials(new Credentials("user", "secret"));
-            configuration.StoreCaCert("localhost", Convert.ToBase64String(ca.RawData));
-            configuration.ReloadConfiguration();
-            var center = new ActionCenter(ClientType.Service) { AppSettings = new AppSettings { Profile = ClientProfile.CreateFromDefault(settings) } };
-            using var service = new ServiceUiHandler(center, configuration);
-            var factory = new LoginHandlerFactory(new ProviderHandlerFactory(), settings, client.Storage, center, client.LoginApi,
-                new SoftwareFido2Authenticator());
-            var loginData = new LoginData(ControllerClient.LoginData(null, null).DeviceInfo);
+            var (logic, service, settings) = ServiceSignIn(hosts, client, "local");
 
-            SignIn(new LoginLogic(factory, center, loginData, false, null));
+            SignIn(logic);
+            service.Dispose();
 
             Assert.Equal("HeadlessUser", settings.DisplayName);
             Assert.Equal(hosts.ControllerUrl, settings.ControllerUrl);
             Assert.Equal("CN=user", client.Tokens.ClaimsToken.Info.DistinguishedName);
             Assert.Equal("site", Assert.Single(client.Tokens.AuthorizationData.Tokens).SiteInfo.Name);
             Assert.NotNull(client.Claims.UntrustedClaimsToken);
+            using var ca = X509Certificate2.CreateFromPem(hosts.CaCertificate);
             using var certificate = X509CertificateLoader.LoadPkcs12(Convert.FromBase64String(client.Certificates.VpnCertificate), null);
             Assert.Equal(ca.Subject, certificate.Issuer);
             Assert.True(certificate.HasPrivateKey);
+        }
+
+        [Fact]
+        public void TheVpnCertificateOfASignInIsStoredForTheNextStart()
+        {
+            using var hosts = new StandInHosts("user", "secret");
+            hosts.Start();
+            using var client = new ControllerClient();
+            var (logic, service, _) = ServiceSignIn(hosts, client, "local");
+
+            SignIn(logic);
+            service.Dispose();
+
+            var storageName = ControllerCertificate.CreateCertificateStorageName(new ControllerUrl(hosts.ControllerUrl), "CN=user");
+            // A restart finds it without asking the controller: there is no fetcher to sign a new one.
+            var restarted = new CertificateProvider(client.Storage, client.Tokens);
+            Assert.True(restarted.RetrieveVpnCertificate(null, client.Tokens.ClaimsToken, client.Storage, storageName));
+            Assert.Equal(client.Certificates.VpnCertificate, restarted.VpnCertificate);
+        }
+
+        [Fact]
+        public void AProviderTheControllerDoesNotOfferIsReportedByTheService()
+        {
+            using var hosts = new StandInHosts("user", "secret");
+            hosts.Start();
+            using var client = new ControllerClient();
+            var (logic, service, _) = ServiceSignIn(hosts, client, "missing");
+            var stop = false;
+            var passes = Task.Run(() =>
+            {
+                while (!stop && !logic.Process(null))
+                {
+                    Thread.Sleep(10);
+                }
+            });
+
+            var reported = SpinWait.SpinUntil(() => service.GetLastErrors() != null, 10000);
+            stop = true;
+            service.Dispose();
+            Assert.True(passes.Wait(10000));
+            Assert.True(reported);
+            Assert.Equal(new[] { DisplayMessages.InvalidIdentityProvider }, service.GetLastErrors());
         }
 
         [Fact]
@@ -149,6 +182,30 @@ namespace Shared.Tests.Controller
             Assert.Equal("cookie", client.Storage.FetchOnBoardingCookie(
                 ControllerOnBoarding.DistinguishedOnBoardingCookieKey(ca.Pem, loginData.IdentityProvider, loginData.DeviceInfo)));
             Assert.Single(client.Tokens.AuthorizationData.Tokens);
+        }
+
+        /// <summary>
+        /// The sign-in wizard as the service answers it from its configuration: the stand-in
+        /// controller, its CA, the user's credentials and the provider named.
+        /// </summary>
+        private static (LoginLogic, ServiceUiHandler, SettingsManager) ServiceSignIn(StandInHosts hosts, ControllerClient client, string provider)
+        {
+            var settings = new SettingsManager(client.Folder, client.Storage, true);
+            var configuration = new ConfiguratorManager(client.Folder, client.Storage, null)
+            {
+                ServiceControllerUrl = hosts.ControllerUrl.ToString(),
+                ServiceProvider = provider
+            };
+            using var ca = X509Certificate2.CreateFromPem(hosts.CaCertificate);
+            configuration.StoreCredentials(new Credentials("user", "secret"));
+            configuration.StoreCaCert("localhost", Convert.ToBase64String(ca.RawData));
+            configuration.ReloadConfiguration();
+            var center = new ActionCenter(ClientType.Service) { AppSettings = new AppSettings { Profile = ClientProfile.CreateFromDefault(settings) } };
+            var service = new ServiceUiHandler(center, configuration);
+            var factory = new LoginHandlerFactory(new ProviderHandlerFactory(), settings, client.Storage, center, client.LoginApi,
+                new SoftwareFido2Authenticator());
+            var loginData = new LoginData(ControllerClient.LoginData(null, null).DeviceInfo);
+            return (new LoginLogic(factory, center, loginData, false, null), service, settings);
         }
 
         /// <summary>

@@ -109,6 +109,25 @@ namespace Shared.Tests.Gateway
             Assert.Equal(new[] {"login", "login"}, gateway.Calls);
         }
 
+        [Fact]
+        public void LoginsOverATunnelThatIsDownAreRetriedWithGrowingDelays()
+        {
+            var gateway = new ScriptedGateway(call => true) {Down = true};
+            var (logic, _) = CreateLogic(gateway);
+
+            PollUntil(logic, 0, () => logic.Status == LogicStatus.Working);
+            Poll(logic, 4.9);
+            PollUntil(logic, 5, () => gateway.Calls.Count == 2);
+            // The failure is collected on the next poll; the next wait is twice as long.
+            Thread.Sleep(100);
+            Poll(logic, 5);
+            Poll(logic, 14.9);
+            Assert.Equal(2, gateway.Calls.Count);
+
+            gateway.Down = false;
+            PollUntil(logic, 15, () => gateway.Calls.Count == 3 && logic.Status == LogicStatus.Idle);
+        }
+
         private static JObject Error(int code)
         {
             return new JObject {{"code", code}, {"message", "refused"}};
@@ -169,6 +188,11 @@ namespace Shared.Tests.Gateway
 
             public List<JObject> Params { get; } = new List<JObject>();
 
+            /// <summary>
+            /// The tunnel is down: each message is reported back as not sent, as the tunnel does.
+            /// </summary>
+            public bool Down { get; set; }
+
             public void SendToServer(TunDriverControlChannelMessageContract contract)
             {
                 var message = (JObject)contract.Message;
@@ -177,6 +201,12 @@ namespace Shared.Tests.Gateway
                 {
                     Calls.Add(method);
                     Params.Add((JObject)message["params"]);
+                }
+
+                if (Down)
+                {
+                    OnControlChannelErrorReceived?.Invoke(contract.SiteId);
+                    return;
                 }
 
                 var answer = _script(Calls.Count);

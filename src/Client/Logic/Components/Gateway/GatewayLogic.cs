@@ -180,16 +180,7 @@ namespace Shared.Client.Logic.Components.Gateway
 
             try
             {
-                // A poll for a pending answer keeps the arming of the attempt that sent the request,
-                // so a refused answer waits for that attempt's backoff and the next one grows.
-                if (_loginRequestHandler != null || _updateTokensRequestHandler != null)
-                {
-                    _controlChannelReconnectTimeout.TimeoutBehavior = Timeout.Behavior.Normal;
-                }
-                else
-                {
-                    _controlChannelReconnectTimeout.ActivateTimeout(currentTime, Timeout.Behavior.Normal);
-                }
+                _controlChannelReconnectTimeout.ActivateTimeout(currentTime, Timeout.Behavior.Normal);
                 var res = ProcessInternal();
                 if (res != ProcessResult.Failed)
                 {

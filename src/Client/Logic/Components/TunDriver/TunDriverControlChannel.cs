@@ -13,8 +13,10 @@ namespace Shared.Client.Logic.Components.TunDriver
     /// <summary>
     /// One site's control channel carried by the tunnel: messages go out inside the site's tunnel
     /// and the site's incoming messages are read in arrival order. A message the tunnel cannot
-    /// send ends the channel, as does Dispose; after that Read and Send throw IOException. It
-    /// cannot tell which gateway of the site answers.
+    /// send while its tunnel is down fails that Send with IOException and the channel stays for
+    /// the tunnel's return; a send error the tunnel reports at any other time ends the channel,
+    /// as does Dispose; after that Read and Send throw IOException. It cannot tell which gateway
+    /// of the site answers.
     /// </summary>
     public class TunDriverControlChannel : ITextMessageCommunication
     {
@@ -24,6 +26,7 @@ namespace Shared.Client.Logic.Components.TunDriver
         private readonly ITunDriverControlChannelCommunication _transmitter;
         private readonly string _siteName;
         private readonly BlockingCollection<string> _received = new BlockingCollection<string>();
+        private bool _sending, _sendFailed;
 
         public TunDriverControlChannel(ITunDriverControlChannelCommunication transmitter, string id)
         {
@@ -44,14 +47,27 @@ namespace Shared.Client.Logic.Components.TunDriver
             }
 
             var contract = new TunDriverControlChannelMessageContract {SiteId = _siteName, Message = JsonConvert.DeserializeObject<JToken>(message, ParseSettings)};
+            _sendFailed = false;
+            _sending = true;
             try
             {
+                // The tunnel reports a message it could not send through the error event, during
+                // this call.
                 _transmitter.SendToServer(contract);
             }
             catch (Exception e)
             {
                 Close();
                 throw new IOException($"The tunnel of site '{_siteName}' did not take the message: {e.Message}", e);
+            }
+            finally
+            {
+                _sending = false;
+            }
+
+            if (_sendFailed)
+            {
+                throw new IOException($"The tunnel of site '{_siteName}' could not send the message.");
             }
         }
 
@@ -96,6 +112,12 @@ namespace Shared.Client.Logic.Components.TunDriver
         {
             if (siteId != _siteName)
             {
+                return;
+            }
+
+            if (_sending)
+            {
+                _sendFailed = true;
                 return;
             }
 

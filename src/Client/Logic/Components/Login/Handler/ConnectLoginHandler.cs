@@ -34,7 +34,8 @@ namespace Shared.Client.Logic.Components.Login.Handler
         protected LoginData LoginData { get; }
 
         /// <summary>
-        /// Runs the sign-in; true when the step ended signed in.
+        /// Runs the sign-in; true when the step ended signed in, with the VPN certificate stored
+        /// for the next start.
         /// </summary>
         protected bool Connect(TAction action, System.Action signIn)
         {
@@ -93,6 +94,7 @@ namespace Shared.Client.Logic.Components.Login.Handler
                 return false;
             }
 
+            ControllerLoginApi.StoreClientCertificate();
             Finish(LoginState.LoggedIn);
             return true;
         }

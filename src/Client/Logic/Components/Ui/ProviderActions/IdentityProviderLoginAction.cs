@@ -4,6 +4,7 @@ using System.Linq;
 using Shared.Client.App.Connection.LiveApps.Legacy.Contracts;
 using Shared.Client.App.Interfaces;
 using Shared.Client.Logic.Components.Ui.ProviderActions.Types;
+using Shared.Client.Logic.Components.Ui.Types;
 using Shared.Client.Logic.IdentityProviders;
 using Shared.Client.Url;
 using Shared.Service.Exceptions;
@@ -42,6 +43,11 @@ namespace Shared.Client.Logic.Components.Ui.ProviderActions
             contract.ValidationErrorMessage = ValidationError;
             contract.InputtedControllerUrl = ControllerUrl == null ? null : UrlFormatter.UserifyControllerUrl(ControllerUrl);
             return contract;
+        }
+
+        public override IEnumerable<ErrorMessage> GetErrorMessages()
+        {
+            return new List<ErrorMessage> { ErrorMessage, new ErrorMessage(ValidationError) };
         }
 
         public override void SubmitResponse(LiveActionContract contract)
