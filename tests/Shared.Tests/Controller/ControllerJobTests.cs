@@ -79,7 +79,7 @@ namespace Shared.Tests.Controller
             using var hosts = new StandInHosts("user", "secret");
             hosts.Start();
             using var client = new ControllerClient();
-            var (logic, service, settings) = ServiceSignIn(hosts, client, "local");
+            var (logic, service, settings, _) = ServiceSignIn(hosts, client, "local");
 
             SignIn(logic);
             service.Dispose();
@@ -101,7 +101,7 @@ namespace Shared.Tests.Controller
             using var hosts = new StandInHosts("user", "secret");
             hosts.Start();
             using var client = new ControllerClient();
-            var (logic, service, _) = ServiceSignIn(hosts, client, "local");
+            var (logic, service, _, _) = ServiceSignIn(hosts, client, "local");
 
             SignIn(logic);
             service.Dispose();
@@ -114,27 +114,36 @@ namespace Shared.Tests.Controller
         }
 
         [Fact]
-        public void AProviderTheControllerDoesNotOfferIsReportedByTheService()
+        public void AnUnofferedProviderIsReportedUntilTheConfigurationNamesAnother()
         {
             using var hosts = new StandInHosts("user", "secret");
             hosts.Start();
             using var client = new ControllerClient();
-            var (logic, service, _) = ServiceSignIn(hosts, client, "missing");
+            var (logic, service, _, configuration) = ServiceSignIn(hosts, client, "missing");
             var stop = false;
+            var signedIn = false;
             var passes = Task.Run(() =>
             {
-                while (!stop && !logic.Process(null))
+                while (!stop && !(signedIn = logic.Process(null)))
                 {
                     Thread.Sleep(10);
                 }
             });
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => service.GetLastErrors() != null, 10000));
+                Assert.Equal(new[] { DisplayMessages.InvalidIdentityProvider }, service.GetLastErrors());
 
-            var reported = SpinWait.SpinUntil(() => service.GetLastErrors() != null, 10000);
-            stop = true;
-            service.Dispose();
-            Assert.True(passes.Wait(10000));
-            Assert.True(reported);
-            Assert.Equal(new[] { DisplayMessages.InvalidIdentityProvider }, service.GetLastErrors());
+                configuration.ServiceProvider = "local";
+                service.SetConfigRenewed();
+                Assert.True(SpinWait.SpinUntil(() => signedIn, 20000));
+            }
+            finally
+            {
+                stop = true;
+                service.Dispose();
+                Assert.True(passes.Wait(10000));
+            }
         }
 
         [Fact]
@@ -188,7 +197,7 @@ namespace Shared.Tests.Controller
         /// The sign-in wizard as the service answers it from its configuration: the stand-in
         /// controller, its CA, the user's credentials and the provider named.
         /// </summary>
-        private static (LoginLogic, ServiceUiHandler, SettingsManager) ServiceSignIn(StandInHosts hosts, ControllerClient client, string provider)
+        private static (LoginLogic, ServiceUiHandler, SettingsManager, ConfiguratorManager) ServiceSignIn(StandInHosts hosts, ControllerClient client, string provider)
         {
             var settings = new SettingsManager(client.Folder, client.Storage, true);
             var configuration = new ConfiguratorManager(client.Folder, client.Storage, null)
@@ -205,7 +214,7 @@ namespace Shared.Tests.Controller
             var factory = new LoginHandlerFactory(new ProviderHandlerFactory(), settings, client.Storage, center, client.LoginApi,
                 new SoftwareFido2Authenticator());
             var loginData = new LoginData(ControllerClient.LoginData(null, null).DeviceInfo);
-            return (new LoginLogic(factory, center, loginData, false, null), service, settings);
+            return (new LoginLogic(factory, center, loginData, false, null), service, settings, configuration);
         }
 
         /// <summary>

@@ -151,6 +151,7 @@ namespace Shared.Client.Logic.Components.Login.Handler
 
         protected override void RemoveErrorMessages(IdentityProviderLoginAction loginAction)
         {
+            loginAction.ValidationError = null;
         }
 
         protected override void HandleInput(IdentityProviderLoginAction loginAction)
