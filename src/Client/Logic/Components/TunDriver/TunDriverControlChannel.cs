@@ -12,11 +12,11 @@ namespace Shared.Client.Logic.Components.TunDriver
 {
     /// <summary>
     /// One site's control channel carried by the tunnel: messages go out inside the site's tunnel
-    /// and the site's incoming messages are read in arrival order. A message the tunnel cannot
-    /// send while its tunnel is down fails that Send with IOException and the channel stays for
-    /// the tunnel's return; a send error the tunnel reports at any other time ends the channel,
-    /// as does Dispose; after that Read and Send throw IOException. It cannot tell which gateway
-    /// of the site answers.
+    /// and the site's incoming messages are read in arrival order. A message the tunnel reports
+    /// as not sent (its tunnel is down) fails that Send with IOException and the channel stays,
+    /// so a later message goes once the tunnel is back; a send error reported outside a Send ends
+    /// the channel, as does Dispose; after that Read and Send throw IOException. It cannot tell
+    /// which gateway of the site answers.
     /// </summary>
     public class TunDriverControlChannel : ITextMessageCommunication
     {
