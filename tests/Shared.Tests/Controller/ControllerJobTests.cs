@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Shared.Base.Types;
 using Shared.Client.App;
@@ -13,9 +14,11 @@ using Shared.Client.Logic.Components.Controller.Types;
 using Shared.Client.Logic.Components.Login;
 using Shared.Client.Logic.Components.Login.Handler.Factory;
 using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.Components.UserAction.Types.Otp;
 using Shared.Client.Logic.IdentityProviders;
 using Shared.Client.Logic.IdentityProviders.Handler;
-using Shared.Client.Logic.Components.UserAction.Types.Otp;
+using Shared.Client.Logic.Provider;
+using Shared.Client.Resources;
 using Shared.Client.Tokens;
 using Shared.FIDO2;
 using Shared.Service;
@@ -81,32 +84,71 @@ namespace Shared.Tests.Controller
             using var hosts = new StandInHosts("user", "secret");
             hosts.Start();
             using var client = new ControllerClient();
-            var settings = new SettingsManager(client.Folder, client.Storage, true);
-            var configuration = new ConfiguratorManager(client.Folder, client.Storage, null)
-            {
-                ServiceControllerUrl = hosts.ControllerUrl.ToString(),
-                ServiceProvider = "local"
-            };
-            using var ca = X509Certificate2.CreateFromPem(hosts.CaCertificate);
-            configuration.StoreCredentials(new Credentials("user", "secret"));
-            configuration.StoreCaCert("localhost", Convert.ToBase64String(ca.RawData));
-            configuration.ReloadConfiguration();
-            var center = new ActionCenter(ClientType.Service) { AppSettings = new AppSettings { Profile = ClientProfile.CreateFromDefault(settings) } };
-            using var service = new ServiceUiHandler(center, configuration);
-            var factory = new LoginHandlerFactory(new ProviderHandlerFactory(), settings, client.Storage, center, client.LoginApi,
-                new SoftwareFido2Authenticator());
-            var loginData = new LoginData(ControllerClient.LoginData(null, null).DeviceInfo);
+            var (logic, service, settings, _) = ServiceSignIn(hosts, client, "local");
 
-            SignIn(new LoginLogic(factory, center, loginData, false, null));
+            SignIn(logic);
+            service.Dispose();
 
             Assert.Equal("HeadlessUser", settings.DisplayName);
             Assert.Equal(hosts.ControllerUrl, settings.ControllerUrl);
             Assert.Equal("CN=user", client.Tokens.ClaimsToken.Info.DistinguishedName);
             Assert.Equal("site", Assert.Single(client.Tokens.AuthorizationData.Tokens).SiteInfo.Name);
             Assert.NotNull(client.Claims.UntrustedClaimsToken);
+            using var ca = X509Certificate2.CreateFromPem(hosts.CaCertificate);
             using var certificate = X509CertificateLoader.LoadPkcs12(Convert.FromBase64String(client.Certificates.VpnCertificate), null);
             Assert.Equal(ca.Subject, certificate.Issuer);
             Assert.True(certificate.HasPrivateKey);
+        }
+
+        [Fact]
+        public void TheVpnCertificateOfASignInIsStoredForTheNextStart()
+        {
+            using var hosts = new StandInHosts("user", "secret");
+            hosts.Start();
+            using var client = new ControllerClient();
+            var (logic, service, _, _) = ServiceSignIn(hosts, client, "local");
+
+            SignIn(logic);
+            service.Dispose();
+
+            var storageName = ControllerCertificate.CreateCertificateStorageName(new ControllerUrl(hosts.ControllerUrl), "CN=user");
+            // A restart finds it without asking the controller: there is no fetcher to sign a new one.
+            var restarted = new CertificateProvider(client.Storage, client.Tokens);
+            Assert.True(restarted.RetrieveVpnCertificate(null, client.Tokens.ClaimsToken, client.Storage, storageName));
+            Assert.Equal(client.Certificates.VpnCertificate, restarted.VpnCertificate);
+        }
+
+        [Fact]
+        public void AnUnofferedProviderIsReportedUntilTheConfigurationNamesAnother()
+        {
+            using var hosts = new StandInHosts("user", "secret");
+            hosts.Start();
+            using var client = new ControllerClient();
+            var (logic, service, _, configuration) = ServiceSignIn(hosts, client, "missing");
+            var stop = false;
+            var signedIn = false;
+            var passes = Task.Run(() =>
+            {
+                while (!stop && !(signedIn = logic.Process(null)))
+                {
+                    Thread.Sleep(10);
+                }
+            });
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => service.GetLastErrors() != null, 10000));
+                Assert.Equal(new[] { DisplayMessages.InvalidIdentityProvider }, service.GetLastErrors());
+
+                configuration.ServiceProvider = "local";
+                service.SetConfigRenewed();
+                Assert.True(SpinWait.SpinUntil(() => signedIn, 20000));
+            }
+            finally
+            {
+                stop = true;
+                service.Dispose();
+                Assert.True(passes.Wait(10000));
+            }
         }
 
         [Fact]
@@ -214,6 +256,30 @@ namespace Shared.Tests.Controller
                 return true;
             });
             Assert.Equal("CN=user", client.Tokens.ClaimsToken.Info.DistinguishedName);
+        }
+
+        /// <summary>
+        /// The sign-in wizard as the service answers it from its configuration: the stand-in
+        /// controller, its CA, the user's credentials and the provider named.
+        /// </summary>
+        private static (LoginLogic, ServiceUiHandler, SettingsManager, ConfiguratorManager) ServiceSignIn(StandInHosts hosts, ControllerClient client, string provider)
+        {
+            var settings = new SettingsManager(client.Folder, client.Storage, true);
+            var configuration = new ConfiguratorManager(client.Folder, client.Storage, null)
+            {
+                ServiceControllerUrl = hosts.ControllerUrl.ToString(),
+                ServiceProvider = provider
+            };
+            using var ca = X509Certificate2.CreateFromPem(hosts.CaCertificate);
+            configuration.StoreCredentials(new Credentials("user", "secret"));
+            configuration.StoreCaCert("localhost", Convert.ToBase64String(ca.RawData));
+            configuration.ReloadConfiguration();
+            var center = new ActionCenter(ClientType.Service) { AppSettings = new AppSettings { Profile = ClientProfile.CreateFromDefault(settings) } };
+            var service = new ServiceUiHandler(center, configuration);
+            var factory = new LoginHandlerFactory(new ProviderHandlerFactory(), settings, client.Storage, center, client.LoginApi,
+                new SoftwareFido2Authenticator());
+            var loginData = new LoginData(ControllerClient.LoginData(null, null).DeviceInfo);
+            return (new LoginLogic(factory, center, loginData, false, null), service, settings, configuration);
         }
 
         /// <summary>

@@ -140,11 +140,12 @@ namespace Shared.Tests.Logic
             second.Start();
             WithService(first, (folder, center, call) =>
             {
-                foreach (var hosts in new[] { first, second })
+                // The second controller under another host name: the VPN certificate is kept per host.
+                foreach (var (hosts, url) in new[] { (first, first.ControllerUrl.ToString()), (second, $"https://127.0.0.1:{second.ControllerPort}/") })
                 {
                     var caFile = Path.Combine(folder, hosts.ControllerPort + ".pem");
                     File.WriteAllText(caFile, hosts.CaCertificate);
-                    var config = new { controllerurl = hosts.ControllerUrl.ToString(), trustedCertificatePath = caFile, identityProvider = "local", username = "user", password = "password" };
+                    var config = new { controllerurl = url, trustedCertificatePath = caFile, identityProvider = "local", username = "user", password = "password" };
                     call("send_config", new { configurationObject = config });
                     WaitFor(() => hosts.Gateway.Calls.Contains("login"));
                 }
