@@ -222,12 +222,8 @@ namespace Shared.Tests.Logic
             using var hosts = new StandInHosts("user", "password");
             hosts.Start();
             var folder = Directory.CreateDirectory(TempFolder()).FullName;
-            var opened = Path.Combine(folder, "opened");
-            // A URL opener on PATH that records what it was given.
-            File.WriteAllText(Path.Combine(folder, "xdg-open"), $"#!/bin/sh\necho \"$1\" >> {opened}\n");
-            File.SetUnixFileMode(Path.Combine(folder, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-            var path = Environment.GetEnvironmentVariable("PATH");
-            Environment.SetEnvironmentVariable("PATH", folder + ":" + path);
+            var page = $"localhost:{hosts.ControllerPort}/saml/";
+            RecordingUrlOpener.Install();
             var center = new ActionCenter(ClientType.Headless);
             var app = new Headless(Factory(new SettingsFolderFactory(folder), center, false));
             try
@@ -237,21 +233,20 @@ namespace Shared.Tests.Logic
                 Answer<ControllerUrlLoginAction>(center, step => step.ControllerUrlDisplayString = hosts.ControllerUrl.ToString());
                 Answer<TrustCertificateAction>(center, step => step.Accepted = true);
                 Answer<IdentityProviderLoginAction>(center, step => step.SelectListProvider = step.Providers.Single(provider => provider.Name == "saml"));
-                WaitFor(() => File.Exists(opened));
+                WaitFor(() => RecordingUrlOpener.Opened(page).Length == 1);
 
                 // Continue before the page was fetched: redirected again, the step waits.
                 var saml = Answer<SamlLoginAction>(center, step => { });
-                WaitFor(() => File.ReadAllLines(opened).Length == 2 && !saml.Authenticating);
+                WaitFor(() => RecordingUrlOpener.Opened(page).Length == 2 && !saml.Authenticating);
                 Assert.Equal(ConnectionStatus.NotConnected, center.ConnectionStatus);
 
                 using var http = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, _, _, _) => true });
-                http.GetAsync(File.ReadAllLines(opened)[1]).Result.EnsureSuccessStatusCode();
+                http.GetAsync(RecordingUrlOpener.Opened(page)[1]).Result.EnsureSuccessStatusCode();
                 Answer<SamlLoginAction>(center, step => { });
                 WaitFor(() => center.ConnectionStatus == ConnectionStatus.Connected);
             }
             finally
             {
-                Environment.SetEnvironmentVariable("PATH", path);
                 Assert.True(Task.Run(app.Stop).Wait(5000));
                 app.Dispose();
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using Shared.Client.App;
@@ -99,26 +100,13 @@ namespace Shared.Tests.Logic
         [Fact]
         public void AppOpensWithTheUrlTheGatewayGave()
         {
-            // The system's URL opener is a script that notes what it is given.
-            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-            var opener = Path.Combine(folder, "xdg-open");
-            var opened = Path.Combine(folder, "opened");
-            File.WriteAllText(opener, $"#!/bin/sh\necho \"$1\" >> '{opened}'\n");
-            File.SetUnixFileMode(opener, UnixFileMode.UserRead | UnixFileMode.UserExecute);
-            var path = Environment.GetEnvironmentVariable("PATH");
-            Environment.SetEnvironmentVariable("PATH", folder + Path.PathSeparator + path);
-            try
-            {
-                var (center, _, _) = Session("{'crm': {'status': 'allowed', 'appData': {'url': 'crm://open'}}}", new ShellAppLauncher());
-                center.TriggerApp("crm");
-                Assert.True(SpinWait.SpinUntil(() => File.Exists(opened) && File.ReadAllText(opened).EndsWith("\n"), 5000));
-                Assert.Contains("crm://open", File.ReadAllLines(opened));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("PATH", path);
-                Directory.Delete(folder, true);
-            }
+            RecordingUrlOpener.Install();
+            var (center, _, _) = Session("{'crm': {'status': 'allowed', 'appData': {'url': 'crm://open'}}}", new ShellAppLauncher());
+
+            center.TriggerApp("crm");
+
+            Assert.True(SpinWait.SpinUntil(() => RecordingUrlOpener.Opened("crm:").Any(), 5000));
+            Assert.Equal(new[] { "crm://open" }, RecordingUrlOpener.Opened("crm:"));
         }
 
         [Theory]
