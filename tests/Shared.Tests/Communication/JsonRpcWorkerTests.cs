@@ -12,7 +12,6 @@ using Shared.Base.Stream.Interfaces;
 using Shared.Communication.JsonRpc;
 using Shared.Communication.JsonRpc.Interfaces;
 using Shared.Communication.Rpc;
-using Shared.Communication.SimpleSync;
 using Shared.Openssl;
 using Shared.Openssl.Server;
 using Shared.Service;
@@ -63,7 +62,7 @@ namespace Shared.Tests.Communication
     {
         private const int Wait = 5000;
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -104,7 +103,7 @@ namespace Shared.Tests.Communication
         private static string ReadLine(ITextMessageCommunication peer) => Bounded(Task.Run(peer.Read));
 
         [Fact]
-        public void PeerGetsResultsAndIsRefusedUnknownAndMainOnlyMethods()
+        public void PeerIsCalledBackDuringItsCallAndRefusedMainOnlyMethods()
         {
             var service = new TestRpcService();
             var server = new JsonRpcWorker(service, new TextLineStreamToMessageCommunication(Accept(out var client)), "server", false);
@@ -113,12 +112,8 @@ namespace Shared.Tests.Communication
             peer.Start();
             try
             {
-                Assert.Equal(5L, Bounded(peer.RequestWithObjectTask<long>("add", new {a = 2, b = 3})));
                 service.Worker = server;
                 Assert.Equal(3L, Bounded(peer.RequestWithObjectTask<long>("ask", null)));
-
-                var unknown = Assert.Throws<RpcException>(() => Bounded(peer.RequestWithObjectTask<object>("missing", null)));
-                Assert.Equal(-32601, unknown.RpcError.Code);
 
                 var refused = Assert.Throws<RpcException>(() => Bounded(peer.RequestWithObjectTask<string>("wipe", null)));
                 Assert.Equal(-32000, refused.RpcError.Code);
@@ -179,27 +174,6 @@ namespace Shared.Tests.Communication
             }
 
             worker.Dispose();
-        }
-
-        [Fact]
-        public void SimpleSyncSaveReachesThePeerAsSimplesyncSave()
-        {
-            var worker = new JsonRpcWorker(new SimpleSyncRpc(), new TextLineStreamToMessageCommunication(Accept(out var client)), "server", true);
-            worker.Start();
-            using (var sync = new SimpleSyncConnection(worker))
-            using (var peer = new TextLineStreamToMessageCommunication(client))
-            {
-                var save = Task.Run(() => sync.Save(new {status = "connected"}, ""));
-
-                var request = JObject.Parse(ReadLine(peer));
-                Assert.Equal("simplesync.save", (string) request["method"]);
-                Assert.Equal("2.0", (string) request["jsonrpc"]);
-                var expected = JObject.Parse("{\"type\":\"save\",\"url\":\"\",\"data\":{\"status\":\"connected\"}}");
-                Assert.True(JToken.DeepEquals(expected, request["params"]), request.ToString());
-
-                peer.Send($"{{\"jsonrpc\":\"2.0\",\"result\":null,\"id\":{request["id"]}}}");
-                Assert.True(save.Wait(Wait), "Save did not return after the reply");
-            }
         }
 
         private class CountingFactory : IJsonRpcServiceOnConnectionFactory

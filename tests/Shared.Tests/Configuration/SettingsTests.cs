@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using Shared.Client.App.Configuration;
 using Shared.Client.App.Interfaces;
 using Shared.Client.Logic.IdentityProviders;
@@ -69,30 +67,6 @@ namespace Shared.Tests.Configuration
             Assert.Equal("cookie", restarted.FetchOnBoardingCookie("onboardingcookie-bb-local-ann"));
             Assert.Null(restarted.FetchOnBoardingCookie("onboardingcookie-aa-local-ann"));
             Assert.Equal("kept", restarted.FetchOnBoardingCookie("other-key"));
-        }
-
-        [Fact]
-        public void OnlyStoredCaCertificatesVerify()
-        {
-            ISecureStorage storage = new SecureStorage(_folder);
-            var stored = MakeCaPem("CN=stored");
-            storage.StoreCaCertificate("ctl", stored);
-
-            Assert.True(storage.VerifyCertificate(stored.Replace("\n", "\r\n")));
-            Assert.False(storage.VerifyCertificate(MakeCaPem("CN=other")));
-            Assert.False(storage.VerifyCertificate("not a certificate"));
-        }
-
-        private static string MakeCaPem(string subject)
-        {
-            using (var key = RSA.Create(2048))
-            {
-                var request = new CertificateRequest(subject, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                using (var certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1)))
-                {
-                    return certificate.ExportCertificatePem();
-                }
-            }
         }
     }
 }

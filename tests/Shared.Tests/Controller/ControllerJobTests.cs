@@ -98,21 +98,10 @@ namespace Shared.Tests.Controller
             using var certificate = X509CertificateLoader.LoadPkcs12(Convert.FromBase64String(client.Certificates.VpnCertificate), null);
             Assert.Equal(ca.Subject, certificate.Issuer);
             Assert.True(certificate.HasPrivateKey);
-        }
 
-        [Fact]
-        public void TheVpnCertificateOfASignInIsStoredForTheNextStart()
-        {
-            using var hosts = new StandInHosts("user", "secret");
-            hosts.Start();
-            using var client = new ControllerClient();
-            var (logic, service, _, _) = ServiceSignIn(hosts, client, "local");
-
-            SignIn(logic);
-            service.Dispose();
-
+            // It is stored, so a restart finds it without asking the controller: there is no
+            // fetcher to sign a new one.
             var storageName = ControllerCertificate.CreateCertificateStorageName(new ControllerUrl(hosts.ControllerUrl), "CN=user");
-            // A restart finds it without asking the controller: there is no fetcher to sign a new one.
             var restarted = new CertificateProvider(client.Storage, client.Tokens);
             Assert.True(restarted.RetrieveVpnCertificate(null, client.Tokens.ClaimsToken, client.Storage, storageName));
             Assert.Equal(client.Certificates.VpnCertificate, restarted.VpnCertificate);

@@ -25,6 +25,7 @@ using Shared.Cryptography;
 using Shared.FIDO2;
 using Shared.Proxy;
 using Shared.Service;
+using Shared.Tests.Communication;
 using StandIn.Hosts;
 using Xunit;
 
@@ -57,15 +58,6 @@ namespace Shared.Tests.Logic
         private static void WaitFor(Func<bool> condition, int seconds = 30) =>
             Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(seconds)), "The client did not get there.");
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         private static JToken Call(StreamReader reader, StreamWriter writer, string method, object parameters = null)
         {
             writer.WriteLine(JsonConvert.SerializeObject(new { jsonrpc = "2.0", method, @params = parameters, id = 1 }));
@@ -82,7 +74,7 @@ namespace Shared.Tests.Logic
             File.WriteAllText(Path.Combine(folder, "ca.pem"), hosts.CaCertificate);
             var settings = new SettingsFolderFactory(folder);
             var center = new ActionCenter(ClientType.Service);
-            var port = FreePort();
+            var port = JsonRpcWorkerTests.FreePort();
             var app = new ServiceApp(center, new TcpServiceServerCommunicationFactory(port),
                 settings.CreateConfiguratorManager(new CertificateManager("logic-tests")), Factory(settings, center, true));
             try
@@ -160,7 +152,7 @@ namespace Shared.Tests.Logic
         public void AnInterfacesShutdownEndsTheServiceProcess()
         {
             var main = Assembly.Load("App").GetType("ClientStart.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
-            var (servicePort, uiPort) = (FreePort(), FreePort());
+            var (servicePort, uiPort) = (JsonRpcWorkerTests.FreePort(), JsonRpcWorkerTests.FreePort());
             var args = new[] { "service", "--service-port", servicePort.ToString(), "--ui-port", uiPort.ToString(), "--settings", TempFolder() };
             var run = Task.Run(() => main.Invoke(null, new object[] { args }));
             // The headless API listens after the interfaces' port.

@@ -88,14 +88,7 @@ namespace Shared.Tests.Ui
             using var hosts = new StandInHosts("user", "password");
             hosts.Start();
             using var client = new ControllerClient();
-            var loginData = ControllerClient.LoginData("user", "password");
-            loginData.ControllerUrl = new ControllerUrl(hosts.ControllerUrl);
-            client.LoginApi.SetNewController(loginData.ControllerUrl, out _);
-            client.LoginApi.Login(loginData, new AuthenticationDisplayMessages("denied"));
-            var center = new ActionCenter(ClientType.Headless);
-            var logic = new UserActionLogicFactory(center, client.Api).Create(loginData);
-            var gateway = new ControlChannelClientRpcService();
-            using var receiver = new ControlChannelReceiver("gateway", gateway, logic, client.Tokens);
+            using var receiver = SignIn(hosts, client, out var center, out var logic, out var gateway);
 
             gateway.on_password_authentication("Password again", "suffix", hosts.ProviderId.ToString(), "a1", "Local");
             var action = Assert.Single(center.GetPendingConsumerActions());
@@ -126,14 +119,7 @@ namespace Shared.Tests.Ui
             using var hosts = new StandInHosts("user", "password");
             hosts.Start();
             using var client = new ControllerClient();
-            var loginData = ControllerClient.LoginData("user", "password");
-            loginData.ControllerUrl = new ControllerUrl(hosts.ControllerUrl);
-            client.LoginApi.SetNewController(loginData.ControllerUrl, out _);
-            client.LoginApi.Login(loginData, new AuthenticationDisplayMessages("denied"));
-            var center = new ActionCenter(ClientType.Headless);
-            var logic = new UserActionLogicFactory(center, client.Api).Create(loginData);
-            var gateway = new ControlChannelClientRpcService();
-            using var receiver = new ControlChannelReceiver("gateway", gateway, logic, client.Tokens);
+            using var receiver = SignIn(hosts, client, out var center, out var logic, out var gateway);
 
             // The seed is asked for on the next pass; only then is the action shown.
             gateway.on_otp_authentication("Code please", "suffix", hosts.ProviderId.ToString(), "a2", "Local");
@@ -163,6 +149,22 @@ namespace Shared.Tests.Ui
             logic.Process(Time.GetTimeInSecondsSinceStart());
             Assert.Empty(center.GetPendingConsumerActions());
             Assert.NotSame(token, client.Tokens.ClaimsToken);
+        }
+
+        /// <summary>
+        /// Signs the client in at the hosts and joins its user-action logic to a gateway's remedies.
+        /// </summary>
+        private static ControlChannelReceiver SignIn(StandInHosts hosts, ControllerClient client, out ActionCenter center,
+            out UserActionLifeCycleLogic logic, out ControlChannelClientRpcService gateway)
+        {
+            var loginData = ControllerClient.LoginData("user", "password");
+            loginData.ControllerUrl = new ControllerUrl(hosts.ControllerUrl);
+            client.LoginApi.SetNewController(loginData.ControllerUrl, out _);
+            client.LoginApi.Login(loginData, new AuthenticationDisplayMessages("denied"));
+            center = new ActionCenter(ClientType.Headless);
+            logic = new UserActionLogicFactory(center, client.Api).Create(loginData);
+            gateway = new ControlChannelClientRpcService();
+            return new ControlChannelReceiver("gateway", gateway, logic, client.Tokens);
         }
 
         private static void Answer(IAction action, string password)
