@@ -126,6 +126,7 @@ namespace StandIn.Hosts
             }
             catch (Exception e) when (e is FormatException || e is CryptographicException)
             {
+                // An unreadable certificate or signature is refused like a wrong one.
             }
 
             return (401, new RestErrorContract { Message = "The certificate or its signature is not accepted." });
