@@ -76,8 +76,8 @@ namespace Shared.Client.Logic.IdentityProviders
         }
 
         /// <summary>
-        /// The first commit leaves open what is signed; the plainest data both sides know from the
-        /// request is its device id, signed as UTF-8 (the stand-in controller checks the same).
+        /// What is signed is the plainest data both sides know from the request: its device id,
+        /// signed as UTF-8 (the stand-in controller checks the same).
         /// </summary>
         public override LoginContract CreateAuthenticationContract(DeviceInfo deviceInfo)
         {
