@@ -1,10 +1,11 @@
+using Shared.Client.App.Interfaces;
 using Shared.Client.Url;
 using Shared.Service.Configurator.Contracts;
 
 namespace Shared.Service.Configurator
 {
     /// <summary>
-    /// Sign-in settings built from a configuration contract alone.
+    /// Sign-in settings built from a configuration contract and the manager's current values.
     /// </summary>
     public struct ConfiguratorParams
     {
@@ -16,10 +17,10 @@ namespace Shared.Service.Configurator
         public string AuthenticationCertificatePath;
         public string AuthenticationCertificatePassword;
 
-        public static ConfiguratorParams ParseFromContract(ConfigurationContract contract)
+        public static ConfiguratorParams ParseFromContract(IConfiguratorManager configuratorManager, ConfigurationContract contract)
         {
-            // Only the controller url sent in this configuration, not the stored one.
-            var controllerUrl = contract.ControllerUrl;
+            // Take the current controller url, or overwrite if set in configuration.
+            var controllerUrl = contract.ControllerUrl ?? configuratorManager.ServiceControllerUrl;
 
             // Parse the controller url to cleaned version.
             UrlFormatter.NormalizedControllerUrl(controllerUrl, out var cleanedUrl);

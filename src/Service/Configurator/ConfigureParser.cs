@@ -38,10 +38,10 @@ namespace Shared.Service.Configurator
         {
             // Each parser returns null when its input is absent, so only the settings actually
             // supplied produce a result entry.
-            ConfiguratorParams configParams = ConfiguratorParams.ParseFromContract(configurationContract);
+            ConfiguratorParams configParams = ConfiguratorParams.ParseFromContract(_configuratorManager, configurationContract);
             // Credentials, controller URL and provider are stored before the CA certificate is
-            // parsed, but the certificate step takes the controller URL from the request itself,
-            // so a certificate cannot be set in a request that omits the URL.
+            // parsed; the certificate step takes the controller URL of the request, or the stored
+            // one when the request omits it.
             var parseResult = new List<ParseResultContract>
             {
                 ParseCredentials(configParams.Username, configParams.Password),
@@ -258,8 +258,7 @@ namespace Shared.Service.Configurator
                 return null;
             }
 
-            // The CA certificate is keyed by controller host, so a valid URL in the same request
-            // is required.
+            // The CA certificate is keyed by controller host, so a valid URL is required.
             if (GetHostname(controllerUrl) == null)
                 return new ParseResultContract
                 {

@@ -81,7 +81,11 @@ namespace Shared.Tests.Ui
         {
             Assert.Equal(new[] { "No credentials are configured." }, ReportedErrors(new CredentialsLoginAction()));
             Assert.Equal(new[] { "No identity provider is configured." }, ReportedErrors(new IdentityProviderLoginAction()));
-            Assert.Single(ReportedErrors(new OnBoardingOtpAction()));
+            // The refusal is also the step's error, so the retry starts the step afresh instead of
+            // sending no code.
+            var onBoardingOtp = new OnBoardingOtpAction();
+            Assert.Single(ReportedErrors(onBoardingOtp));
+            Assert.True(ErrorMessage.HasError(onBoardingOtp.ErrorMessage));
             Assert.Equal(new[] { "Missing trusted CA certificate" }, ReportedErrors(new TrustCertificateAction()));
         }
 

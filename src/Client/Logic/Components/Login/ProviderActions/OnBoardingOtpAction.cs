@@ -1,5 +1,6 @@
 using Shared.Client.App.Interfaces;
 using Shared.Client.Logic.Components.Ui.ProviderActions.Types;
+using Shared.Client.Logic.Components.Ui.Types;
 using Shared.Service.Exceptions;
 
 namespace Shared.Client.Logic.Components.Login.ProviderActions
@@ -13,9 +14,15 @@ namespace Shared.Client.Logic.Components.Login.ProviderActions
     {
         public string Otp { get; set; }
 
+        /// <summary>
+        /// The refusal is also the step's error, so that the service's retry starts the step afresh
+        /// instead of submitting it without a code.
+        /// </summary>
         public override void ServiceResponse(IConfiguratorManager configuratorManager)
         {
-            throw new OnboardingProviderNotSupportedException("On-boarding with a one-time password needs a user.");
+            const string message = "On-boarding with a one-time password needs a user.";
+            ErrorMessage = new ErrorMessage(message);
+            throw new OnboardingProviderNotSupportedException(message);
         }
     }
 }
