@@ -245,6 +245,42 @@ namespace Shared.Tests.Logic
         }
 
         [Fact]
+        public void RememberMeThroughOnBoardingSignsInAfterARestartAndALogoutsReasonWaitsWithTheCredentials()
+        {
+            using var hosts = new StandInHosts("user", "password", options: new StandInOptions { OnBoarding = "push" });
+            hosts.Start();
+            var settings = new SettingsFolderFactory(Directory.CreateDirectory(TempFolder()).FullName);
+            var center = new ActionCenter(ClientType.Headless);
+            var app = new Headless(Factory(settings, center, false));
+            app.Run();
+            Answer<SetDisplayNameAction>(center, step => step.DisplayName = "Ann");
+            Answer<ControllerUrlLoginAction>(center, step => step.ControllerUrlDisplayString = hosts.ControllerUrl.ToString());
+            Answer<TrustCertificateAction>(center, step => step.Accepted = true);
+            Answer<IdentityProviderLoginAction>(center, step => step.SelectListProvider = step.Providers.Single(provider => provider.Name == "local"));
+            Answer<CredentialsLoginAction>(center, step => (step.Username, step.Password, step.RememberMe) = ("user", "password", true));
+            WaitFor(() => center.ConnectionStatus == ConnectionStatus.Connected);
+            Assert.True(Task.Run(app.Stop).Wait(5000));
+            app.Dispose();
+
+            center = new ActionCenter(ClientType.Headless);
+            app = new Headless(Factory(settings, center, false));
+            try
+            {
+                app.Run();
+                WaitFor(() => center.ConnectionStatus == ConnectionStatus.Connected);
+
+                // The stored display name goes on by itself; the reason shows where the user answers.
+                center.Logout(new ErrorMessage("Sign-in failed."));
+                WaitFor(() => center.GetPendingConsumerActions().OfType<CredentialsLoginAction>().Any(step => step.ErrorMessage?.Message == "Sign-in failed."));
+            }
+            finally
+            {
+                Assert.True(Task.Run(app.Stop).Wait(5000));
+                app.Dispose();
+            }
+        }
+
+        [Fact]
         public void RequestsBeforeSignInLeaveTheSignInRunning()
         {
             var center = new ActionCenter(ClientType.Headless);

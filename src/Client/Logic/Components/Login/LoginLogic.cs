@@ -31,6 +31,7 @@ namespace Shared.Client.Logic.Components.Login
         private LoginState _state = LoginState.DisplayName;
         private LoginState _stateBeforeOnBoarding = LoginState.SelectedProvider;
         private ErrorMessage _errorMessage;
+        private ErrorMessage _logoutError;
 
         public LoginLogic(LoginHandlerFactory loginHandlerFactory, IActionCenterProvider actionCenter, LoginData loginData, bool autoLogin,
             string mimeLoginUrl)
@@ -44,7 +45,7 @@ namespace Shared.Client.Logic.Components.Login
 
         /// <summary>
         /// One pass of the current step; true once signed in. A logout error is shown with the
-        /// step that starts in this pass.
+        /// first step that asks the user.
         /// </summary>
         public bool Process(ErrorMessage logoutError)
         {
@@ -64,10 +65,15 @@ namespace Shared.Client.Logic.Components.Login
                 _errorMessage = null;
             }
 
+            _logoutError = ErrorMessage.HasError(logoutError) ? logoutError : _logoutError;
             if (_handler == null)
             {
                 _handler = CreateHandler(_state);
-                _handler.Start(_autoLogin, ErrorMessage.HasError(logoutError) ? logoutError : _errorMessage);
+                if (_handler.Start(_autoLogin, _errorMessage, _logoutError))
+                {
+                    _logoutError = null;
+                }
+
                 _errorMessage = null;
             }
 

@@ -12,9 +12,10 @@ namespace Shared.Client.Logic.Components.Login.Handler
         /// <summary>
         /// Checks the step's prerequisites, fills the step and asks for input, or goes on without
         /// asking where the step allows it. An errorMessage is shown with the step and rules out
-        /// going on without asking.
+        /// going on without asking; a logoutMessage is shown only when the step asks. True when
+        /// the step asks for input.
         /// </summary>
-        void Start(bool allowAutoLogin, ErrorMessage errorMessage);
+        bool Start(bool allowAutoLogin, ErrorMessage errorMessage, ErrorMessage logoutMessage);
 
         /// <summary>
         /// Handles an answer or cancel that arrived since the last call; returns the result once

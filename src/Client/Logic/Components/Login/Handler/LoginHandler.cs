@@ -47,7 +47,7 @@ namespace Shared.Client.Logic.Components.Login.Handler
         {
         }
 
-        public void Start(bool allowAutoLogin, ErrorMessage errorMessage)
+        public bool Start(bool allowAutoLogin, ErrorMessage errorMessage, ErrorMessage logoutMessage)
         {
             try
             {
@@ -57,7 +57,7 @@ namespace Shared.Client.Logic.Components.Login.Handler
             {
                 Log.Warn($"[{GetType().Name}: prerequisites not met: {e.Message}]");
                 Finish(new LoginHandlerResult(StateToFixPrerequisites, e.UiError.GlobalError ?? e.UiError.LocalError));
-                return;
+                return false;
             }
 
             DefaultActionData(Action);
@@ -65,7 +65,7 @@ namespace Shared.Client.Logic.Components.Login.Handler
             // by the login profile.
             if (_result != null)
             {
-                return;
+                return false;
             }
 
             Action.ErrorMessage = errorMessage;
@@ -75,10 +75,12 @@ namespace Shared.Client.Logic.Components.Login.Handler
                 ActionCenter.StatusMessage = AutoLoginText(Action);
                 Action.SubmitWithLinks(true, false, false);
                 ActionCenter.RequestNewInput(Action);
-                return;
+                return false;
             }
 
+            Action.ErrorMessage = errorMessage ?? logoutMessage;
             RequestNewInput(Action);
+            return true;
         }
 
         public LoginHandlerResult Process()
@@ -161,7 +163,7 @@ namespace Shared.Client.Logic.Components.Login.Handler
             if (Action.TryAutoLogin && Action.GetErrorMessages().Any(ErrorMessage.HasError))
             {
                 RemoveErrorMessages(Action);
-                Start(false, null);
+                Start(false, null, null);
                 return;
             }
 

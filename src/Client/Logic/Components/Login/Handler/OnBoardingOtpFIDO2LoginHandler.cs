@@ -17,9 +17,9 @@ namespace Shared.Client.Logic.Components.Login.Handler
     {
         private readonly IFIDO2Communication _fido2Communication;
 
-        public OnBoardingOtpFIDO2LoginHandler(IActionCenterProvider actionCenter, IControllerLoginApi controllerLoginApi, IFIDO2Communication fido2Communication,
-            IdentityProvider identityProvider, LoginData loginData, LoginState previousState)
-            : base(actionCenter, controllerLoginApi, identityProvider, loginData, previousState)
+        public OnBoardingOtpFIDO2LoginHandler(IActionCenterProvider actionCenter, IControllerLoginApi controllerLoginApi, ISettingsManager settingsManager,
+            IFIDO2Communication fido2Communication, IdentityProvider identityProvider, LoginData loginData, LoginState previousState)
+            : base(actionCenter, controllerLoginApi, settingsManager, identityProvider, loginData, previousState)
         {
             _fido2Communication = fido2Communication;
         }
@@ -27,11 +27,14 @@ namespace Shared.Client.Logic.Components.Login.Handler
         protected override void HandleInput(OnBoardingOtpAction action)
         {
             Log.Info($"Answering the FIDO2 challenge of '{IdentityProvider.Name}'.");
-            Connect(action, () =>
+            if (Connect(action, () =>
+                {
+                    var seed = (FIDO2Otp)LoginData.OnBoardingOtpSeed;
+                    SendOnBoardingOtp(_fido2Communication.Respond(seed.Challenge, seed.IsRegistrationFlow));
+                }))
             {
-                var seed = (FIDO2Otp)LoginData.OnBoardingOtpSeed;
-                SendOnBoardingOtp(_fido2Communication.Respond(seed.Challenge, seed.IsRegistrationFlow));
-            });
+                SettingsManager.SetSelectedProvider(IdentityProvider);
+            }
         }
     }
 }

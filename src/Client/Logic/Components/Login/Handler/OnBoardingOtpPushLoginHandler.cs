@@ -13,8 +13,9 @@ namespace Shared.Client.Logic.Components.Login.Handler
     /// </summary>
     public class OnBoardingOtpPushLoginHandler : OnBoardingOtpLoginHandler
     {
-        public OnBoardingOtpPushLoginHandler(IActionCenterProvider actionCenter, IControllerLoginApi controllerLoginApi, IdentityProvider identityProvider,
-            LoginData loginData, LoginState previousState) : base(actionCenter, controllerLoginApi, loginData, identityProvider, previousState)
+        public OnBoardingOtpPushLoginHandler(IActionCenterProvider actionCenter, IControllerLoginApi controllerLoginApi, ISettingsManager settingsManager,
+            IdentityProvider identityProvider, LoginData loginData, LoginState previousState)
+            : base(actionCenter, controllerLoginApi, settingsManager, loginData, identityProvider, previousState)
         {
         }
 

@@ -69,15 +69,15 @@ namespace Shared.Client.Logic.Components.Login.Handler.Factory
             // A seed that is both kinds would take the push branch, because that test runs first.
             if (loginData.OnBoardingOtpSeed is PushOtp)
             {
-                return new OnBoardingOtpPushLoginHandler(_actionCenter, _controllerLoginApi, identityProvider, loginData, previousState);
+                return new OnBoardingOtpPushLoginHandler(_actionCenter, _controllerLoginApi, _settingsManager, identityProvider, loginData, previousState);
             }
 
             if (loginData.OnBoardingOtpSeed is FIDO2Otp)
             {
-                return new OnBoardingOtpFIDO2LoginHandler(_actionCenter, _controllerLoginApi, _fido2Communication, identityProvider, loginData, previousState);
+                return new OnBoardingOtpFIDO2LoginHandler(_actionCenter, _controllerLoginApi, _settingsManager, _fido2Communication, identityProvider, loginData, previousState);
             }
             
-            return new OnBoardingOtpLoginHandler(_actionCenter, _controllerLoginApi, loginData, identityProvider, previousState);
+            return new OnBoardingOtpLoginHandler(_actionCenter, _controllerLoginApi, _settingsManager, loginData, identityProvider, previousState);
         }
     }
 }
