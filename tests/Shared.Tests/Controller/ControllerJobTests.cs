@@ -1,11 +1,16 @@
 using System;
 using System.Linq;
+using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Shared.Base.Types;
 using Shared.Client.App;
+using Shared.Client.App.Connection.LiveApps.Empower;
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming;
+using Shared.Client.App.Connection.LiveApps.Empower.Types;
+using Shared.Client.App.Connection.LiveApps.Empower.View.Data;
 using Shared.Client.App.Configuration;
 using Shared.Client.DeviceClaims.Implementations;
 using Shared.Client.Logic.Components.Controller;
@@ -14,6 +19,7 @@ using Shared.Client.Logic.Components.Controller.Types;
 using Shared.Client.Logic.Components.Login;
 using Shared.Client.Logic.Components.Login.Handler.Factory;
 using Shared.Client.Logic.Components.Ui;
+using Shared.Client.Logic.Components.Ui.Types;
 using Shared.Client.Logic.Components.UserAction.Types.Otp;
 using Shared.Client.Logic.IdentityProviders;
 using Shared.Client.Logic.IdentityProviders.Handler;
@@ -76,6 +82,79 @@ namespace Shared.Tests.Controller
             Assert.NotSame(authorization, client.Tokens.AuthorizationData);
             Assert.Equal(TokenValidity.Valid, client.Tokens.ClaimsTokenValidity);
             Assert.Equal(0, dnsChanges);
+        }
+
+        /// <summary>
+        /// The controller takes the password no more, or wants the SAML page at each renewal; a
+        /// refused answer, which for SAML opens the page, shows the prompt again.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void EmpowerAnswersTheRenewalPromptByItsId(bool saml)
+        {
+            using var hosts = new StandInHosts("user", "secret");
+            hosts.Start();
+            RecordingUrlOpener.Install();
+            using var http = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, _, _, _) => true });
+            using var client = new ControllerClient();
+            var loginData = ControllerClient.LoginData("user", "secret");
+            var page = $"{hosts.ControllerUrl}saml/{loginData.DeviceInfo.DeviceId}";
+            if (saml)
+            {
+                loginData.IdentityProvider = IdentityProvider.CreateDefaultProviderFromType("saml", "SAML", false, "saml", null);
+                http.GetAsync(page).Result.EnsureSuccessStatusCode();
+            }
+
+            Bounded.Run(() =>
+            {
+                client.LoginApi.SetNewController(new ControllerUrl(hosts.ControllerUrl), out _);
+                client.LoginApi.Login(loginData, new AuthenticationDisplayMessages("denied"));
+                return true;
+            });
+            var center = new ActionCenter(ClientType.Headless) { ConnectionStatus = ConnectionStatus.Connected };
+            var empower = new EmpowerIncomingContractLogic(new EmpowerActionCenter(center));
+            var rpc = new EmpowerRpcService(empower);
+            var logic = new ControllerLogic(false, new ControllerUrl(hosts.ControllerUrl), loginData.IdentityProvider, client.Api, loginData.DeviceInfo,
+                center, new ProviderHandlerFactory(), client.Tokens, client.Certificates);
+            void Pass() => Bounded.Run(() =>
+            {
+                logic.Process(Time.GetTimeInSecondsSinceStart());
+                return true;
+            });
+            PromptContract Prompt() => (PromptContract)Assert.Single(((ConnectedViewContract)empower.GetView()).Prompts);
+            void Answer(string id, string password) => _ = saml ? rpc.respondRenewSaml(id) : rpc.respondRenewCredentials(id, password);
+
+            if (!saml)
+            {
+                ((CredentialProvider)loginData.IdentityProvider).Credentials = new Credentials("user", "changed");
+            }
+
+            var token = client.Tokens.ClaimsToken;
+            client.Tokens.ClaimsTokenValidity = TokenValidity.Expired;
+            Pass();
+            Pass();
+            var prompt = Prompt();
+            Assert.Equal(saml ? "renewSaml" : "renewCredentials", prompt.Type);
+            Assert.Equal("Could not find task:nope", Assert.Throws<InvalidOperationException>(() => Answer("nope", "secret")).Message);
+
+            Answer(prompt.Id, "wrong");
+            Pass();
+            Assert.Equal((prompt.Id, true), (Prompt().Id, Prompt().HasError));
+            if (saml)
+            {
+                Assert.True(SpinWait.SpinUntil(() => RecordingUrlOpener.Opened(page).Length == 1, 5000));
+                http.GetAsync(page).Result.EnsureSuccessStatusCode();
+            }
+            else
+            {
+                Assert.Equal(DisplayMessages.InvalidPassword, Prompt().ErrorMessage);
+            }
+
+            Answer(prompt.Id, "secret");
+            Pass();
+            Assert.Empty(center.GetPendingConsumerActions());
+            Assert.NotSame(token, client.Tokens.ClaimsToken);
         }
 
         [Fact]

@@ -11,6 +11,10 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Shared.Client.App;
+using Shared.Client.App.Connection.LiveApps.Empower;
+using Shared.Client.App.Connection.LiveApps.Empower.Incoming;
+using Shared.Client.App.Connection.LiveApps.Empower.Types;
+using Shared.Client.App.Connection.LiveApps.Empower.View.Data;
 using Shared.Client.App.Interfaces;
 using Shared.Client.DeviceClaims.Implementations;
 using Shared.Client.Factories;
@@ -26,6 +30,7 @@ using Shared.FIDO2;
 using Shared.Proxy;
 using Shared.Service;
 using Shared.Tests.Communication;
+using Shared.Tests.Controller;
 using StandIn.Hosts;
 using Xunit;
 
@@ -236,6 +241,42 @@ namespace Shared.Tests.Logic
                 http.GetAsync(RecordingUrlOpener.Opened(page)[1]).Result.EnsureSuccessStatusCode();
                 Answer<SamlLoginAction>(center, step => { });
                 WaitFor(() => center.ConnectionStatus == ConnectionStatus.Connected);
+            }
+            finally
+            {
+                Assert.True(Task.Run(app.Stop).Wait(5000));
+                app.Dispose();
+            }
+        }
+
+        [Fact]
+        public void TheMfaCodeStepAndPromptCarryTheSeedToEnrol()
+        {
+            using var hosts = new StandInHosts("user", "password", options: new StandInOptions { OnBoarding = "otp" });
+            hosts.Start();
+            var center = new ActionCenter(ClientType.Headless);
+            var empower = new EmpowerIncomingContractLogic(new EmpowerActionCenter(center));
+            var rpc = new EmpowerRpcService(empower);
+            var app = new Headless(Factory(new SettingsFolderFactory(TempFolder()), center, false));
+            try
+            {
+                app.Run();
+                Answer<SetDisplayNameAction>(center, step => step.DisplayName = "Ann");
+                Answer<ControllerUrlLoginAction>(center, step => step.ControllerUrlDisplayString = hosts.ControllerUrl.ToString());
+                Answer<TrustCertificateAction>(center, step => step.Accepted = true);
+                Answer<IdentityProviderLoginAction>(center, step => step.SelectListProvider = step.Providers.Single(provider => provider.Name == "local"));
+                Answer<CredentialsLoginAction>(center, step => (step.Username, step.Password) = ("user", "password"));
+                LoginViewContract step = null;
+                WaitFor(() => (step = empower.GetView() as LoginViewContract)?.Step == "mfaCode");
+                Assert.Contains($"secret={step.Secret}", step.OtpAuthUrl);
+                rpc.loginMfaCode(ControllerClient.Totp(step.Secret));
+                WaitFor(() => center.ConnectionStatus == ConnectionStatus.Connected && hosts.Gateway.Calls.Contains("login"));
+
+                hosts.Gateway.Notify("on_otp_authentication", new { message = "Code", claimSuffix = "s", providerId = hosts.ProviderId.ToString(), actionIdentifier = "a", displayName = "Local" });
+                PromptContract prompt = null;
+                WaitFor(() => (prompt = (empower.GetView() as ConnectedViewContract)?.Prompts.SingleOrDefault() as PromptContract) != null);
+                rpc.respondMfaCode(prompt.Id, ControllerClient.Totp(prompt.Secret));
+                WaitFor(() => !center.GetPendingConsumerActions().Any());
             }
             finally
             {

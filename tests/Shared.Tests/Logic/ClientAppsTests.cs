@@ -98,6 +98,28 @@ namespace Shared.Tests.Logic
         }
 
         [Fact]
+        public void EmpowerListsTheAppsAsTheyArriveAndOpensAListedOne()
+        {
+            using var host = new LiveApps.Host();
+            using var ui = host.Connect("empower");
+            var source = new ClientAppSource();
+            var launcher = new RecordingLauncher();
+            var logic = new ClientAppLogic(host.ActionCenter, source, new UserActionLifeCycleLogic(host.ActionCenter, null, null), launcher);
+            host.ActionCenter.ConnectionStatus = ConnectionStatus.Connected;
+            string Listed(JToken view) => string.Join(", ", view["apps"]?.Select(app => $"{app["id"]} {app["displayName"]} {app["status"]}") ?? new string[0]);
+            var crm = "{'crm': {'displayName': 'CRM', 'status': 'allowed', 'appData': {'url': 'https://crm.example/'}}}";
+            foreach (var (apps, listed) in new[] { (Apps, "wiki Wiki remedy, mail Mail blocked, crm CRM remedy"), (crm, "crm CRM allowed") })
+            {
+                source.ClientApps = ClientAppParser.Parse(new AppsContract { Apps = JObject.Parse(apps).ToObject<Dictionary<string, AppContract>>() });
+                logic.Process();
+                ui.Next(view => Listed(view) == listed);
+            }
+
+            ui.Call<JObject>("appTriggered", new { id = "crm" });
+            Assert.Equal(new[] { new Uri("https://crm.example/") }, launcher.Launched);
+        }
+
+        [Fact]
         public void AppOpensWithTheUrlTheGatewayGave()
         {
             RecordingUrlOpener.Install();

@@ -12,9 +12,10 @@ using Shared.Debug;
 namespace Shared.Client.Logic.Components.ClientApps
 {
     /// <summary>
-    /// The apps of one signed-in session: takes the gateways' latest app list into the store on
-    /// each pass and launches an app an interface triggers, after its remedies. Triggers arrive
-    /// on the interface's thread, passes on the business logic's; one lock keeps them apart.
+    /// The apps of one signed-in session: takes the gateways' latest app list into the store and
+    /// to the interfaces on each pass and launches an app an interface triggers, after its
+    /// remedies. Triggers arrive on the interface's thread, passes on the business logic's; one
+    /// lock keeps them apart.
     /// </summary>
     public class ClientAppLogic : IDisposable
     {
@@ -54,6 +55,7 @@ namespace Shared.Client.Logic.Components.ClientApps
                 if (apps != null && apps != _storedApps)
                 {
                     _clientAppStore.StoreApps(apps);
+                    _actionCenter.Apps = apps;
                     _storedApps = apps;
                 }
 

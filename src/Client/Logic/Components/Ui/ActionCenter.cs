@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Shared.Client.App;
 using Shared.Client.App.Connection;
 using Shared.Client.App.Connection.LiveApps.Legacy.Contracts;
+using Shared.Client.Logic.Components.ClientApps.Types;
 using Shared.Client.Logic.Components.Controller.Contracts;
 using Shared.Client.Logic.Components.Ui.Interfaces;
 using Shared.Client.Logic.Components.Ui.Types;
@@ -21,6 +22,7 @@ namespace Shared.Client.Logic.Components.Ui
         private readonly List<IAction> _pendingActions = new List<IAction>();
 
         private List<Site> _sites = new List<Site>();
+        private Dictionary<string, ClientApp> _apps = new Dictionary<string, ClientApp>();
         private string _displayName;
         private string _statusMessage;
         private ConnectionStatus _connectionStatus;
@@ -46,6 +48,7 @@ namespace Shared.Client.Logic.Components.Ui
         public event Action<string> OnStatusMessageUpdated;
         public event Action<string> OnDisplayNameUpdated;
         public event Action<List<Site>> OnSitesUpdated;
+        public event Action<Dictionary<string, ClientApp>> OnAppsUpdated;
         public event Action OnPendingUpdateChanged;
         public event Action<List<LiveEntitlementsInfo>> OnEntitlementTokenUpdated;
         public event Action<LiveTunServiceContract> OnTunDriverSettingsChanged;
@@ -79,6 +82,16 @@ namespace Shared.Client.Logic.Components.Ui
             {
                 _sites = value;
                 Notify(OnSitesUpdated, value);
+            }
+        }
+
+        public Dictionary<string, ClientApp> Apps
+        {
+            get => _apps;
+            set
+            {
+                _apps = value;
+                Notify(OnAppsUpdated, value);
             }
         }
 
@@ -151,6 +164,7 @@ namespace Shared.Client.Logic.Components.Ui
             }
 
             _sites = new List<Site>();
+            _apps = new Dictionary<string, ClientApp>();
             _statusMessage = null;
         }
 

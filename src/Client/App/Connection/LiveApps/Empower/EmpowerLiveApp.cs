@@ -35,6 +35,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower
             _actionCenter.OnStatusMessageUpdated += SendView;
             _actionCenter.OnDisplayNameUpdated += SendView;
             _actionCenter.OnSitesUpdated += SendView;
+            _actionCenter.OnAppsUpdated += SendView;
         }
 
         public override void Ready()
@@ -57,6 +58,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower
             _actionCenter.OnStatusMessageUpdated -= SendView;
             _actionCenter.OnDisplayNameUpdated -= SendView;
             _actionCenter.OnSitesUpdated -= SendView;
+            _actionCenter.OnAppsUpdated -= SendView;
             _simpleSyncConnection.Dispose();
         }
 

@@ -27,6 +27,7 @@ namespace Shared.Client.Logic.Components.Login.Handler
         protected override void DefaultActionData(OnBoardingOtpAction action)
         {
             action.Otp = null;
+            action.Seed = LoginData.OnBoardingOtpSeed;
         }
 
         protected override string AutoLoginText(OnBoardingOtpAction action)

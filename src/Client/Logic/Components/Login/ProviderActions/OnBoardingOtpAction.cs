@@ -1,5 +1,6 @@
 using Shared.Client.App.Interfaces;
 using Shared.Client.Logic.Components.Ui.ProviderActions.Types;
+using Shared.Client.Logic.Components.UserAction.Types.Otp;
 using Shared.Service.Exceptions;
 
 namespace Shared.Client.Logic.Components.Login.ProviderActions
@@ -12,6 +13,11 @@ namespace Shared.Client.Logic.Components.Login.ProviderActions
     public class OnBoardingOtpAction : LoginAction
     {
         public string Otp { get; set; }
+
+        /// <summary>
+        /// What the controller gave to on-board with, shown with the step.
+        /// </summary>
+        public IOtpSeed Seed { get; set; }
 
         public override void ServiceResponse(IConfiguratorManager configuratorManager)
         {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Shared.Client.App;
 using Shared.Client.App.Connection;
 using Shared.Client.App.Connection.LiveApps.Legacy.Contracts;
+using Shared.Client.Logic.Components.ClientApps.Types;
 using Shared.Client.Logic.Components.Controller.Contracts;
 using Shared.Client.Logic.Components.Ui.Types;
 
@@ -19,11 +20,14 @@ namespace Shared.Client.Logic.Components.Ui.Interfaces
         event Action<string> OnStatusMessageUpdated;
         event Action<string> OnDisplayNameUpdated;
         event Action<List<Site>> OnSitesUpdated;
+        event Action<Dictionary<string, ClientApp>> OnAppsUpdated;
         event Action OnPendingUpdateChanged;
         event Action<List<LiveEntitlementsInfo>> OnEntitlementTokenUpdated;
         event Action<LiveTunServiceContract> OnTunDriverSettingsChanged;
 
         List<Site> Sites { get; }
+
+        Dictionary<string, ClientApp> Apps { get; }
 
         AppSettings AppSettings { get; }
 

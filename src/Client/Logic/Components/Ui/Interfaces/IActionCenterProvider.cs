@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Shared.Client.App;
 using Shared.Client.App.Connection;
 using Shared.Client.App.Connection.LiveApps.Legacy.Contracts;
+using Shared.Client.Logic.Components.ClientApps.Types;
 using Shared.Client.Logic.Components.Controller.Contracts;
 using Shared.Client.Logic.Components.Ui.Types;
 
@@ -55,12 +56,17 @@ namespace Shared.Client.Logic.Components.Ui.Interfaces
 
         List<Site> Sites { set; }
 
+        /// <summary>
+        /// The apps the gateways sent, by id, as the client stores them.
+        /// </summary>
+        Dictionary<string, ClientApp> Apps { set; }
+
         ConnectionStatus ConnectionStatus { set; }
 
         bool HasPendingVersionUpdate { set; }
 
         /// <summary>
-        /// Clears the interface state of a session: pending actions, sites and status message.
+        /// Clears the interface state of a session: pending actions, sites, apps and status message.
         /// Nothing is sent; SendCurrentState does that.
         /// </summary>
         void CleanUp();

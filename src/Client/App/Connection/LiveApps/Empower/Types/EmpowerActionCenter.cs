@@ -122,7 +122,8 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Types
                 DisplayName = Consumer.DisplayName,
                 StatusMessage = Consumer.StatusMessage,
                 Sites = Consumer.Sites,
-                Prompts = Consumer.GetPendingConsumerActions().Where(action => !(action is IViewAction)).ToList()
+                Apps = Consumer.Apps,
+                Prompts = Consumer.GetPendingConsumerActions()
             };
         }
     }

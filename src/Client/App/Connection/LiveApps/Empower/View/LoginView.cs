@@ -4,6 +4,7 @@ using Shared.Client.Logic.Components.Login.ProviderActions;
 using Shared.Client.Logic.Components.Ui.Interfaces;
 using Shared.Client.Logic.Components.Ui.ProviderActions;
 using Shared.Client.Logic.Components.Ui.ProviderActions.Types;
+using Shared.Client.Logic.Components.UserAction.Types.Otp;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.View
 {
@@ -24,12 +25,16 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.View
         {
             var action = viewAction as IAction;
             var task = action?.CreateContract(_actionCenter.GetId(action));
+            var seed = (viewAction as OnBoardingOtpAction)?.Seed as SecretOtp;
             return new LoginViewContract
             {
                 View = "login",
                 Step = GetStep(viewAction) ?? task?.Type,
                 ErrorMessage = (viewAction as ProviderAction)?.ErrorMessage?.Message,
-                Task = task
+                Task = task,
+                Secret = seed?.Secret,
+                Barcode = seed?.Barcode,
+                OtpAuthUrl = seed?.OtpAuthUrl
             };
         }
 

@@ -1,10 +1,11 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
 using Shared.Client.App.Connection.LiveApps.Empower.Types;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
     /// <summary>
-    /// Gives the password to the renewal prompt with this id, in the prompt's own contract form.
+    /// Gives the password to the renewal prompt with this id; the prompt keeps its username.
     /// </summary>
     public class RespondRenewCredentialsContractLogic : ContractLogicBase<RespondCredentialsContract>
     {
@@ -14,7 +15,9 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 
         public override void Execute(EmpowerActionCenter actionCenter)
         {
-            actionCenter.Answer(Contract.Id, Contract);
+            var prompt = actionCenter.GetAction<CredentialsLoginAction>(Contract.Id);
+            prompt.Password = Contract.Password;
+            prompt.Submit();
         }
     }
 }

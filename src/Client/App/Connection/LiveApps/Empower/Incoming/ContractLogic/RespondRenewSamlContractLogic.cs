@@ -1,10 +1,11 @@
 using Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts;
 using Shared.Client.App.Connection.LiveApps.Empower.Types;
+using Shared.Client.Logic.Components.Ui.ProviderActions;
 
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
     /// <summary>
-    /// Answers the SAML renewal prompt with this id, in the prompt's own contract form.
+    /// Answers the SAML renewal prompt with this id: it signs in again, as Continue does.
     /// </summary>
     public class RespondRenewSamlContractLogic : ContractLogicBase<RespondGenericContract>
     {
@@ -14,7 +15,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 
         public override void Execute(EmpowerActionCenter actionCenter)
         {
-            actionCenter.Answer(Contract.Id, Contract);
+            actionCenter.GetAction<SamlLoginAction>(Contract.Id).Submit();
         }
     }
 }

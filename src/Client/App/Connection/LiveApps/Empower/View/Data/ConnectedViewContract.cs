@@ -6,7 +6,8 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.View.Data
 {
     /// <summary>
     /// The screen of a signed-in session; View is the connection status. Prompts lists the pending
-    /// prompts in their legacy form, or as a PromptContract, each under the id to answer it by.
+    /// prompts in their legacy form, or as a PromptContract, each under the id to answer it by;
+    /// Apps lists the apps appTriggered opens by id.
     /// </summary>
     [DataContract]
     public class ConnectedViewContract : ViewContract
@@ -22,5 +23,8 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.View.Data
 
         [DataMember(Name = "prompts")]
         public List<LiveActionContract> Prompts { get; set; }
+
+        [DataMember(Name = "apps")]
+        public List<ListedAppContract> Apps { get; set; }
     }
 }

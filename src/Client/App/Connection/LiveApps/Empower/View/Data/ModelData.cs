@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Shared.Client.Logic.Components.ClientApps.Types;
 using Shared.Client.Logic.Components.Ui.Interfaces;
 using Shared.Client.Logic.Components.Ui.Types;
 
@@ -21,7 +22,12 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.View.Data
         public List<Site> Sites { get; set; }
 
         /// <summary>
-        /// The pending actions that are not sign-in steps.
+        /// The apps the gateways sent, by id.
+        /// </summary>
+        public Dictionary<string, ClientApp> Apps { get; set; }
+
+        /// <summary>
+        /// The pending actions; once signed in, a sign-in step among them is a renewal prompt.
         /// </summary>
         public List<IAction> Prompts { get; set; }
     }
