@@ -1,6 +1,7 @@
 using Shared.Client.App.Interfaces;
 using Shared.Client.Logic.Components.Ui.ProviderActions.Types;
 using Shared.Client.Logic.Components.Ui.Types;
+using Shared.Client.Logic.Components.UserAction.Types.Otp;
 using Shared.Service.Exceptions;
 
 namespace Shared.Client.Logic.Components.Login.ProviderActions
@@ -13,6 +14,11 @@ namespace Shared.Client.Logic.Components.Login.ProviderActions
     public class OnBoardingOtpAction : LoginAction
     {
         public string Otp { get; set; }
+
+        /// <summary>
+        /// What the controller gave to on-board with, shown with the step.
+        /// </summary>
+        public IOtpSeed Seed { get; set; }
 
         /// <summary>
         /// The refusal is also the step's error, so that the service's retry starts the step afresh
