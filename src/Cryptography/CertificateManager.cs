@@ -277,49 +277,50 @@ namespace Shared.Cryptography
 
 		public static byte[] SignDataSHA512RSA(X509Certificate2 certificate, byte[] data, out bool requiresPin)
 		{
-			using (var rsa = certificate.PrivateKey as RSACryptoServiceProvider)
-				if (rsa != null)
+			// PrivateKey is the certificate's own cached key object, so it is not disposed here.
+			var rsa = certificate.PrivateKey as RSACryptoServiceProvider;
+			if (rsa != null)
+			{
+				// A key that is not accessible, or is protected, reports that a PIN may be
+				// prompted.
+				requiresPin = !rsa.CspKeyContainerInfo.Accessible || rsa.CspKeyContainerInfo.Protected;
+				if (CryptographicProvidersWithSHA512Support.Contains(rsa.CspKeyContainerInfo.ProviderName))
 				{
-					// A key that is not accessible, or is protected, reports that a PIN may be
-					// prompted.
-					requiresPin = !rsa.CspKeyContainerInfo.Accessible || rsa.CspKeyContainerInfo.Protected;
-					if (CryptographicProvidersWithSHA512Support.Contains(rsa.CspKeyContainerInfo.ProviderName))
-					{
-						// SignData should have worked, but CspKeyContainerInfo might fail when the provider does not have SHA512 in its white list, even if OID is supported.
-						return rsa.SignData(data, SHA512OID);
-					}
+					// SignData should have worked, but CspKeyContainerInfo might fail when the provider does not have SHA512 in its white list, even if OID is supported.
+					return rsa.SignData(data, SHA512OID);
+				}
 
-					// With no container there is nothing to reopen, so the private parameters are
-					// exported into a temporary provider, which needs an exportable key.
-					if (string.IsNullOrEmpty(rsa.CspKeyContainerInfo.KeyContainerName)) // no container name -> ephemeral key, copied into an in-memory provider
+				// With no container there is nothing to reopen, so the private parameters are
+				// exported into a temporary provider, which needs an exportable key.
+				if (string.IsNullOrEmpty(rsa.CspKeyContainerInfo.KeyContainerName)) // no container name -> ephemeral key, copied into an in-memory provider
+				{
+					using (var inMemoryRsa = new RSACryptoServiceProvider())
 					{
-						using (var inMemoryRsa = new RSACryptoServiceProvider())
+						try
 						{
-							try
-							{
-								RSAParameters par = ((RSACryptoServiceProvider)(certificate.PrivateKey)).ExportParameters(true);
-								inMemoryRsa.ImportParameters(par);
-								return inMemoryRsa.SignData(data, SHA512OID);
-							}
-							catch (CryptographicException e)
-							{
-								Log.Error($"Failed sign data with given certificate. Reason: {e.Message}");
-								// On failure the caller gets null with no PIN flag.
-								requiresPin = false;
-								return null;
-							}
+							RSAParameters par = ((RSACryptoServiceProvider)(certificate.PrivateKey)).ExportParameters(true);
+							inMemoryRsa.ImportParameters(par);
+							return inMemoryRsa.SignData(data, SHA512OID);
+						}
+						catch (CryptographicException e)
+						{
+							Log.Error($"Failed sign data with given certificate. Reason: {e.Message}");
+							// On failure the caller gets null with no PIN flag.
+							requiresPin = false;
+							return null;
 						}
 					}
-
-					// KeyNumber 1 is the exchange key and 2 the signature key, matching the key
-					// the certificate uses.
-					var containerRsa = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = rsa.CspKeyContainerInfo.KeyContainerName, KeyNumber = rsa.CspKeyContainerInfo.KeyNumber == KeyNumber.Exchange ? 1 : 2 });
-					containerRsa.PersistKeyInCsp = true;
-					using (containerRsa)
-					{
-						return containerRsa.SignData(data, SHA512OID);
-					}
 				}
+
+				// KeyNumber 1 is the exchange key and 2 the signature key, matching the key
+				// the certificate uses.
+				var containerRsa = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = rsa.CspKeyContainerInfo.KeyContainerName, KeyNumber = rsa.CspKeyContainerInfo.KeyNumber == KeyNumber.Exchange ? 1 : 2 });
+				containerRsa.PersistKeyInCsp = true;
+				using (containerRsa)
+				{
+					return containerRsa.SignData(data, SHA512OID);
+				}
+			}
 			// Non-CSP keys (for example CNG) are not signed here on Windows and return null; on
 			// other platforms, where no key is a CSP key, the RSA key signs the same way.
 			requiresPin = false;
