@@ -51,6 +51,8 @@ namespace Shared.Service
             // Set before cancelling so a login handler woken by the cancel sees it and exits.
             _stopRunning = true;
             _timeout.Cancel();
+            _actionCenter.OnPendingConsumerActionsUpdated -= ConsumerActionsUpdated;
+            _actionCenter.OnConnectionStatus -= ConnectionStatusUpdated;
         }
 
         // This method is called when a new configuration is stored.

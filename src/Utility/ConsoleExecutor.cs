@@ -16,7 +16,7 @@ namespace Shared.Utility
                 UseShellExecute = false,
                 CreateNoWindow = true
             };
-            var proc = new Process
+            using var proc = new Process
             {
                 StartInfo = procStartInfo
             };

@@ -15,7 +15,7 @@ namespace Shared.Utility
         {
             try
             {
-                var proc = new Process
+                using var proc = new Process
                 {
                     StartInfo = new ProcessStartInfo
                     {

@@ -40,7 +40,7 @@ namespace Shared.Utility.Version
 
             // Version is null when the assembly has no informational version attribute.
             var informationalVersion = assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion;
-            return new ApplicationVersion(assembly.FullName, informationalVersion);
+            return new ApplicationVersion(assembly.GetName().Name, informationalVersion);
         }
     }
 }
