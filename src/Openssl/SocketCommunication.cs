@@ -77,18 +77,24 @@ namespace Shared.Openssl
             }
 
             // Waits up to the timeout; EndConnect still runs afterwards so the async operation is
-            // completed and its error logged.
+            // completed and its error logged. On a timeout the socket is closed first, which ends
+            // the pending connect, so EndConnect does not wait for the system's own timeout.
             bool success = result.AsyncWaitHandle.WaitOne(_timeout);
+            if (!success)
+            {
+                _socket.Close();
+            }
 
             try
             {
-                // Connect errors are only logged; a refused connection that finishes in time
-                // leaves success true and no exception here.
+                // A connect error, such as a refused connection that finishes in time, fails the
+                // connect as a timeout does.
                 _socket.EndConnect(result);
             }
-            catch (SocketException e)
+            catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
             {
                 Log.Debug($"Connect [{_debugName}] Exception: {e.Message}");
+                success = false;
             }
 
             if (!success)
@@ -99,8 +105,8 @@ namespace Shared.Openssl
         }
 
         /// <summary>
-        /// Shutdown can throw on a socket that never connected; errors are ignored so Dispose
-        /// always nulls the socket.
+        /// Shutdown can throw on a socket that never connected; its error is ignored so Dispose
+        /// always closes and nulls the socket.
         /// </summary>
         public void Dispose()
         {
@@ -109,13 +115,14 @@ namespace Shared.Openssl
                 try
                 {
                     _socket.Shutdown(SocketShutdown.Both);
-                    _socket.Close();
                 }
                 catch
                 {
                     // ignored
                 }
 
+                // A failing Read on another thread may dispose at the same time.
+                _socket?.Close();
                 _socket = null;
             }
         }

@@ -228,5 +228,24 @@ namespace Shared.Tests.Communication
             worker.Dispose();
             Assert.Equal(1, disconnects);
         }
+
+        [Fact]
+        public void ConnectFailsWhenRefusedAndWhenUnansweredWithinItsTimeout()
+        {
+            // Nothing listens on a free port, so the connect is refused at once.
+            var refused = new SocketCommunication(new Uri($"tcp://127.0.0.1:{FreePort()}"), 5, "refused");
+            Assert.IsType<IOException>(Record.Exception(() => refused.Connect()));
+            refused.Dispose();
+
+            // A listener whose backlog is full leaves a further connect unanswered.
+            using var full = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            full.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+            full.Listen(0);
+            using var queued = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            queued.Connect(full.LocalEndPoint);
+            var unanswered = new SocketCommunication(new Uri($"tcp://127.0.0.1:{((IPEndPoint) full.LocalEndPoint).Port}"), 1, "unanswered");
+            Assert.IsType<IOException>(Bounded(Task.Run(() => Record.Exception(() => unanswered.Connect()))));
+            unanswered.Dispose();
+        }
     }
 }
