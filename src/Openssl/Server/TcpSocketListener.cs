@@ -84,8 +84,9 @@ namespace Shared.Openssl.Server
                         if (_running)
                         {
                             Log.Warn($"Listener stopped working unexpectedly: {e.Message}");
-                            // Replaces a failed listener in place; if that throws, the exception
-                            // leaves the accept thread.
+                            // Stops the failed listener, which frees its port, and replaces it in
+                            // place; if that throws, the exception leaves the accept thread.
+                            _tcpListener.Stop();
                             StartNewListener();
                         }
                     }
