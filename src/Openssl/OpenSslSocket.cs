@@ -105,27 +105,30 @@ namespace Shared.Openssl
 
         public void Send(byte[] data)
         {
-            if (_czHandle == IntPtr.Zero)
+            lock (_disposeLock)
             {
-                Log.Debug($"{DebugInformation()} : Send: Tried to send on a closed socket");
-                throw new OpenSslConnectException("Socket is not connected.");
-            }
+                if (_czHandle == IntPtr.Zero)
+                {
+                    Log.Debug($"{DebugInformation()} : Send: Tried to send on a closed socket");
+                    throw new OpenSslConnectException("Socket is not connected.");
+                }
 
-            if (Log.IsDumpEnabled)
-            {
-                string buffer = BufferAsString(data);
-                Log.Dump($"{DebugInformation()} : Send: octetCount {data.Length}, data: '{buffer}'");
-            }
+                if (Log.IsDumpEnabled)
+                {
+                    string buffer = BufferAsString(data);
+                    Log.Dump($"{DebugInformation()} : Send: octetCount {data.Length}, data: '{buffer}'");
+                }
 
-            int octetsWritten = OpenSslWrapper.shim_write(_czHandle, data, data.Length, _timeout);
-            // A short write is treated as a lost connection and the handle is released before
-            // throwing, so later calls fail with "not connected".
-            if (octetsWritten != data.Length)
-            {
-                Dispose();
-                Log.Debug(
-                    $"{DebugInformation()} : Send: error octetswritten '{octetsWritten}' not equal to data.Length '{data.Length}'");
-                throw new OpenSslConnectException("Connection lost.");
+                int octetsWritten = OpenSslWrapper.shim_write(_czHandle, data, data.Length, _timeout);
+                // A short write is treated as a lost connection and the handle is released before
+                // throwing, so later calls fail with "not connected".
+                if (octetsWritten != data.Length)
+                {
+                    Dispose();
+                    Log.Debug(
+                        $"{DebugInformation()} : Send: error octetswritten '{octetsWritten}' not equal to data.Length '{data.Length}'");
+                    throw new OpenSslConnectException("Connection lost.");
+                }
             }
         }
 
@@ -167,33 +170,36 @@ namespace Shared.Openssl
         /// </summary>
         public byte[] Read(int extraTimeout = 0)
         {
-            if (_czHandle == IntPtr.Zero)
+            lock (_disposeLock)
             {
-                Log.Debug($"{DebugInformation()} : Read: Tried to read on a closed socket.");
-                throw new OpenSslConnectException("Socket is not connected.");
-            }
-
-            // Copying into an exact-size array lets callers use Length as the byte count.
-            byte[] buffer = new byte[16384];
-            int octetcount = OpenSslWrapper.shim_read(_czHandle, buffer, buffer.Length, _timeout + extraTimeout);
-
-            if (octetcount > 0)
-            {
-                byte[] receivedBuffer = new byte[octetcount];
-                Array.Copy(buffer, receivedBuffer, octetcount);
-
-                if (Log.IsDumpEnabled)
+                if (_czHandle == IntPtr.Zero)
                 {
-                    string bufferString = BufferAsString(receivedBuffer);
-                    Log.Dump($"{DebugInformation()} : Read: octetCount {octetcount}, data: '{bufferString}'");
+                    Log.Debug($"{DebugInformation()} : Read: Tried to read on a closed socket.");
+                    throw new OpenSslConnectException("Socket is not connected.");
                 }
 
-                return receivedBuffer;
-            }
+                // Copying into an exact-size array lets callers use Length as the byte count.
+                byte[] buffer = new byte[16384];
+                int octetcount = OpenSslWrapper.shim_read(_czHandle, buffer, buffer.Length, _timeout + extraTimeout);
 
-            Dispose();
-            Log.Debug($"{DebugInformation()} : Read: Connection failed: octetsRead '{octetcount}'. closing...");
-            throw new OpenSslConnectException("Connection lost.");
+                if (octetcount > 0)
+                {
+                    byte[] receivedBuffer = new byte[octetcount];
+                    Array.Copy(buffer, receivedBuffer, octetcount);
+
+                    if (Log.IsDumpEnabled)
+                    {
+                        string bufferString = BufferAsString(receivedBuffer);
+                        Log.Dump($"{DebugInformation()} : Read: octetCount {octetcount}, data: '{bufferString}'");
+                    }
+
+                    return receivedBuffer;
+                }
+
+                Dispose();
+                Log.Debug($"{DebugInformation()} : Read: Connection failed: octetsRead '{octetcount}'. closing...");
+                throw new OpenSslConnectException("Connection lost.");
+            }
         }
 
         private string DebugInformation()
@@ -204,7 +210,8 @@ namespace Shared.Openssl
 
         /// <summary>
         /// Locked so a concurrent Send or Read failure and an explicit Dispose cannot disconnect
-        /// the same handle twice.
+        /// the same handle twice. Send and Read hold the same lock while they use the handle, so a
+        /// Dispose on another thread waits for them and never frees a handle in use.
         /// </summary>
         public void Dispose()
         {
