@@ -68,13 +68,25 @@ namespace Shared.Tests.LiveApps
     internal sealed class Ui : IDisposable
     {
         public readonly BlockingCollection<JContainer> Saves = new BlockingCollection<JContainer>();
+        /// <summary>
+        /// While reset, a pushed state that holds a task is kept unanswered.
+        /// </summary>
+        public readonly ManualResetEventSlim TaskPushesAnswered = new ManualResetEventSlim(true);
         public readonly JsonRpcWorker Worker;
 
         public Ui(int port)
         {
             var socket = new SocketCommunication(new Uri($"tcp://127.0.0.1:{port}"), 5, "ui");
             socket.Connect();
-            var service = new SimpleSyncRpc {OnSave = Saves.Add, OnEvent = () => { }};
+            var service = new SimpleSyncRpc
+            {
+                OnSave = data =>
+                {
+                    Saves.Add(data);
+                    if (data["tasks"]?.HasValues == true) TaskPushesAnswered.Wait();
+                },
+                OnEvent = () => { }
+            };
             Worker = new JsonRpcWorker(service, new TextLineStreamToMessageCommunication(socket), "ui", true);
             Worker.Start();
         }
@@ -165,6 +177,24 @@ namespace Shared.Tests.LiveApps
                 host.ActionCenter.RequestNewInput(new CredentialsLoginAction());
                 var tasks = (JArray) ui.Call<JObject>("getStatus")["tasks"];
                 Assert.Equal("credentials", (string) Assert.Single(tasks)["type"]);
+            }
+        }
+
+        [Fact]
+        public void AStatusCallWaitsForAPushUnderWayAndGivesTheTaskTheSameId()
+        {
+            using (var host = new Host())
+            using (var ui = host.Connect())
+            {
+                ui.TaskPushesAnswered.Reset();
+                Task.Factory.StartNew(() => host.ActionCenter.RequestNewInput(new CredentialsLoginAction()), TaskCreationOptions.LongRunning);
+                var pushed = ui.Next(d => ((JArray) d["tasks"]).Count == 1)["tasks"][0];
+                var status = ui.Worker.RequestWithObjectTask<JObject>("getStatus", null);
+                Assert.False(status.Wait(500), "the status was built while a push was under way");
+
+                ui.TaskPushesAnswered.Set();
+                Assert.True(status.Wait(Wait));
+                Assert.Equal((string) pushed["id"], (string) status.Result["tasks"][0]["id"]);
             }
         }
 

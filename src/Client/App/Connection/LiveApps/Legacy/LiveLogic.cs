@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Shared.Client.App.Connection.LiveAppCreation;
@@ -28,8 +29,8 @@ namespace Shared.Client.App.Connection.LiveApps.Legacy
         private readonly bool _useLimitedRpc;
         private readonly BiDirectionalDictionary<IAction> _actionToUi;
         /// <summary>
-        /// Shared by all instances, so task ids stay distinct across connections; the increment is
-        /// not under a lock.
+        /// Shared by all instances, so task ids stay distinct across connections; it is raised
+        /// atomically, as connections build their models on their own threads.
         /// </summary>
         private static int _uniqueId;
 
@@ -70,8 +71,7 @@ namespace Shared.Client.App.Connection.LiveApps.Legacy
 
         private static string GenerateNewId()
         {
-            _uniqueId++;
-            return _uniqueId.ToString();
+            return Interlocked.Increment(ref _uniqueId).ToString();
         }
 
         public void Ready()
@@ -80,23 +80,32 @@ namespace Shared.Client.App.Connection.LiveApps.Legacy
             Consumer.Ready(new ReadyParams());
         }
 
+        /// <summary>
+        /// Built under the push's lock, so a status call and a push never hand out ids at once.
+        /// </summary>
         public LiveUiContract GetStatus()
         {
-            return CreateLiveUiContract();
+            lock (_lock)
+            {
+                return CreateLiveUiContract();
+            }
         }
 
         /// <summary>
         /// Throws rather than returning null for an id never handed out, so callers get an
-        /// exception for unknown ids.
+        /// exception for unknown ids. Read under the push's lock, as a push may be adding ids.
         /// </summary>
         private IAction FindAction(string id)
         {
-            if (!_actionToUi.GetObjectFromId(id, out IAction task))
+            lock (_lock)
             {
-                throw new Exception($"Could not find task:{id}");
-            }
+                if (!_actionToUi.GetObjectFromId(id, out IAction task))
+                {
+                    throw new Exception($"Could not find task:{id}");
+                }
 
-            return task;
+                return task;
+            }
         }
 
         public void CancelTask(string id)
