@@ -22,11 +22,10 @@ namespace Shared.Client.App.Connection.LiveApps.Legacy
             : base(jsonRpcWorker, isMainConnection)
         {
             // LiveLogic subscribes to consumer events in its constructor, so updates can reach
-            // Save from this point.
+            // Save from that point: the sync connection is made first.
+            _simpleSyncConnection = new SimpleSyncConnection(jsonRpcWorker);
             _liveLogic = new LiveLogic(actionCenter, this, useLimitedRpc);
             JsonRpcService = new LiveRpc(_liveLogic);
-
-            _simpleSyncConnection = new SimpleSyncConnection(jsonRpcWorker);
         }
 
         public override void Ready()

@@ -3,10 +3,12 @@ using System.Runtime.Serialization;
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts
 {
     /// <summary>
-    /// The user abandoned the app they picked; it carries no id.
+    /// The id of the client app the user abandoned.
     /// </summary>
     [DataContract]
     public class AppCanceledContract
     {
+        [DataMember(Name = "id")]
+        public string Id { get; set; }
     }
 }
