@@ -284,7 +284,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower
         public object appCanceled(string id)
         {
             Log.Debug($"appCanceled with id: {id}");
-            return _incomingContractLogic.ContractResponse<AppCanceledContract>(new AppCanceledContractLogic(new AppCanceledContract{Id = id}));
+            return _incomingContractLogic.ContractResponse<AppCanceledContract>(new AppCanceledContractLogic(new AppCanceledContract()));
         }
 
         /// <summary>

@@ -4,8 +4,7 @@ using Shared.Client.App.Connection.LiveApps.Empower.Types;
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 {
     /// <summary>
-    /// Abandons the client app being started; only one is started at a time, so the consumer
-    /// takes no id.
+    /// Abandons the client app being started.
     /// </summary>
     public class AppCanceledContractLogic : ContractLogicBase<AppCanceledContract>
     {

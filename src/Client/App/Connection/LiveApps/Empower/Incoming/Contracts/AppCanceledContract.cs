@@ -3,12 +3,10 @@ using System.Runtime.Serialization;
 namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.Contracts
 {
     /// <summary>
-    /// The id of the client app the user abandoned.
+    /// The user abandoned the app they picked; it carries no id.
     /// </summary>
     [DataContract]
     public class AppCanceledContract
     {
-        [DataMember(Name = "id")]
-        public string Id { get; set; }
     }
 }
