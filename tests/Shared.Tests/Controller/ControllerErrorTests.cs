@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using Shared.Client.Logic.Components.Controller.Exceptions;
 using Shared.Client.Logic.Components.Controller.Types;
 using Shared.Client.Logic.Components.Login;
@@ -39,6 +40,30 @@ namespace Shared.Tests.Controller
             }));
 
             Assert.Equal(I18NHelper.Localize(expected), error.Message);
+        }
+
+        [Fact]
+        public void AControllerRejectingTheVersionItReportsFailsTheProviderListAfterOneRetry()
+        {
+            var asked = 0;
+            using var server = new LoopbackServer(null, (request, contract) =>
+            {
+                if (request.Uri.ToString() != "/identity-providers/")
+                {
+                    return Ca(ErrorCa);
+                }
+
+                Interlocked.Increment(ref asked);
+                return Reply(406, "{\"maxSupportedVersion\":4}");
+            });
+            using var client = new ControllerClient();
+
+            Assert.Throws<ControllerApiVersionIncompatibleException>(() => Bounded.Run(() =>
+            {
+                client.LoginApi.SetNewController(new ControllerUrl(new Uri($"http://127.0.0.1:{server.Port}/")), out _);
+                return client.LoginApi.GetProviders();
+            }));
+            Assert.Equal(2, asked);
         }
 
         [Theory]

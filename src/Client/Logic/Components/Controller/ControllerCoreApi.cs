@@ -48,11 +48,13 @@ namespace Shared.Client.Logic.Components.Controller
 
         /// <summary>
         /// Disposes the current fetcher before replacing it, so repeated reinitialization never
-        /// leaks the old connection. Safe to call when nothing is initialized yet.
+        /// leaks the old connection. Safe to call when nothing is initialized yet. When the new
+        /// fetcher cannot be built, the API is left uninitialized.
         /// </summary>
         public void ReinitializeFetcher(ControllerUrl controllerUrl, int apiVersion, string caCert)
         {
             _implementation?.Dispose();
+            _implementation = null;
             _implementation = CreateFetcherImpl(controllerUrl, apiVersion, caCert);
         }
 
@@ -118,8 +120,8 @@ namespace Shared.Client.Logic.Components.Controller
 
         /// <summary>
         /// On a version mismatch the shared fetcher is rebuilt at the reported version and the call
-        /// repeats. Unlike GetCaCertificate, the recursion has no retry limit. If the controller
-        /// keeps rejecting the version it just reported, it recurses until the stack runs out.
+        /// repeats once, as in GetCaCertificate. A second incompatibility exception reaches the
+        /// caller.
         /// </summary>
         public List<IdentityProvider> RetrieveProviderNames(ControllerUrl controllerUrl, string caCert)
         {
@@ -132,7 +134,7 @@ namespace Shared.Client.Logic.Components.Controller
             {
                 // Rebuilding here changes the fetcher used by every later call, not just this one.
                 ReinitializeFetcher(controllerUrl, e.MaxVersion, caCert);
-                return RetrieveProviderNames(controllerUrl, caCert);
+                return GetProviderNames();
             }
         }
 
