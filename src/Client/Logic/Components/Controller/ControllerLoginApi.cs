@@ -429,15 +429,17 @@ namespace Shared.Client.Logic.Components.Controller
                 var cookieKey = ControllerOnBoarding.DistinguishedOnBoardingCookieKey(
                     _certificateProvider.CaCertificate, _identityProvider, _deviceInfo, includeDeviceId: true
                 );
-                // When cancelled without a key, the response is still handled as a success below.
-                if (canceled && cookieKey != null)
+                if (canceled)
                 {
                     // The user canceled the OTP while the on-boarding request was still running. The authentication
-                    // response is discarded, but the on-boarding cookie is kept for the next attempt.
+                    // response is discarded, but the on-boarding cookie is kept for the next attempt when it has a key.
 
                     Log.Info($"On-boarding with OTP succeeded but the user had canceled the OTP. Discarding the authentication" +
                              $" response but storing the on-boarding cookie.");
-                    _secureStorage.StoreOnBoardingCookie(cookieKey, authenticationResponse.OnBoardingCookie);
+                    if (cookieKey != null)
+                    {
+                        _secureStorage.StoreOnBoardingCookie(cookieKey, authenticationResponse.OnBoardingCookie);
+                    }
                     return;
                 }
 

@@ -176,9 +176,9 @@ namespace Shared.Client.Logic.Components.Login.Handler
 
             if (provider is null)
             {
-                // Null name and no list selection means no choice yet; an unknown name gets a
-                // validation error instead.
-                if (loginAction.SelectedProviderName is null)
+                // A null or empty name and no list selection means no choice yet; an unknown name
+                // gets a validation error instead.
+                if (string.IsNullOrEmpty(loginAction.SelectedProviderName))
                 {
                     // Nothing provided, just display the dialog
                     RequestNewInput(loginAction);
