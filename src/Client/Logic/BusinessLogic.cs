@@ -327,8 +327,17 @@ namespace Shared.Client.Logic
             Shutdown();
 
             _tokenProvider.OnClaimsTokenUpdated -= TokenProviderOnClaimsTokenUpdated;
+            _tokenProvider.OnEntitlementTokensUpdated -= TokenProviderOnEntitlementTokenUpdated;
+            _actionCenterProvider.OnShutdown -= HandleOnShutdown;
             _actionCenterProvider.OnLogout -= HandleOnLogout;
             _actionCenterProvider.OnReady -= HandleOnReady;
+            _actionCenterProvider.OnWipeData -= HandleOnWipeData;
+            _actionCenterProvider.OnSettingsUpdated -= HandleOnSettingsUpdate;
+            _actionCenterProvider.OnEncodedMimeUrlInvoked -= HandleOnEncodedMimeUrlInvoked;
+            _actionCenterProvider.OnLocaleInvoked -= HandleOnLocaleInvoked;
+            _actionCenterProvider.OnReinitializeConnections -= HandleOnReinitializeConnections;
+            _actionCenterProvider.OnConfirmVersionUpdateInvoked -= HandleOnConfirmVersionUpdateInvoked;
+            _actionCenterProvider.OnCleanUpState -= ActionCenterProviderOnCleanUpState;
 
             Log.Debug("Dispose finished");
         }
@@ -729,11 +738,10 @@ namespace Shared.Client.Logic
                 _actionCenterProvider.ShouldNotifyConsumer = true;
                 _actionCenterProvider.ConnectionStatus = state.ConnectionStatus;
             }
-            catch (Exception)
+            finally
             {
+                _actionCenterProvider.ShouldNotifyConsumer = sendToConsumer;
             }
-
-            _actionCenterProvider.ShouldNotifyConsumer = sendToConsumer;
         }
 
         private void ClearLoginSettings()
