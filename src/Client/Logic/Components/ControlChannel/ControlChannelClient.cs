@@ -67,7 +67,7 @@ namespace Shared.Client.Logic.Components.ControlChannel
         /// <summary>
         /// Unsubscribes before disposing the RPC layer so the disconnect it may raise is not
         /// handled twice; HandleDisconnect is then called directly, raising the closed event
-        /// exactly once here.
+        /// unless the RPC layer already reported the disconnect.
         /// </summary>
         public void Dispose()
         {
@@ -224,11 +224,16 @@ namespace Shared.Client.Logic.Components.ControlChannel
         }
 
         /// <summary>
-        /// Can run twice for one connection if the RPC layer signals a disconnect and Dispose
-        /// follows, raising the closed event both times.
+        /// Raises the closed event once per connection: when the RPC layer signals a disconnect
+        /// and Dispose follows, the second call does nothing.
         /// </summary>
         private void HandleDisconnect()
         {
+            if (Connection == Connection.Disconnected)
+            {
+                return;
+            }
+
             Log.Debug("Control channel is disconnected.");
             Connection = Connection.Disconnected;
             NotifyOnControlChannelClosed(DisconnectReason.General);

@@ -66,11 +66,11 @@ namespace Shared.Client.Logic.Components.ControlChannel.Factory
                 communication = _communicationFactory.CreateTextMessageCommunication(_siteName, ControlChannelUrl, _certificateProvider.CaCertificate, spa, _connectionTimeout, _apiVersion);
                 var jsonRpcWorker = new JsonRpcWorker(controlChannelRpcService, communication, ControlChannelUrl.Host + " Control Channel", true);
                 controlChannelClient = new ControlChannelClient(jsonRpcWorker, controlChannelRpcService, _apiVersion);
-                // The worker starts before the receiver subscribes, so events raised between the
-                // two lines are not handled.
-                jsonRpcWorker.Start();
+                // The worker starts after the receiver and status provider subscribe, so a request
+                // the gateway sends at once is handled.
                 _controlChannelReceiver = new ControlChannelReceiver(_gatewayName, controlChannelClient, _remedyConsumer, _tokenProvider);
                 _controlChannelStatusProvider = new ControlChannelStatusProvider(_siteName, _gatewayName, gatewayLogic, controlChannelClient, _statusProvier);
+                jsonRpcWorker.Start();
                 return controlChannelClient;
             }
             catch (HttpNotAcceptableException e)
