@@ -393,6 +393,9 @@ namespace Shared.Client.Logic.Components.Gateway
         {
             requestHandler = null;
 
+            // Cleared before the tokens are read, so any token that arrives later is caught by
+            // NewTokenArrived.
+            _hasIncomingTokenDuringRequest = false;
             var claimsToken = _tokenProvider.ClaimsToken;
             var untrustedClaimsToken = _untrustedTokenConsumer.UntrustedClaimsToken;
             var entitlementToken = _tokenProvider.GetEntitlementToken(_siteName);
@@ -403,9 +406,6 @@ namespace Shared.Client.Logic.Components.Gateway
             }
 
             Log.Info($"Logging in to gateway '{_gatewayDebugString}'.");
-            // Cleared just before the request is built, so any token that arrives later is caught
-            // by NewTokenArrived.
-            _hasIncomingTokenDuringRequest = false;
             requestHandler = controlChannelClient.BeginLogin(claimsToken, untrustedClaimsToken, entitlementToken);
             return true;
         }
@@ -437,6 +437,7 @@ namespace Shared.Client.Logic.Components.Gateway
         {
             requestHandler = null;
 
+            _hasIncomingTokenDuringRequest = false;
             var claimsToken = _tokenProvider.ClaimsToken;
             var untrustedClaimsToken = _untrustedTokenConsumer.UntrustedClaimsToken;
             var entitlementToken = _tokenProvider.GetEntitlementToken(_siteName);
@@ -449,7 +450,6 @@ namespace Shared.Client.Logic.Components.Gateway
             }
 
             Log.Info($"Updating tokens at gateway '{_gatewayDebugString}'.");
-            _hasIncomingTokenDuringRequest = false;
             requestHandler = controlChannelClient.BeginUpdateTokens(claimsToken, untrustedClaimsToken, entitlementToken);
             return true;
         }
