@@ -149,9 +149,8 @@ namespace Shared.Client.Logic.Provider
                     {
                         Log.Info($"{certErrors} sites require VPN certificate renewal.");
                         // Renewal is forced only when at least half the sites report certificate
-                        // errors; integer division means with 3 sites, 1 error suffices (3 / 2 =
-                        // 1).
-                        if (certErrors >= _sites.Statuses.Count / 2 && !HasChangesToDeploy)
+                        // errors; with 3 sites, 2 errors are needed.
+                        if (certErrors * 2 >= _sites.Statuses.Count && !HasChangesToDeploy)
                         {
                             Log.Info("VPN certificate is not compatible with at least half of the sites. Will renew the VPN certificate.");
                             Log.Info("Note to administrator: Check time synchronization (NTP) among your appliances.");
