@@ -734,14 +734,17 @@ namespace Shared.Client.Logic
             try
             {
                 // Notification is forced on for this one status update and the previous setting
-                // restored, even if setting the status throws.
+                // restored, even if setting the status throws; a failing consumer is logged and
+                // does not stop the logic's loop.
                 _actionCenterProvider.ShouldNotifyConsumer = true;
                 _actionCenterProvider.ConnectionStatus = state.ConnectionStatus;
             }
-            finally
+            catch (Exception e)
             {
-                _actionCenterProvider.ShouldNotifyConsumer = sendToConsumer;
+                Log.Error($"Could not send the connection status '{state.ConnectionStatus}' to the consumers: {e.Message}");
             }
+
+            _actionCenterProvider.ShouldNotifyConsumer = sendToConsumer;
         }
 
         private void ClearLoginSettings()
