@@ -327,8 +327,17 @@ namespace Shared.Client.Logic
             Shutdown();
 
             _tokenProvider.OnClaimsTokenUpdated -= TokenProviderOnClaimsTokenUpdated;
+            _tokenProvider.OnEntitlementTokensUpdated -= TokenProviderOnEntitlementTokenUpdated;
+            _actionCenterProvider.OnShutdown -= HandleOnShutdown;
             _actionCenterProvider.OnLogout -= HandleOnLogout;
             _actionCenterProvider.OnReady -= HandleOnReady;
+            _actionCenterProvider.OnWipeData -= HandleOnWipeData;
+            _actionCenterProvider.OnSettingsUpdated -= HandleOnSettingsUpdate;
+            _actionCenterProvider.OnEncodedMimeUrlInvoked -= HandleOnEncodedMimeUrlInvoked;
+            _actionCenterProvider.OnLocaleInvoked -= HandleOnLocaleInvoked;
+            _actionCenterProvider.OnReinitializeConnections -= HandleOnReinitializeConnections;
+            _actionCenterProvider.OnConfirmVersionUpdateInvoked -= HandleOnConfirmVersionUpdateInvoked;
+            _actionCenterProvider.OnCleanUpState -= ActionCenterProviderOnCleanUpState;
 
             Log.Debug("Dispose finished");
         }
@@ -725,12 +734,14 @@ namespace Shared.Client.Logic
             try
             {
                 // Notification is forced on for this one status update and the previous setting
-                // restored, even if setting the status throws.
+                // restored, even if setting the status throws; a failing consumer is logged and
+                // does not stop the logic's loop.
                 _actionCenterProvider.ShouldNotifyConsumer = true;
                 _actionCenterProvider.ConnectionStatus = state.ConnectionStatus;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Log.Error($"Could not send the connection status '{state.ConnectionStatus}' to the consumers: {e.Message}");
             }
 
             _actionCenterProvider.ShouldNotifyConsumer = sendToConsumer;
