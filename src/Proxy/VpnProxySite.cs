@@ -369,7 +369,7 @@ namespace Shared.Proxy
         {
             if (addr[0] == 0xff || // ff00::/8 RFC 4291
                 (addr[0] == 0xfe && (addr[1] & 0xc0) == 0x80) || // fe80::/10 RFC 4291
-                (addr[0] == 0x20 && (addr[1] == 0x01 || addr[1] == 0x02))) // 2001::/16 2002::/16 RFC 3849
+                (addr[0] == 0x20 && ((addr[1] == 0x01 && addr[2] == 0x0d && addr[3] == 0xb8) || addr[1] == 0x02))) // 2001:db8::/32 RFC 3849, 2002::/16
                 return false;
             int i = 0;
             for (i = 0; i < 16; i++)
@@ -594,7 +594,7 @@ namespace Shared.Proxy
                         break;
                     }
                 case VpnSubTypeFragment: {
-                        if (payload <= CTRL_FRAGMENT_HDR_SIZE + 5)
+                        if (payload <= CTRL_FRAGMENT_HDR_SIZE)
                         {
                             Log.Debug("Too short fragment");
                             fragmentPacketPos = 0;
@@ -603,7 +603,7 @@ namespace Shared.Proxy
                         }
 
                         var fragInfo = GetUInt32(packet, 6);
-                        var fragSize = (uint)(payload - CTRL_MSG_HDR_SIZE - CTRL_FRAGMENT_HDR_SIZE);
+                        var fragSize = (uint)(payload - CTRL_FRAGMENT_HDR_SIZE);
                         var fragRemaining = (ulong)fragInfo + fragSize;
 
                         if (fragmentPacketPos == 0)
@@ -718,7 +718,7 @@ namespace Shared.Proxy
         {
             foreach (var route in _dynamicRoutes)
             {
-                if (!routes.Exists(x => x.Equals(route)))
+                if (!routes.Exists(x => x.Equals(route)) && !Routes.Exists(x => x.Equals(route)))
                 {
                     Log.Debug($"Route {route} was removed, removing from SdpProxy");
                     _tun.RemoveSiteRoute(ProxySiteId, route);
@@ -786,7 +786,7 @@ namespace Shared.Proxy
                     fragmentPacket[2] = (byte) ((fragLen + CTRL_FRAGMENT_HDR_SIZE) / 256);
                     fragmentPacket[3] = (byte) ((fragLen + CTRL_FRAGMENT_HDR_SIZE) % 256);
                     fragmentPacket[4] = VpnSubTypeJsonRpc;
-                    fragmentPacket[5] = ZlibCompression;
+                    fragmentPacket[5] = packet[4];
                     int rem = msgLen - pos - fragLen;
                     fragmentPacket[6] = (byte) ((rem >> 24) & 0xff);
                     fragmentPacket[7] = (byte) ((rem >> 16) & 0xff);
