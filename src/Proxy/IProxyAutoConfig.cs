@@ -108,7 +108,7 @@ namespace Shared.Proxy
                     autoConfigRequest.Timeout = 2000;
                     autoConfigRequest.AllowAutoRedirect = true;
                     autoConfigRequest.MaximumAutomaticRedirections = 3;
-                    var autoConfigResponse = (HttpWebResponse)autoConfigRequest.GetResponse();
+                    using var autoConfigResponse = (HttpWebResponse)autoConfigRequest.GetResponse();
                     string responseContent = new StreamReader(autoConfigResponse.GetResponseStream(), Encoding.UTF8).ReadToEnd();
 
                     // The download is accepted only if it defines FindProxyForURL; otherwise an
@@ -124,7 +124,7 @@ namespace Shared.Proxy
                     Log.Warn("Couldn't get the current PAC script content - " + e.Message);
                 }
             }
-            else if (TotalProxies > 1) // Apply the Proxies reported by OS/User
+            else if (TotalProxies > 0) // Apply the Proxies reported by OS/User
             {
                 proxyAutoConfigScript += "function FindProxyForURL(url, host) {\n";
                 if (_httpProxy.IsEnabled)
