@@ -276,9 +276,14 @@ namespace Shared.Proxy
             if (vpnConfigDeployment.Equals(_vpnDeployment)) { return; }
 
             // The flag is set under the same lock that Restart checks, and VpnProxySiteClose reads
-            // it to suppress reconnects while sites are rebuilt.
+            // it to suppress reconnects while sites are rebuilt. A running restart is waited for,
+            // so only one Redeploy runs at a time.
             lock (_redeployLock)
             {
+                while (_redeploying)
+                {
+                    System.Threading.Monitor.Wait(_redeployLock);
+                }
                 _redeploying = true;
             }
 
@@ -300,6 +305,7 @@ namespace Shared.Proxy
                 lock (_redeployLock)
                 {
                     _redeploying = false;
+                    System.Threading.Monitor.PulseAll(_redeployLock);
                 }
             }
         }
@@ -310,10 +316,10 @@ namespace Shared.Proxy
             // with "*" in the logged copy only. The unmasked message is still sent.
             var contractLog = Regex.Replace(Serializer.ToJson(contract), "\"(claimsToken|entitlementToken|untrustedClaimsToken)\"[^\"]*\"[^\"]*\"", "\"$1\":\"*\"");
             var status = false;
-            lock (_vpnDeployment.Sites)
+            lock (_vpnProxySites)
             {
                 // contract.SiteId is used as the dictionary key, which is the site name. The
-                // indexer throws if that site has not connected yet.
+                // indexer throws if that site has not connected yet, or no longer after a logout.
                 var site = _vpnProxySites[contract.SiteId];
                 Log.Debug($"SendToServer / {site.Name} : {contractLog}");
                 status = site.SendTo(Serializer.ToJson(contract.Message), true);
@@ -366,6 +372,7 @@ namespace Shared.Proxy
                     lock (_redeployLock)
                     {
                         _redeploying = false;
+                        System.Threading.Monitor.PulseAll(_redeployLock);
                     }
                 }
             });
@@ -395,7 +402,7 @@ namespace Shared.Proxy
                 _ip6 = null;
                 _keepConnecting = false;
 
-                lock (deployment?.Sites)
+                lock (_vpnProxySites)
                 {
                     Log.Debug("Sites Logout");
                     foreach (var site in deployment?.Sites ?? new List<VpnSite>())
@@ -421,7 +428,10 @@ namespace Shared.Proxy
                 lock (_sites)
                 {
                     _sites.Statuses.Clear();
-                    _vpnProxySites.Clear();
+                    lock (_vpnProxySites)
+                    {
+                        _vpnProxySites.Clear();
+                    }
                 }
             }
             Log.Info("Logout finished");
@@ -468,11 +478,20 @@ namespace Shared.Proxy
 
             _keepConnecting = true;
             // The native proxy is reset only when sites were registered, which drops their
-            // gateways, routes and DNS entries before new sites are added.
-            if (_vpnProxySites.Count > 0)
+            // gateways, routes and DNS entries before new sites are added. Their tunnels are closed
+            // after the pause that gives the proxy time to stop using them.
+            lock (_vpnProxySites)
             {
-                SdpProxyWrapper.sdp_proxy_reset(_proxyPtr);
-                _vpnProxySites.Clear();
+                if (_vpnProxySites.Count > 0)
+                {
+                    SdpProxyWrapper.sdp_proxy_reset(_proxyPtr);
+                    System.Threading.Thread.Sleep(500);
+                    foreach (var proxySite in _vpnProxySites.Values)
+                    {
+                        proxySite.CloseTunnel(false);
+                    }
+                    _vpnProxySites.Clear();
+                }
             }
 
             // The device addresses come from the first site with a non-null Ip4 and the first with
@@ -745,14 +764,14 @@ namespace Shared.Proxy
         private string _ip6;
         private void SdpProxyLoop()
         {
-            // The flag is true while sdp_proxy_run blocks on this thread. A non-zero result throws
-            // on this background thread, not in the caller.
+            // The flag is true while sdp_proxy_run blocks on this thread. A non-zero result is
+            // logged; a throw here would end the process.
             _proxyRunning = true;
             if (_proxyPtr != IntPtr.Zero)
             {
                 if(SdpProxyWrapper.sdp_proxy_run(_proxyPtr) != 0)
                 {
-                    throw new ApplicationException("SdpProxy Aborted!");
+                    Log.Error("SdpProxy Aborted!");
                 }
             }
             _proxyRunning = false;
