@@ -15,6 +15,7 @@ using Shared.Client.Logic.Provider;
 using Shared.Client.Tokens;
 using Shared.Proxy;
 using Shared.Tests.Controller;
+using Shared.Utility.Json;
 using StandIn.Hosts;
 using Xunit;
 
@@ -73,6 +74,24 @@ namespace Shared.Tests.Gateway
             Assert.Equal(new[] {"down site"}, events);
         }
 
+        [Fact]
+        public void ARestartClosesTheTunnelsItReplacesAndADeployWaitsForIt()
+        {
+            using var session = new Session();
+            session.PollUntil(() => session.Device.GetProxySiteByVpnId(1) != null);
+            var first = session.Device.GetProxySiteByVpnId(1);
+
+            session.Device.Restart();
+            var watch = Stopwatch.StartNew();
+            var config = session.Statuses.SiteConfig;
+            var deployment = SiteConfigToDeploy.CreateDeployment(config);
+            deployment.DnsServers = new List<string> {"10.200.0.53"};
+            session.Device.Deploy(Serializer.ToJson(deployment), config.ClientCertificateP12, config.CaCert);
+            // The restart waits a second before it reconnects; the deploy runs after it.
+            Assert.True(watch.Elapsed >= TimeSpan.FromSeconds(1), $"The deploy took {watch.Elapsed}.");
+            Assert.Equal(IntPtr.Zero, first.TunnelContext);
+        }
+
         /// <summary>
         /// The stand-in hosts, a client signed in to their controller, and the tunnel driver and
         /// sites logic of the session as the business logic runs them.
@@ -83,6 +102,7 @@ namespace Shared.Tests.Gateway
             public readonly ControllerClient Client = new ControllerClient();
             public readonly SiteStatusProvider Statuses;
             public readonly SitesLogic Sites;
+            public readonly ProxyTunDevice Device;
             private readonly TunDriverLogic _tun;
 
             public Session(StandInOptions options = null)
@@ -94,10 +114,10 @@ namespace Shared.Tests.Gateway
                 Client.LoginApi.SetNewController(loginData.ControllerUrl, out _);
                 Client.LoginApi.Login(loginData, new AuthenticationDisplayMessages("denied"));
 
-                var device = new ProxyTunDevice();
+                Device = new ProxyTunDevice();
                 Statuses = new SiteStatusProvider(loginData.ControllerUrl, loginData.IdentityProvider, Client.Tokens, Client.Certificates, Client.Api, Client.Claims);
-                _tun = new TunDriverLogic(device, Statuses);
-                Sites = new SitesLogicFactory(new TunDriverTextCommunicationFactory(device), new TimeoutSettings(), Client.Tokens, Client.Claims, Client.Certificates)
+                _tun = new TunDriverLogic(Device, Statuses);
+                Sites = new SitesLogicFactory(new TunDriverTextCommunicationFactory(Device), new TimeoutSettings(), Client.Tokens, Client.Claims, Client.Certificates)
                     .Create(Statuses, new Remedies());
                 Statuses.UpdateSiteConfig();
             }

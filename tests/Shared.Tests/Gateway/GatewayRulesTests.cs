@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Threading;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Shared.Base.Types;
 using Shared.Client.Logic.Components.ClientApps;
@@ -19,6 +22,7 @@ using Shared.Client.Logic.Provider;
 using Shared.Client.Logic.Provider.Interfaces;
 using Shared.Client.Tokens;
 using Shared.Proxy;
+using Shared.Vpn;
 using Xunit;
 
 namespace Shared.Tests.Gateway
@@ -242,6 +246,47 @@ namespace Shared.Tests.Gateway
             public Sites Sites { set { } }
 
             public void AddDisconnectedSites(DisconnectedGateway disconnectedGateway) { }
+        }
+
+        // The tunnel device's own control frames and proxy script, on plain input.
+
+        [Fact]
+        public void AControlMessageSentInFragmentsArrivesWhole()
+        {
+            var device = new ProxyTunDevice();
+            var site = new VpnProxySite(new VpnSite {Name = "S"}, device);
+            object received = null;
+            device.OnControlChannelMessageReceived += (name, message) => received = message;
+            // 65529 bytes in the first fragment, the last 3 in the second.
+            var text = "{\"method\":\"on_x\",\"params\":\"" + new string('a', 65532 - 29) + "\"}";
+            var data = Encoding.ASCII.GetBytes(text);
+            foreach (var (offset, length) in new[] {(0, 65529), (65529, 3)})
+            {
+                var rest = data.Length - offset - length;
+                var frame = new byte[] {0xFA, 0x08, (byte)((length + 6) >> 8), (byte)(length + 6), 0x07, 0x00, 0, 0, (byte)(rest >> 8), (byte)rest}
+                    .Concat(data.Skip(offset).Take(length)).ToArray();
+                site.HandleControlPacket(frame, frame.Length, true);
+            }
+
+            Assert.Equal(text, ((JObject)received).ToString(Formatting.None));
+        }
+
+        [Theory]
+        [InlineData("2001:470::", true)]
+        [InlineData("2001:db8::", false)] // the documentation prefix
+        public void APushedIp6RouteIsTakenUnlessItIsTheDocumentationPrefix(string address, bool taken)
+        {
+            var site = new VpnProxySite(new VpnSite {Name = "S", Ip6 = "fd00::2", EntitlementBasedRouting = true}, new ProxyTunDevice());
+            var frame = new byte[] {0xFA, 0x05, 0, 19, 0x00, 0x06, 32}.Concat(IPAddress.Parse(address).GetAddressBytes()).ToArray();
+            site.HandleControlPacket(frame, frame.Length, true);
+            Assert.Equal(taken, site.DynamicRoutes.Contains(address + "/32"));
+        }
+
+        [Fact]
+        public void TheOnlyEnabledProxyIsInTheProxyScript()
+        {
+            var config = new OsProxyConfig {HttpsProxy = new ProxyProperties("proxy", "8443", true)};
+            Assert.Contains("PROXY proxy:8443", config.GetProxyAutoConfigScript());
         }
     }
 }
