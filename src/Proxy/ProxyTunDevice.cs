@@ -345,8 +345,8 @@ namespace Shared.Proxy
         }
 
         /// <summary>
-        /// Only one restart or deploy can run at a time. A second request while one is running
-        /// returns without waiting.
+        /// Only one restart or deploy can run at a time. A restart requested while one is running
+        /// returns without waiting; a deploy waits for a running restart.
         /// </summary>
         public void Restart()
         {
