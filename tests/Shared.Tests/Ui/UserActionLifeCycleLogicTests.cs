@@ -60,7 +60,7 @@ namespace Shared.Tests.Ui
             logic.Consume(null, null);
             logic.CreateUserInteraction(new PasswordWarningConsumable("Password expires", "2030-01-01"), listener, null);
             var action = Assert.Single(center.GetPendingConsumerActions());
-            var contract = Assert.IsType<LiveDisplayMesssageActionContract>(action.CreateContract("1"));
+            var contract = Assert.IsType<LiveDisplayMessageActionContract>(action.CreateContract("1"));
             Assert.Equal("Password expires (2030-01-01)", contract.Message);
 
             action.Cancel();

@@ -16,11 +16,11 @@ namespace Shared.Client.Logic.Components.UserAction.Types
 
         public string Message { get; }
 
-        public override Type ContractType => typeof(LiveDisplayMesssageActionContract);
+        public override Type ContractType => typeof(LiveDisplayMessageActionContract);
 
         public override LiveActionContract CreateContract(string id)
         {
-            return FillContract(new LiveDisplayMesssageActionContract(Message), id);
+            return FillContract(new LiveDisplayMessageActionContract(Message), id);
         }
 
         public override void SubmitResponse(LiveActionContract contract)

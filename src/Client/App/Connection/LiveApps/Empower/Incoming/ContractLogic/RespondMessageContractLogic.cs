@@ -15,7 +15,7 @@ namespace Shared.Client.App.Connection.LiveApps.Empower.Incoming.ContractLogic
 
         public override void Execute(EmpowerActionCenter actionCenter)
         {
-            actionCenter.Answer(Contract.Id, Contract, typeof(LiveDisplayMesssageActionContract));
+            actionCenter.Answer(Contract.Id, Contract, typeof(LiveDisplayMessageActionContract));
         }
     }
 }

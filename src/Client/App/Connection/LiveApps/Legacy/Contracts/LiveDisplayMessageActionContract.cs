@@ -8,12 +8,12 @@ namespace Shared.Client.App.Connection.LiveApps.Legacy.Contracts
     /// expects.
     /// </summary>
     [DataContract]
-    public class LiveDisplayMesssageActionContract : LiveRemedyActionContract
+    public class LiveDisplayMessageActionContract : LiveRemedyActionContract
 #pragma warning restore CA1711 // Remove the "Message" suffix to class name
     {
         public override string Type => "display_message";
 
-        public LiveDisplayMesssageActionContract(string message) : base(message)
+        public LiveDisplayMessageActionContract(string message) : base(message)
         {
         }
     }
