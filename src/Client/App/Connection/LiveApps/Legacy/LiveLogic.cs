@@ -145,7 +145,7 @@ namespace Shared.Client.App.Connection.LiveApps.Legacy
             SendUiRootModel();
         }
 
-        private void SendUiRootModel(object obj)
+        private void SendUiRootModel(object changed)
         {
             SendUiRootModel();
         }
