@@ -9,8 +9,7 @@ namespace Shared.Client.Url
     /// <summary>
     /// Controller URLs as users type them: "[scheme://]host[:port][/config]". The scheme defaults
     /// to https; only http and https are accepted. The config part is a UrlConfig as base64url
-    /// JSON. That encoding is this code's own: the product's original config format is not known
-    /// here, so configs made for the original product do not parse.
+    /// JSON.
     /// </summary>
     public static class UrlFormatter
     {
