@@ -19,7 +19,7 @@ namespace Shared.Client.DeviceClaims.Implementations
             // returned string is not rescanned for additional
             // matches even if it contains patterns that match the
             // regular expression pattern. As a result, a call to 
-            // ResolveEnvironmentVariables does not re-scan the new
+            // ResolvePath does not re-scan the new
             // string that it returns.
             return Environment.ExpandEnvironmentVariables(match.Value);
         }
