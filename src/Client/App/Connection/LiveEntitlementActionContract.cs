@@ -20,12 +20,12 @@ namespace Shared.Client.App.Connection
         /// Hosts, ports and types are lists of strings, so ports travel as text, not numbers.
         /// </summary>
         [DataMember(Name = "hosts")]
-        public List<  string > Hosts { get; set; }
+        public List<string> Hosts { get; set; }
 
         [DataMember(Name = "ports")]
-        public List<  string > Ports { get; set; }
+        public List<string> Ports { get; set; }
 
         [DataMember(Name = "types")]
-        public List<  string > Types { get; set; }
+        public List<string> Types { get; set; }
     }
 }
