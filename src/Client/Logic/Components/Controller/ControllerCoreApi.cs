@@ -27,7 +27,7 @@ namespace Shared.Client.Logic.Components.Controller
         /// Preferred API version. Each fetcher is built for this version first and rebuilt with a
         /// lower one only when the controller rejects it.
         /// </summary>
-        private int ApiVersionInUse => 4;
+        private int ApiVersionInUse => ControllerFetcherFactory.SupportedApi;
 
         public bool IsInitialized => _implementation != null;
 

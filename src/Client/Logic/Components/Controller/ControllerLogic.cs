@@ -15,6 +15,7 @@ using Shared.Client.Resources;
 using Shared.Client.Logic.Components.Controller.Types;
 using Shared.Openssl.Exceptions;
 using Shared.Client.Logic.Components.Controller.Contracts;
+using Shared.Client.Logic.Components.Controller.Factory;
 using Shared.Client.Logic.Exceptions;
 
 namespace Shared.Client.Logic.Components.Controller
@@ -237,7 +238,7 @@ namespace Shared.Client.Logic.Components.Controller
             if (ShouldInitialize())
             {
                 Log.Info("Initializing controller client.");
-                _controllerApi.ReinitializeFetcher(controllerUrl, 4);
+                _controllerApi.ReinitializeFetcher(controllerUrl, ControllerFetcherFactory.SupportedApi);
                 return;
             }
             else if (ShouldRefreshClaimsToken(_identityProvider))
