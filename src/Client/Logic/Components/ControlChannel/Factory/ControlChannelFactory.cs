@@ -27,7 +27,7 @@ namespace Shared.Client.Logic.Components.ControlChannel.Factory
         private readonly int _apiVersion;
         private readonly ITextMessageCommunicationFactory _communicationFactory;
         private readonly IRemedyConsumer _remedyConsumer;
-        private readonly ISiteStatusProvider _statusProvier;
+        private readonly ISiteStatusProvider _statusProvider;
         private readonly ITokenProvider _tokenProvider;
         private readonly ICertificateProvider _certificateProvider;
         private readonly string _siteName;
@@ -36,12 +36,12 @@ namespace Shared.Client.Logic.Components.ControlChannel.Factory
         private ControlChannelReceiver _controlChannelReceiver;
         private ControlChannelStatusProvider _controlChannelStatusProvider;
 
-        public ControlChannelFactory(int apiVersion, string siteName, string gatewayName, ITextMessageCommunicationFactory communicationFactory, IRemedyConsumer remedyConsumer, ISiteStatusProvider statusProvier, ITokenProvider tokenProvider, ICertificateProvider certificateProvider, int connectionTimeout, Uri controlChannelUrl)
+        public ControlChannelFactory(int apiVersion, string siteName, string gatewayName, ITextMessageCommunicationFactory communicationFactory, IRemedyConsumer remedyConsumer, ISiteStatusProvider statusProvider, ITokenProvider tokenProvider, ICertificateProvider certificateProvider, int connectionTimeout, Uri controlChannelUrl)
         {
             _apiVersion = apiVersion;
             _communicationFactory = communicationFactory;
             _remedyConsumer = remedyConsumer;
-            _statusProvier = statusProvier;
+            _statusProvider = statusProvider;
             _tokenProvider = tokenProvider;
             _siteName = siteName;
             _gatewayName = gatewayName;
@@ -69,7 +69,7 @@ namespace Shared.Client.Logic.Components.ControlChannel.Factory
                 // The worker starts after the receiver and status provider subscribe, so a request
                 // the gateway sends at once is handled.
                 _controlChannelReceiver = new ControlChannelReceiver(_gatewayName, controlChannelClient, _remedyConsumer, _tokenProvider);
-                _controlChannelStatusProvider = new ControlChannelStatusProvider(_siteName, _gatewayName, gatewayLogic, controlChannelClient, _statusProvier);
+                _controlChannelStatusProvider = new ControlChannelStatusProvider(_siteName, _gatewayName, gatewayLogic, controlChannelClient, _statusProvider);
                 jsonRpcWorker.Start();
                 return controlChannelClient;
             }
