@@ -25,18 +25,18 @@ namespace Shared.Client.Logic.Components.Login.Handler
         private readonly ISettingsManager _settingsManager;
         private readonly ISecureStorage _secureStorage;
         private readonly LoginData _loginData;
-        private readonly string _provideControllerUrl;
+        private readonly string _providedControllerUrl;
         private Uri _storedControllerUrl;
         private SpaConfig _spa;
         private bool _gotFullUrl;
 
-        public ControllerUrlLoginHandler(IActionCenterProvider actionCenter, IControllerLoginApi controllerLoginApi, ISettingsManager settingsManager, ISecureStorage secureStorage, LoginData loginData, string provideControllerUrl) : base(actionCenter)
+        public ControllerUrlLoginHandler(IActionCenterProvider actionCenter, IControllerLoginApi controllerLoginApi, ISettingsManager settingsManager, ISecureStorage secureStorage, LoginData loginData, string providedControllerUrl) : base(actionCenter)
         {
             _controllerLoginApi = controllerLoginApi;
             _settingsManager = settingsManager;
             _secureStorage = secureStorage;
             _loginData = loginData;
-            _provideControllerUrl = provideControllerUrl;
+            _providedControllerUrl = providedControllerUrl;
         }
 
         /// <summary>
@@ -45,10 +45,10 @@ namespace Shared.Client.Logic.Components.Login.Handler
         /// </summary>
         protected override void DefaultActionData(ControllerUrlLoginAction loginAction)
         {
-            if (!string.IsNullOrEmpty(_provideControllerUrl))
+            if (!string.IsNullOrEmpty(_providedControllerUrl))
             {
                 // Forced (usually from init-login CLI call)
-                loginAction.ControllerUrlDisplayString = _provideControllerUrl;
+                loginAction.ControllerUrlDisplayString = _providedControllerUrl;
                 loginAction.ControllerUrl =
                     UrlFormatter.NormalizedControllerUrl(loginAction.ControllerUrlDisplayString,
                         out _);
@@ -76,7 +76,7 @@ namespace Shared.Client.Logic.Components.Login.Handler
 
             // With a provided URL the stored SPA config is skipped, so the command-line value is
             // not mixed with older stored data.
-            if (!string.IsNullOrEmpty(_provideControllerUrl) || loginAction.ControllerUrl == null)
+            if (!string.IsNullOrEmpty(_providedControllerUrl) || loginAction.ControllerUrl == null)
             {
                 // No stored controller URL, nothing more to do
                 return;
@@ -135,7 +135,7 @@ namespace Shared.Client.Logic.Components.Login.Handler
         {
             // The allowAutoLogin argument is ignored; auto login depends only on having a stored
             // or provided URL. The service never submits the saved URL: its configuration answers.
-            return !_settingsManager.IsService && (_settingsManager.ControllerUrl != null || !string.IsNullOrEmpty(_provideControllerUrl));
+            return !_settingsManager.IsService && (_settingsManager.ControllerUrl != null || !string.IsNullOrEmpty(_providedControllerUrl));
         }
 
         protected override void RemoveErrorMessages(ControllerUrlLoginAction loginAction)

@@ -45,13 +45,13 @@ namespace Shared.Client.Logic.Components.Login.Handler.Factory
 
         public DisplayNameLoginHandler CreateDisplayNameHandler() => new DisplayNameLoginHandler(_actionCenter, _settingsManager);
 
-        public ControllerUrlLoginHandler CreateControllerUrlLoginHandler(string provideControllerUrl, LoginData loginData) => new ControllerUrlLoginHandler(
+        public ControllerUrlLoginHandler CreateControllerUrlLoginHandler(string providedControllerUrl, LoginData loginData) => new ControllerUrlLoginHandler(
             _actionCenter, 
             _controllerLoginApi, 
             _settingsManager,
             _secureStorage, 
             loginData, 
-            provideControllerUrl);
+            providedControllerUrl);
 
         public TrustCertificateLoginHandler CreateTrustCertificateLoginHandler(LoginData loginData) => new TrustCertificateLoginHandler(_actionCenter, _secureStorage, loginData);
 
