@@ -54,7 +54,7 @@ namespace Shared.Client.Logic.Components.ClientApps
 
             var parameters = remedy.Params;
             return new ClientAppRemedy(remedy.Method,
-                new ClientAppRemedyParams(parameters.Message, parameters.ProviderId, parameters.ClaimsSuffix, parameters.ActionIdentifier),
+                new ClientAppRemedyParams(parameters.Message, parameters.ProviderId, parameters.ClaimSuffix, parameters.ActionIdentifier),
                 remedy.Active);
         }
     }
