@@ -224,10 +224,8 @@ namespace Shared.Client.Logic.Components.Login.Handler
                 return null;
             }
 
-            var provider =
-                (_providers is null ? null : ClientExtensions.GetProviderFromAnyName(_providers, name)) ??
+            return (_providers is null ? null : ClientExtensions.GetProviderFromAnyName(_providers, name)) ??
                 _controllerLoginApi.FetchIdentityProviderByName(name);
-            return provider;
         }
 
         protected override void HandleCancel(IdentityProviderLoginAction loginAction)
