@@ -3,7 +3,8 @@ using System.Runtime.Serialization;
 namespace Shared.Client.Logic.Components.Controller.Contracts.Error
 {
     /// <summary>
-    /// Lacks DataContract here, so these DataMember attributes may not be applied.
+    /// The DataContract of RestErrorContract covers these members too, so their DataMember names
+    /// apply.
     /// </summary>
     public class OnBoardingRestErrorContract : RestErrorContract
     {
