@@ -4,7 +4,7 @@ namespace Shared.Client.Logic.Components.Controller.Contracts
 {
     /// <summary>
     /// One gateway of a site: its id (name), the tunnel address, the control channel URL and its
-    /// weight among the site's gateways. These wire names are this code's own choice.
+    /// weight among the site's gateways.
     /// </summary>
     [DataContract]
     public class GatewayContract
