@@ -49,7 +49,7 @@ namespace Shared.Client.Logic
         private readonly LoginLogicFactory _loginLogicFactory;
         private readonly TunDriverLogicFactory _tunDriverLogicFactory;
         private readonly ClientIdleLogicFactory _clientIdleLogicFactory;
-        private readonly ClientAppsFactory _clientAppsesFactory;
+        private readonly ClientAppsFactory _clientAppsFactory;
         private readonly UserApprovalLogic _userApprovalLogic;
         private readonly IVersionUpdateLogic _versionUpdateLogic;
         private readonly ITokenProvider _tokenProvider;
@@ -175,7 +175,7 @@ namespace Shared.Client.Logic
             _siteStatusProviderFactory = siteStatusProviderFactory;
             _clientIdleLogicFactory = clientIdleLogicFactory;
             _userApprovalLogic = userApprovalLogic;
-            _clientAppsesFactory = clientAppsFactory;
+            _clientAppsFactory = clientAppsFactory;
             _versionUpdateLogic = versionUpdateLogic;
             _tokenProvider = tokenProvider;
             _actionCenterProvider = actionCenterProvider;
@@ -428,7 +428,7 @@ namespace Shared.Client.Logic
                 _userActionLifeCycleLogic.Consume(_loginData.Consumables, null);
 
                 _sitesLogic = _sitesLogicFactory.Create(_siteStatusProvider, _userActionLifeCycleLogic);
-                _clientAppLogic = _clientAppsesFactory.Create(_sitesLogic, _userActionLifeCycleLogic);
+                _clientAppLogic = _clientAppsFactory.Create(_sitesLogic, _userActionLifeCycleLogic);
 
                 _clientAppLogic.ParseEntitlementToken(_actionCenterProvider.EntitlementTokens);
 
