@@ -760,7 +760,7 @@ namespace Shared.Client.Logic
         public ConnectedSitesStatus GetConnectedSites()
         {
             var sites = _sitesLogic.GetSites(_tunDriverLogic.TunSettings.Connected);
-            var connectedSites = sites.Count(service => service.Connected);
+            var connectedSites = sites.Count(site => site.Connected);
 
             if (connectedSites == 0)
             {
