@@ -115,7 +115,7 @@ namespace Shared.Client.Logic.Provider
                     foreach (var entry in _sites.Statuses)
                     {
                         var key = entry.Key;
-                        var value1 = entry.Value;
+                        var oldStatus = entry.Value;
                         // Sites absent from the new status set are skipped and raise no disconnect
                         // event.
                         if (!value.Statuses.ContainsKey(key))
@@ -123,19 +123,19 @@ namespace Shared.Client.Logic.Provider
                             continue;
                         }
                         var newStatus = value.Statuses[key];
-                        if (value1.SiteState == newStatus.SiteState)
+                        if (oldStatus.SiteState == newStatus.SiteState)
                         {
                             continue;
                         }
                         // The default SiteState counts as down, so leaving it raises connected and
                         // entering it raises disconnected.
-                        if (value1.SiteState != default(SiteState) && newStatus.SiteState == default(SiteState))
+                        if (oldStatus.SiteState != default(SiteState) && newStatus.SiteState == default(SiteState))
                         {
                             Log.Info($"TUN failure on site '{key}'. {newStatus.Error}");
                             OnVpndDisconnected?.Invoke(key);
                         }
 
-                        if (value1.SiteState == default(SiteState) && newStatus.SiteState != default(SiteState))
+                        if (oldStatus.SiteState == default(SiteState) && newStatus.SiteState != default(SiteState))
                         {
                             Log.Info($"TUN connected on site '{key}'. {newStatus.Error}");
                             OnVpndConnected?.Invoke(key);
@@ -180,9 +180,9 @@ namespace Shared.Client.Logic.Provider
         private void ParseSiteErrors(IEnumerable<SiteStatus> siteStatuses)
         {
             // Distinct codes ensure each error is handled once even when many sites report it.
-            foreach (var siteStatus in siteStatuses.Select(status => status.ErrorCode).Distinct())
+            foreach (var errorCode in siteStatuses.Select(status => status.ErrorCode).Distinct())
             {
-                ParseSiteError(siteStatus);
+                ParseSiteError(errorCode);
             }
         }
 
