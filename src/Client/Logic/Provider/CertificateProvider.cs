@@ -169,14 +169,14 @@ namespace Shared.Client.Logic.Provider
             Log.Info($"No VPN certificate found in secure storage for '{distinguishedName}'. Generating a key-pair for a new one.");
             var keyPair = _sslProvider.GenerateKeyPair();
             Log.Info("A new key-pair for VPN certificate is generated. Requesting for controller to create a certificate out of it.");
-            if (!SignVpnCertificate(keyPair.PublicKey, out var rsaPublicKey, fetcher, token))
+            if (!SignVpnCertificate(keyPair.PublicKey, out var signedClientCertificate, fetcher, token))
             {
                 Log.Error($"VPN certificate signing for '{distinguishedName}' has failed.");
                 return false;
             }
 
             Log.Info($"New VPN certificate for '{distinguishedName}' is retrieved from controller.");
-            Log.Debug(rsaPublicKey);
+            Log.Debug(signedClientCertificate);
             // Cleared only after a successful signing, so a failed attempt keeps forcing renewal
             // on the next call.
             CertificationForceUpdate = CertificationForceUpdate.NoUpdate;
@@ -184,7 +184,7 @@ namespace Shared.Client.Logic.Provider
             Log.Info($"VPN certificate retrieved for {distinguishedName}.");
             // The PKCS#12 bundle combines the controller-signed certificate with the locally
             // generated private key.
-            VpnCertificate = _sslProvider.CreateCertificate(keyPair, rsaPublicKey);
+            VpnCertificate = _sslProvider.CreateCertificate(keyPair, signedClientCertificate);
 
             return true;
         }
