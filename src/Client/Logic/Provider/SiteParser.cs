@@ -28,10 +28,8 @@ namespace Shared.Client.Logic.Provider
                     new Gateway(gatewayInfo.Name, gatewayInfo.VpndUrl, gatewayInfo.VpnProtocol.ToString().ToLower(),
                         gatewayInfo.Weight)).ToList();
 
-            var site = new Site(siteName, ipv4, ipv6, gateways, entitlementToken.SiteInfo.EntitlementBasedRouting,
+            return new Site(siteName, ipv4, ipv6, gateways, entitlementToken.SiteInfo.EntitlementBasedRouting,
                 routes, excludedRoutes, spaConfigWithMode);
-
-            return site;
         }
     }
 }
