@@ -263,8 +263,8 @@ namespace Shared.Proxy
                 return;
             }
 
-            // Identical raw inputs are ignored. Line 242 also ignores a deployment whose JSON
-            // differs but whose parsed VpnDeployment is equal.
+            // Identical raw inputs are ignored. The equality check below also ignores a deployment
+            // whose JSON differs but whose parsed VpnDeployment is equal.
             if (_vpnDeployment != null && deploymentJson == _jsonDeployment &&
                 p12 == _p12 && ca == _ca)
             {
