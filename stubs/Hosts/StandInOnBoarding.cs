@@ -1,5 +1,5 @@
 // Stand-in hosts (not the product's servers): the stand-in controller's on-boarding of a device
-// with a second factor (shared/gaps/controller.md §5.4 items 4 and 9).
+// with a second factor.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
