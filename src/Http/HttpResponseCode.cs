@@ -39,7 +39,7 @@ namespace Shared.Http
                     // Location is passed on so callers can follow the redirect.
                     string location = headers.Get("Location");
                     return new HttpSeeOtherException(httpResponseMessage.Message, body, location);
-                case 401:
+                case NotAuthorized:
                     return new HttpUnauthorizedException(httpResponseMessage.Message, body);
                 case 402:
                     return new HttpLicenseException(httpResponseMessage.Message, body);
@@ -57,7 +57,7 @@ namespace Shared.Http
                     return new HttpPreconditionFailedException(httpResponseMessage.Message, body);
                 case 422:
                     return new HttpUnprocessableEntityException(httpResponseMessage.Message, body);
-                case 500:
+                case ServerInternalError:
                     return new HttpInternalServerError(httpResponseMessage.Message, body);
                 case 502:
                     return new HttpBadGatewayException(httpResponseMessage.Message, body);
@@ -73,7 +73,7 @@ namespace Shared.Http
         /// </summary>
         public static bool IsHttpErrorInvalidInput(int statusCode)
         {
-            return statusCode == 401 || statusCode == 422;
+            return statusCode == NotAuthorized || statusCode == 422;
         }
     }
 }

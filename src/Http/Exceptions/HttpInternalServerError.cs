@@ -5,7 +5,7 @@ namespace Shared.Http.Exceptions
     /// </summary>
     public class HttpInternalServerError : HttpException
     {
-        public HttpInternalServerError(string message, string body) : base(message, body, 500)
+        public HttpInternalServerError(string message, string body) : base(message, body, HttpResponseCode.ServerInternalError)
         {
         }
     }

@@ -5,7 +5,7 @@ namespace Shared.Http.Exceptions
     /// </summary>
     public class HttpUnauthorizedException : HttpException
     {
-        public HttpUnauthorizedException(string message, string body) : base(message, body, 401)
+        public HttpUnauthorizedException(string message, string body) : base(message, body, HttpResponseCode.NotAuthorized)
         {
         }
     }

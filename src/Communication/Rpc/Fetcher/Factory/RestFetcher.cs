@@ -137,7 +137,7 @@ namespace Shared.Communication.Rpc.Fetcher.Factory
 					// tried.
 					throw new IOException("Not a valid controller.", e); // No retry
 				}
-				catch (Exception e) when (e is IOException || (e is HttpException http && http.StatusCode >= 500))
+				catch (Exception e) when (e is IOException || (e is HttpException http && http.StatusCode >= HttpResponseCode.ServerInternalError))
 				{
 					_restConnection?.Dispose();
 					_restConnection = null;
