@@ -29,18 +29,18 @@ namespace Shared.Service.Configurator
             // An empty or unparsable URL leaves no provider from the URL.
             if (!string.IsNullOrEmpty(cleanedUrl))
             {
-                // Try to parse a provider from the the controller url.
+                // Try to parse a provider from the controller url.
                 var urlConfig = UrlFormatter.ParseUrlConfig(cleanedUrl);
                 configControllerProvider = urlConfig?.IdentityProviderName;
             }
 
             // Take the current provider, or overwrite if set in configuration or provided in controller url.
-            var cinfiguredProvider = contract.IdentityProvider ?? configControllerProvider;
+            var configuredProvider = contract.IdentityProvider ?? configControllerProvider;
 
             return new ConfiguratorParams
             {
                 ControllerUrl = controllerUrl,
-                ProviderName = cinfiguredProvider,
+                ProviderName = configuredProvider,
                 Password = contract.Password,
                 Username = contract.Username,
                 TrustedCaPath = contract.TrustedCertificatePath,
