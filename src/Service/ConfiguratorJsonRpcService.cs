@@ -58,12 +58,11 @@ namespace Shared.Service
             // Reloads before building the response regardless of whether any parameter parsed.
             ReloadService();
 
-            var response = new ConfigurationResponseContract()
+            return new ConfigurationResponseContract()
             {
                 Success = parseResults.Any(result => result.Success),
                 Results = parseResults
             };
-            return response;
         }
 
         public abstract StatusContract get_status();

@@ -85,8 +85,7 @@ namespace Shared.Service.Configurator
                 configs.Add(GetCredentialsResponse());
                 configs.Add(GetAuthenticationCertificateResponse());
             }
-            var storedConfigurationsContract = new StoredConfigurationContract { Configs = configs };
-            return storedConfigurationsContract;
+            return new StoredConfigurationContract { Configs = configs };
         }
 
         public ConfigurationInformationContract GetControllerUrlResponse()
