@@ -33,7 +33,7 @@ namespace Shared.Communication.Rest
 
         private readonly HttpConnection _http;
         private readonly HttpMimeType _contentType = new HttpMimeType("application/json; charset=utf-8");
-        private readonly string clientVersion;
+        private readonly string _clientVersion;
 
         #endregion
 
@@ -42,7 +42,7 @@ namespace Shared.Communication.Rest
         public RestBase(HttpConnection connection)
         {
             _http = connection;
-            clientVersion = ApplicationVersion.Current()?.Version;
+            _clientVersion = ApplicationVersion.Current()?.Version;
         }
 
         public void Dispose()
@@ -84,7 +84,7 @@ namespace Shared.Communication.Rest
 
             headers.Add("Accept", "application/json");
             headers.Add("Accept-Charset", "utf-8");
-            headers.Add("User-Agent", $"EvsaTixClient/{clientVersion}");
+            headers.Add("User-Agent", $"EvsaTixClient/{_clientVersion}");
 
             // Caller headers are added after the defaults.
             foreach (var header in dictionary.Headers)
