@@ -73,8 +73,8 @@ namespace Shared.Utility.Json
                 // Falls back to the hyphenated key, so "user_name" also matches "user-name".
                 if (value == null && propertyName.Contains("_"))
                 {
-                    var startedUsingUnderscore = propertyName.Replace("_", "-");
-                    value = container.GetValue(startedUsingUnderscore);
+                    var hyphenatedName = propertyName.Replace("_", "-");
+                    value = container.GetValue(hyphenatedName);
                 }
 
                 // Primitive values are unwrapped to plain CLR values; nested objects and arrays
