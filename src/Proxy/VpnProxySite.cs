@@ -58,16 +58,16 @@ namespace Shared.Proxy
         private int _protocolVersion;
 
         // for control message fragmentation
-        private byte[] fragmentPacket;
-        private uint fragmentPacketPos;
-        private uint fragmentTotalLength;
-        private byte fragmentSubtype;
-        private byte fragmentCompression;
+        private byte[] _fragmentPacket;
+        private uint _fragmentPacketPos;
+        private uint _fragmentTotalLength;
+        private byte _fragmentSubtype;
+        private byte _fragmentCompression;
         // for caching and resending tokens on reconnect
-        private string entitlementToken;
-        private string claimsToken;
-        private string untrustedClaimsToken;
-        private int tokenVersion;
+        private string _entitlementToken;
+        private string _claimsToken;
+        private string _untrustedClaimsToken;
+        private int _tokenVersion;
         #endregion
 
         public List<string> DynamicRoutes { get { return _dynamicRoutes; } }
@@ -189,11 +189,11 @@ namespace Shared.Proxy
                     return;
                 
                 var tokens = json["params"];
-                entitlementToken = (string)tokens["entitlementToken"] ?? entitlementToken;
-                claimsToken = (string)tokens["claimsToken"] ?? claimsToken;
-                untrustedClaimsToken = (string)tokens["untrustedClaimsToken"] ?? untrustedClaimsToken;
+                _entitlementToken = (string)tokens["entitlementToken"] ?? _entitlementToken;
+                _claimsToken = (string)tokens["claimsToken"] ?? _claimsToken;
+                _untrustedClaimsToken = (string)tokens["untrustedClaimsToken"] ?? _untrustedClaimsToken;
                 if (tokens["version"] != null)
-                    tokenVersion = (int)tokens["version"];
+                    _tokenVersion = (int)tokens["version"];
                 Log.Debug("UpdateCachedTokens: updated");
             } catch (Exception e)
             {
@@ -205,22 +205,22 @@ namespace Shared.Proxy
         {
             Log.Debug("ResendCachedTokens");
             JObject json = new JObject();
-            if (entitlementToken != null)
+            if (_entitlementToken != null)
             {
-                json.Add("entitlementToken", entitlementToken);
+                json.Add("entitlementToken", _entitlementToken);
             }
-            if (claimsToken != null)
+            if (_claimsToken != null)
             {
-                json.Add("claimsToken", claimsToken);
+                json.Add("claimsToken", _claimsToken);
             }
-            if (untrustedClaimsToken != null)
+            if (_untrustedClaimsToken != null)
             {
-                json.Add("untrustedClaimsToken", untrustedClaimsToken);
+                json.Add("untrustedClaimsToken", _untrustedClaimsToken);
             }
             if (json.Count > 0)
             {
-                if (tokenVersion > 0)
-                    json.Add("version", tokenVersion);
+                if (_tokenVersion > 0)
+                    json.Add("version", _tokenVersion);
                 JObject jsonMsg = new JObject();
                 jsonMsg.Add("jsonrpc", "2.0");
                 jsonMsg.Add("method", "login");
@@ -232,10 +232,10 @@ namespace Shared.Proxy
 
         private void ResetCachedTokens()
         {
-            entitlementToken = null;
-            claimsToken = null;
-            untrustedClaimsToken = null;
-            tokenVersion = 0;
+            _entitlementToken = null;
+            _claimsToken = null;
+            _untrustedClaimsToken = null;
+            _tokenVersion = 0;
         }
 
         private VpnGateway PickGateway()
@@ -597,8 +597,8 @@ namespace Shared.Proxy
                         if (payload <= CTRL_FRAGMENT_HDR_SIZE)
                         {
                             Log.Debug("Too short fragment");
-                            fragmentPacketPos = 0;
-                            fragmentPacket = null;
+                            _fragmentPacketPos = 0;
+                            _fragmentPacket = null;
                             break;
                         }
 
@@ -606,50 +606,50 @@ namespace Shared.Proxy
                         var fragSize = (uint)(payload - CTRL_FRAGMENT_HDR_SIZE);
                         var fragRemaining = (ulong)fragInfo + fragSize;
 
-                        if (fragmentPacketPos == 0)
+                        if (_fragmentPacketPos == 0)
                         {
                             if (fragRemaining > (ulong)(int.MaxValue - CTRL_MSG_HDR_SIZE - CTRL_COMPRESSION_HDR_SIZE))
                             {
                                 Log.Debug("Fragmented packet too large");
-                                fragmentPacket = null;
+                                _fragmentPacket = null;
                                 break;
                             }
-                            fragmentSubtype = packet[4];
-                            fragmentCompression = packet[5];
-                            fragmentTotalLength = (uint)fragRemaining;
-                            fragmentPacket = new byte[CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + fragSize];
+                            _fragmentSubtype = packet[4];
+                            _fragmentCompression = packet[5];
+                            _fragmentTotalLength = (uint)fragRemaining;
+                            _fragmentPacket = new byte[CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + fragSize];
                         }
-                        else if ( packet[4] != fragmentSubtype ||
-                                  packet[5] != fragmentCompression ||
-                                  (ulong)(fragmentTotalLength - fragmentPacketPos) != fragRemaining)
+                        else if ( packet[4] != _fragmentSubtype ||
+                                  packet[5] != _fragmentCompression ||
+                                  (ulong)(_fragmentTotalLength - _fragmentPacketPos) != fragRemaining)
                         {
                             Log.Debug("Out of order fragment");
-                            fragmentPacketPos = 0;
-                            fragmentPacket = null;
+                            _fragmentPacketPos = 0;
+                            _fragmentPacket = null;
                             break;
                         }
 
                         // grow the reassembly buffer as fragments arrive
-                        long needed = CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + (long)fragmentPacketPos + fragSize;
-                        if (fragmentPacket.Length < needed)
+                        long needed = CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + (long)_fragmentPacketPos + fragSize;
+                        if (_fragmentPacket.Length < needed)
                         {
-                            long grown = Math.Max(needed, 2L * fragmentPacket.Length);
-                            Array.Resize(ref fragmentPacket, (int)Math.Min(grown, CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + (long)fragmentTotalLength));
+                            long grown = Math.Max(needed, 2L * _fragmentPacket.Length);
+                            Array.Resize(ref _fragmentPacket, (int)Math.Min(grown, CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + (long)_fragmentTotalLength));
                         }
 
-                        System.Array.Copy(packet, 6 + 4, fragmentPacket, CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + fragmentPacketPos, fragSize);
-                        fragmentPacketPos += fragSize;
+                        System.Array.Copy(packet, 6 + 4, _fragmentPacket, CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + _fragmentPacketPos, fragSize);
+                        _fragmentPacketPos += fragSize;
 
-                        if (fragmentPacketPos == fragmentTotalLength)
+                        if (_fragmentPacketPos == _fragmentTotalLength)
                         {
                             // complete, process the control packet
-                            fragmentPacket[0] = VpnTypeCtrl;
-                            fragmentPacket[1] = fragmentSubtype;
-                            fragmentPacket[2] = fragmentPacket[3] = 0;
-                            fragmentPacket[4] = fragmentCompression;
-                            HandleControlPacket(fragmentPacket, (int)(CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + fragmentTotalLength), false);
-                            fragmentPacketPos = 0;
-                            fragmentPacket = null;
+                            _fragmentPacket[0] = VpnTypeCtrl;
+                            _fragmentPacket[1] = _fragmentSubtype;
+                            _fragmentPacket[2] = _fragmentPacket[3] = 0;
+                            _fragmentPacket[4] = _fragmentCompression;
+                            HandleControlPacket(_fragmentPacket, (int)(CTRL_MSG_HDR_SIZE + CTRL_COMPRESSION_HDR_SIZE + _fragmentTotalLength), false);
+                            _fragmentPacketPos = 0;
+                            _fragmentPacket = null;
                         }
                         break; }
                 case VpnSubTypeAppHealth:
