@@ -315,19 +315,19 @@ namespace Shared.Proxy
             // The values of claimsToken, entitlementToken and untrustedClaimsToken are replaced
             // with "*" in the logged copy only. The unmasked message is still sent.
             var contractLog = Regex.Replace(Serializer.ToJson(contract), "\"(claimsToken|entitlementToken|untrustedClaimsToken)\"[^\"]*\"[^\"]*\"", "\"$1\":\"*\"");
-            var status = false;
+            var sent = false;
             lock (_vpnProxySites)
             {
                 // contract.SiteId is used as the dictionary key, which is the site name. The
                 // indexer throws if that site has not connected yet, or no longer after a logout.
                 var site = _vpnProxySites[contract.SiteId];
                 Log.Debug($"SendToServer / {site.Name} : {contractLog}");
-                status = site.SendTo(Serializer.ToJson(contract.Message), true);
+                sent = site.SendTo(Serializer.ToJson(contract.Message), true);
             }
 
             // A failed send is reported through OnControlChannelErrorReceived with the site id,
             // not thrown.
-            if(status == false)
+            if(sent == false)
             {
                 OnControlChannelErrorReceived?.Invoke(contract.SiteId);
             }
@@ -409,17 +409,17 @@ namespace Shared.Proxy
                     {
                         if (_vpnProxySites.ContainsKey(site.Name))
                         {
-                            var s = _vpnProxySites[site.Name];
-                            if (s != null)
+                            var proxySite = _vpnProxySites[site.Name];
+                            if (proxySite != null)
                             {
                                 Log.Info($"Unregistering site '{site.Name}' from SdpProxy");
                                 // The gateway is removed from the proxy before its tunnel is
                                 // closed. The pause gives the proxy time to stop using the tunnel
                                 // context.
-                                SdpProxyWrapper.sdp_proxy_del_gateway(_proxyPtr, s.ProxySiteId);
+                                SdpProxyWrapper.sdp_proxy_del_gateway(_proxyPtr, proxySite.ProxySiteId);
                                 System.Threading.Thread.Sleep(500);
-                                s.Logout();
-                                s.CloseTunnel(true);
+                                proxySite.Logout();
+                                proxySite.CloseTunnel(true);
                             }
                         }
                     }
@@ -575,11 +575,11 @@ namespace Shared.Proxy
 
                     // These handles are passed to native code as the callback parameters for
                     // control packets (the site) and close events (the device).
-                    var handle = GCHandle.Alloc(site);
-                    var tunDevicehandle = GCHandle.Alloc(this);
+                    var siteHandle = GCHandle.Alloc(site);
+                    var tunDeviceHandle = GCHandle.Alloc(this);
 
                     site.ProxySiteId = SdpProxyWrapper.sdp_proxy_add_gateway(_proxyPtr, site.Name ?? "", site.Ip4 ?? "",
-                        site.Ip6 ?? "", site.TunnelContext, vpnCtrlCallback, GCHandle.ToIntPtr(handle), vpnCloseCallback, GCHandle.ToIntPtr(tunDevicehandle));
+                        site.Ip6 ?? "", site.TunnelContext, vpnCtrlCallback, GCHandle.ToIntPtr(siteHandle), vpnCloseCallback, GCHandle.ToIntPtr(tunDeviceHandle));
                     
                     Log.Info($"Site '{site.Name}' registered in SdpProxy");
 
@@ -725,34 +725,34 @@ namespace Shared.Proxy
         }
 
 
-        public void AddSiteRoute(long siteId, string routeIp4)
+        public void AddSiteRoute(long siteId, string route)
         {
             if (_proxyPtr != IntPtr.Zero)
             {
                 // Routes are expected as "address/prefix". Both parts are passed to the proxy as
                 // strings, so a route without '/' makes splittedRoute[1] throw.
-                var splittedRoute = routeIp4.Split('/');
-                Log.Debug($"Adding route {routeIp4} through site {siteId}");
+                var splittedRoute = route.Split('/');
+                Log.Debug($"Adding route {route} through site {siteId}");
                 SdpProxyWrapper.sdp_proxy_add_route(_proxyPtr, splittedRoute[0], splittedRoute[1], siteId);
             }
         }
 
-        public void AddSiteExcludedRoute(long siteId, string routeIp4)
+        public void AddSiteExcludedRoute(long siteId, string route)
         {
             if (_proxyPtr != IntPtr.Zero)
             {
-                var splittedRoute = routeIp4.Split('/');
-                Log.Debug($"Adding Excluded route {routeIp4} through site {siteId}");
+                var splittedRoute = route.Split('/');
+                Log.Debug($"Adding Excluded route {route} through site {siteId}");
                 SdpProxyWrapper.sdp_proxy_add_excluded_route(_proxyPtr, splittedRoute[0], splittedRoute[1], siteId);
             }
         }
 
-        public void RemoveSiteRoute(long siteId, string routeIp4)
+        public void RemoveSiteRoute(long siteId, string route)
         {
             if (_proxyPtr != IntPtr.Zero)
             {
-                var splittedRoute = routeIp4.Split('/');
-                Log.Debug($"Removing route {routeIp4} from site {siteId}");
+                var splittedRoute = route.Split('/');
+                Log.Debug($"Removing route {route} from site {siteId}");
                 SdpProxyWrapper.sdp_proxy_del_route(_proxyPtr, splittedRoute[0], splittedRoute[1], siteId);
             }
         }
