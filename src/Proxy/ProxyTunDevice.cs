@@ -225,7 +225,6 @@ namespace Shared.Proxy
                 config.AutoConfigUrl = pacurl;
                 config.IsAutoConfigUrlEnabled = true;
                 _proxyAutoConfig.SetOsProxyConfig(config);
-                config = null;
             }
         }
 
