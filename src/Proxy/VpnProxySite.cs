@@ -471,14 +471,14 @@ namespace Shared.Proxy
                         else if (compression == ZlibCompression)
                         {
                             Log.Debug($"got compressed sendto");
-                            var r = new byte[payload * 64];
-                            payload = OpenSslWrapper.shim_unpack(compression, pMsg, iMsg, payload, r, r.Length);
+                            var unpacked = new byte[payload * 64];
+                            payload = OpenSslWrapper.shim_unpack(compression, pMsg, iMsg, payload, unpacked, unpacked.Length);
                             if (payload < 0)
                             {
                                 Log.Debug($"Failed to unpack sendto");
                                 break;
                             }
-                            pMsg = r;
+                            pMsg = unpacked;
                             iMsg = 0;
                         }
                         else
@@ -513,14 +513,14 @@ namespace Shared.Proxy
                         else if (compression == ZlibCompression)
                         {
                             Log.Debug($"got compressed routes");
-                            var r = new byte[msgLen * 64];
-                            msgLen = OpenSslWrapper.shim_unpack(compression, pMsg, iMsg, msgLen, r, r.Length);
+                            var unpacked = new byte[msgLen * 64];
+                            msgLen = OpenSslWrapper.shim_unpack(compression, pMsg, iMsg, msgLen, unpacked, unpacked.Length);
                             if (msgLen < 0)
                             {
                                 Log.Debug($"Failed to unpack routes");
                                 break;
                             }
-                            pMsg = r;
+                            pMsg = unpacked;
                             iMsg = 0;
                         }
                         else
@@ -558,8 +558,8 @@ namespace Shared.Proxy
                                 Array.Copy(pMsg, iMsg, ip, 0, 4);
                                 if (Ip4 != null && bits > 0 && IsIP4Routeable(ip))
                                 {
-                                    var ipy = new IPAddress(ip);
-                                    newroute = ipy + "/" + bits;
+                                    var address = new IPAddress(ip);
+                                    newroute = address + "/" + bits;
                                 }
                                 iMsg += 4;
                             }
@@ -574,8 +574,8 @@ namespace Shared.Proxy
                                 Array.Copy(pMsg, iMsg, ip, 0, 16);
                                 if (Ip6 != null && bits > 0 && IsIP6Routeable(ip))
                                 {
-                                    var ipy = new IPAddress(ip);
-                                    newroute = ipy + "/" + bits;
+                                    var address = new IPAddress(ip);
+                                    newroute = address + "/" + bits;
                                 }
                                 iMsg += 16;
                             }
@@ -710,9 +710,9 @@ namespace Shared.Proxy
             }
             return true;
         }
-        private uint GetUInt32(byte[] x, int pos)
+        private uint GetUInt32(byte[] buffer, int pos)
         {
-            return (((uint)x[pos+0]) << 24 | ((uint)x[pos + 1]) << 16 | ((uint)x[pos + 2]) << 8 | ((uint)x[pos + 3]));
+            return (((uint)buffer[pos+0]) << 24 | ((uint)buffer[pos + 1]) << 16 | ((uint)buffer[pos + 2]) << 8 | ((uint)buffer[pos + 3]));
         }
         private void UpdateDynamicRoutes(List<string> routes)
         {
