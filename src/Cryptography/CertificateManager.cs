@@ -298,7 +298,7 @@ namespace Shared.Cryptography
 					{
 						try
 						{
-							RSAParameters par = ((RSACryptoServiceProvider)(certificate.PrivateKey)).ExportParameters(true);
+							RSAParameters par = rsa.ExportParameters(true);
 							inMemoryRsa.ImportParameters(par);
 							return inMemoryRsa.SignData(data, SHA512OID);
 						}
