@@ -298,8 +298,8 @@ namespace Shared.Cryptography
 					{
 						try
 						{
-							RSAParameters par = rsa.ExportParameters(true);
-							inMemoryRsa.ImportParameters(par);
+							RSAParameters keyParameters = rsa.ExportParameters(true);
+							inMemoryRsa.ImportParameters(keyParameters);
 							return inMemoryRsa.SignData(data, SHA512OID);
 						}
 						catch (CryptographicException e)
