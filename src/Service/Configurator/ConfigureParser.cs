@@ -59,11 +59,11 @@ namespace Shared.Service.Configurator
         {
             // The host is read before the controller URL is removed, because the CA certificate is
             // stored per host and cannot be located afterwards.
-            string controllerUrl = GetHostname(_configuratorManager.ServiceControllerUrl);
+            string controllerHost = GetHostname(_configuratorManager.ServiceControllerUrl);
             _configuratorManager.RemoveControllerUrl();
             _configuratorManager.RemoveProvider();
             _configuratorManager.RemoveCredentials();
-            _configuratorManager.RemoveCaCert(controllerUrl);
+            _configuratorManager.RemoveCaCert(controllerHost);
             _configuratorManager.RemoveAuthenticationCertificateName();
             return new GenericContract { Success = true };
         }
@@ -98,12 +98,12 @@ namespace Shared.Service.Configurator
             };
             // Only the host is reported and returned as Value, so a stored scheme, port or path
             // never appears here.
-            string controllerUrl = GetHostname(_configuratorManager.ServiceControllerUrl);
-            if (string.IsNullOrEmpty(controllerUrl))
+            string controllerHost = GetHostname(_configuratorManager.ServiceControllerUrl);
+            if (string.IsNullOrEmpty(controllerHost))
                 return contract;
             contract.Configured = true;
-            contract.Response = $"Controller URL set to '{controllerUrl}'";
-            contract.Value = controllerUrl;
+            contract.Response = $"Controller URL set to '{controllerHost}'";
+            contract.Value = controllerHost;
             return contract;
         }
 
@@ -119,18 +119,18 @@ namespace Shared.Service.Configurator
             // the generic not-configured message is returned.
             if (string.IsNullOrEmpty(storedControllerUrl))
                 return contract;
-            string controllerUrl = GetHostname(storedControllerUrl);
-            if (string.IsNullOrEmpty(controllerUrl))
+            string controllerHost = GetHostname(storedControllerUrl);
+            if (string.IsNullOrEmpty(controllerHost))
                 return contract;
-            string storedCert = _configuratorManager.GetCaCert(controllerUrl);
+            string storedCert = _configuratorManager.GetCaCert(controllerHost);
             if (string.IsNullOrEmpty(storedCert))
             {
-                contract.Response = $"Trusted CA certificate is not configured for controller URL '{controllerUrl}'";
+                contract.Response = $"Trusted CA certificate is not configured for controller URL '{controllerHost}'";
                 return contract;
             }
 
             contract.Configured = true;
-            contract.Response = $"Trusted CA certificate is configured for controller URL '{controllerUrl}'";
+            contract.Response = $"Trusted CA certificate is configured for controller URL '{controllerHost}'";
             return contract;
         }
 
