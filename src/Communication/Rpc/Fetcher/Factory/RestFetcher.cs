@@ -99,13 +99,13 @@ namespace Shared.Communication.Rpc.Fetcher.Factory
 				foreach (var header in headers)
 				{
 					// Each public property of a header object becomes a header named after it.
-					FillAuthenticationToHeaders(headerDict, header);
+					AddPropertiesToHeaders(headerDict, header);
 				}
 			}
 
 			if (AcceptHeader != null)
 			{
-				FillAuthenticationToHeaders(headerDict, AcceptHeader);
+				AddPropertiesToHeaders(headerDict, AcceptHeader);
 			}
 
 			var existingConnection = true;
@@ -189,7 +189,7 @@ namespace Shared.Communication.Rpc.Fetcher.Factory
 			path = location.Substring(colonIndex + 1);
 		}
 
-		private static void FillAuthenticationToHeaders(HttpHeaderDictionary headers, object header)
+		private static void AddPropertiesToHeaders(HttpHeaderDictionary headers, object header)
 		{
 			var properties = header.GetType().GetRuntimeProperties();
 
