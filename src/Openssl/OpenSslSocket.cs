@@ -180,24 +180,24 @@ namespace Shared.Openssl
 
                 // Copying into an exact-size array lets callers use Length as the byte count.
                 byte[] buffer = new byte[16384];
-                int octetcount = OpenSslWrapper.shim_read(_czHandle, buffer, buffer.Length, _timeout + extraTimeout);
+                int octetCount = OpenSslWrapper.shim_read(_czHandle, buffer, buffer.Length, _timeout + extraTimeout);
 
-                if (octetcount > 0)
+                if (octetCount > 0)
                 {
-                    byte[] receivedBuffer = new byte[octetcount];
-                    Array.Copy(buffer, receivedBuffer, octetcount);
+                    byte[] receivedBuffer = new byte[octetCount];
+                    Array.Copy(buffer, receivedBuffer, octetCount);
 
                     if (Log.IsDumpEnabled)
                     {
                         string bufferString = BufferAsString(receivedBuffer);
-                        Log.Dump($"{DebugInformation()} : Read: octetCount {octetcount}, data: '{bufferString}'");
+                        Log.Dump($"{DebugInformation()} : Read: octetCount {octetCount}, data: '{bufferString}'");
                     }
 
                     return receivedBuffer;
                 }
 
                 Dispose();
-                Log.Debug($"{DebugInformation()} : Read: Connection failed: octetsRead '{octetcount}'. closing...");
+                Log.Debug($"{DebugInformation()} : Read: Connection failed: octetsRead '{octetCount}'. closing...");
                 throw new OpenSslConnectException("Connection lost.");
             }
         }

@@ -529,7 +529,7 @@ namespace Shared.Proxy
                             break;
                         }
 
-                        var newroutes = new List<string>();
+                        var newRoutes = new List<string>();
                         var msgEnd = iMsg + msgLen;
                         if (msgEnd > pMsg.Length)
                         {
@@ -546,7 +546,7 @@ namespace Shared.Proxy
                             int bits = pMsg[iMsg + 1];
                             iMsg += 2;
 
-                            string newroute = null;
+                            string newRoute = null;
                             if (af == IpRouteInet4 && bits < 33)
                             {
                                 if (iMsg + 4 > msgEnd)
@@ -559,7 +559,7 @@ namespace Shared.Proxy
                                 if (Ip4 != null && bits > 0 && IsIP4Routeable(ip))
                                 {
                                     var address = new IPAddress(ip);
-                                    newroute = address + "/" + bits;
+                                    newRoute = address + "/" + bits;
                                 }
                                 iMsg += 4;
                             }
@@ -575,7 +575,7 @@ namespace Shared.Proxy
                                 if (Ip6 != null && bits > 0 && IsIP6Routeable(ip))
                                 {
                                     var address = new IPAddress(ip);
-                                    newroute = address + "/" + bits;
+                                    newRoute = address + "/" + bits;
                                 }
                                 iMsg += 16;
                             }
@@ -584,13 +584,13 @@ namespace Shared.Proxy
                                 Log.Debug($"Got illegal address family");
                                 break;
                             }
-                            if (newroute != null && !newroutes.Exists(x => x.Equals(newroute)))
+                            if (newRoute != null && !newRoutes.Exists(x => x.Equals(newRoute)))
                             {
-                                newroutes.Add(newroute);
-                                Log.Debug($"Got dynamic route: {newroute}");
+                                newRoutes.Add(newRoute);
+                                Log.Debug($"Got dynamic route: {newRoute}");
                             }
                         }
-                        UpdateDynamicRoutes(newroutes);
+                        UpdateDynamicRoutes(newRoutes);
                         break;
                     }
                 case VpnSubTypeFragment: {
