@@ -383,7 +383,7 @@ namespace Shared.Proxy
         }
 
         /// <summary>
-        /// Process a control message received form the vpn gateway.
+        /// Process a control message received from the vpn gateway.
         /// </summary>
         /// <param name="checkHeader">Indicates if the TLV header must be checked.</param>
         public void HandleControlPacket(byte[] packet, int len, bool checkHeader = false)
@@ -688,7 +688,7 @@ namespace Shared.Proxy
         {
             var now = DateTime.Now;
 
-            // Clear out old out old AppsHealth reports because server might be reading it from elsewhere
+            // Clear out old AppsHealth reports because server might be reading it from elsewhere
             foreach(var gw in Gateways)
             {
                 if (gw.AppsHealthTime > DateTime.MinValue && (now.Subtract(gw.AppsHealthTime).TotalSeconds > 600))

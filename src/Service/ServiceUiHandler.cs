@@ -77,7 +77,7 @@ namespace Shared.Service
         {
             var status = _actionCenter.ConnectionStatus;
             var connectionStatusString = GetConnectionStatusString(_actionCenter.ConnectionStatus);
-            // If there is no gateways connected, but login is in progress, the status should be reflect this.
+            // If there is no gateways connected, but login is in progress, the status should reflect this.
             if (status == ConnectionStatus.NotConnected)
             {
                 // While not connected, the flag tells apart an ongoing sign-in from a pending
