@@ -47,13 +47,13 @@ namespace Shared.Communication.Rest.Factory
         }
 
         /// <summary>
-        /// Connects to the current address. p12 is the CA certificate the https server must chain
-        /// to (null: the server is not checked). A failed connect raises an IOException.
+        /// Connects to the current address. caCertificate is the CA certificate the https server
+        /// must chain to (null: the server is not checked). A failed connect raises an IOException.
         /// </summary>
-        public RestBase CreateRest(string p12, SpaConfig spa)
+        public RestBase CreateRest(string caCertificate, SpaConfig spa)
         {
             ICommunication communication = _url.Scheme == Uri.UriSchemeHttps
-                ? new OpenSslSocket(_url, p12, spa, _connectionTimeout)
+                ? new OpenSslSocket(_url, caCertificate, spa, _connectionTimeout)
                 : new SocketCommunication(_url, _connectionTimeout, _url.Host);
             try
             {

@@ -18,14 +18,14 @@ namespace Shared.Communication.Rpc.Fetcher.Factory
 			_connectionTimeout = connectionTimeout;
 		}
 
-		public RestFetcher GetFetcher(ControllerUrl controllerUrl, string p12, HttpAcceptHeader acceptHeader = null)
+		public RestFetcher GetFetcher(ControllerUrl controllerUrl, string caCertificate, HttpAcceptHeader acceptHeader = null)
 		{
 			// Only http and https are accepted; other schemes throw FormatException.
 			switch (controllerUrl.Url.Scheme)
 			{
 				case "https":
 				case "http":
-					return new RestFetcher(new JsonRestConnectionFactory(controllerUrl.Url, _connectionTimeout), p12, controllerUrl.Spa,
+					return new RestFetcher(new JsonRestConnectionFactory(controllerUrl.Url, _connectionTimeout), caCertificate, controllerUrl.Spa,
 						acceptHeader);
 				default: throw new FormatException($"Illegal scheme: '{controllerUrl.Url.Scheme}'");
 			}

@@ -20,7 +20,7 @@ namespace Shared.Communication.Rpc.Fetcher.Factory
 {
 	public class RestFetcher : IRestFetcher
 	{
-		private readonly string _p12;
+		private readonly string _caCertificate;
 		private readonly SpaConfig _spa;
 
 		private readonly JsonRestConnectionFactory _rest;
@@ -28,10 +28,10 @@ namespace Shared.Communication.Rpc.Fetcher.Factory
 
 		public HttpAcceptHeader AcceptHeader { get; set; }
 
-		public RestFetcher(JsonRestConnectionFactory rest, string p12, SpaConfig spa, HttpAcceptHeader acceptHeader = null)
+		public RestFetcher(JsonRestConnectionFactory rest, string caCertificate, SpaConfig spa, HttpAcceptHeader acceptHeader = null)
 		{
 			_rest = rest;
-			_p12 = p12;
+			_caCertificate = caCertificate;
 			_spa = spa;
 			AcceptHeader = acceptHeader;
 		}
@@ -46,7 +46,7 @@ namespace Shared.Communication.Rpc.Fetcher.Factory
 			{
 				try
 				{
-					_restConnection = _rest.CreateRest(_p12, _spa);
+					_restConnection = _rest.CreateRest(_caCertificate, _spa);
 				}
 				catch (IOException)
 				{
@@ -125,7 +125,7 @@ namespace Shared.Communication.Rpc.Fetcher.Factory
 				{
 					if (_restConnection == null)
 					{
-						_restConnection = _rest.CreateRest(_p12, _spa);
+						_restConnection = _rest.CreateRest(_caCertificate, _spa);
 					}
 
 					result = _restConnection.Request<TReturnType>(method, path, inData, headerDict, extraTimeout);
